@@ -1,0 +1,5 @@
+namespace syvitia.admin.page {
+    public partial class welcome
+    {
+    }
+}

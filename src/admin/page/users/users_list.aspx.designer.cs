@@ -1,0 +1,8 @@
+namespace syvitia.admin.page.users {
+    public partial class users_list {
+        protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+        protected global::System.Web.UI.WebControls.TextBox txtNickName;
+        protected global::System.Web.UI.WebControls.DropDownList ddlUserGrade;
+    }
+}

@@ -1,0 +1,7 @@
+namespace syvitia.wxPay
+{
+    public partial class ResultNotifyPage
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
