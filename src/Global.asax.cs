@@ -8,9 +8,12 @@ namespace syvitia
     {
         protected void Application_Start()
         {
+            SwaggerConfig.Register();
+            App_Start.SwaggerNet.PreStart();
             // Web API routes and filters are registered before log4net is configured, so log calls
             // made during registration happen before configuration.
             GlobalConfiguration.Configure(WebApiConfig.Register);
+            App_Start.SwaggerNet.PostStart();
 
             log4net.Config.XmlConfigurator.Configure();
         }

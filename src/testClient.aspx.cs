@@ -102,7 +102,7 @@ namespace syvitia
             try
             {
                 string ReJson = string.Empty;
-                string QXModel = "https://api.weixin.qq.com/wxa/getwxacodeunlimit?access_token=" + accessToken;
+                string QXModel = System.Configuration.ConfigurationManager.AppSettings["WeChatApiBase"] + "/wxa/getwxacodeunlimit?access_token=" + accessToken;
                 // The body is built by hand, so a scene or page value containing a double quote or
                 // backslash would produce invalid JSON.
                 ReJson = "{";
@@ -181,7 +181,7 @@ namespace syvitia
             string result = string.Empty;
             try
             {
-                string Url = "https://api.weixin.qq.com/cgi-bin/token?grant_type=client_credential&appid=YOUR_APP_ID&secret=YOUR_APP_SECRET";
+                string Url = System.Configuration.ConfigurationManager.AppSettings["WeChatApiBase"] + "/cgi-bin/token?grant_type=client_credential&appid=YOUR_APP_ID&secret=YOUR_APP_SECRET";
                 result = RequestHelper.RequestGet(Url);
                 AccessToken accessToken = JsonConvert.DeserializeObject<AccessToken>(result);
                 // If the response has no access_token the result is null, not an empty string;

@@ -45,7 +45,7 @@ namespace syvitia.Controllers
             {
                 string msg = string.Empty;
                 //访问地址
-                string url = "https://api.weixin.qq.com/sns/jscode2session?appid=YOUR_APP_ID&secret=YOUR_APP_SECRET&js_code=" + entity.code + "&grant_type=authorization_code";
+                string url = System.Configuration.ConfigurationManager.AppSettings["WeChatApiBase"] + "/sns/jscode2session?appid=YOUR_APP_ID&secret=YOUR_APP_SECRET&js_code=" + entity.code + "&grant_type=authorization_code";
                 msg = RequestHelper.RequestGet(url);
                 obj.body = msg;
                 //解析

@@ -2,7 +2,6 @@ using Common;
 using Common.API;
 using Common.Define;
 using Model;
-using syvitia.Common;
 using syvitia.Models;
 using syvitia.Models.QueryModel;
 using syvitia.Models.ResultModel;

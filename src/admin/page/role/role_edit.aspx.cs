@@ -1,6 +1,5 @@
 using Common;
 using Common.API;
-using Common.Class;
 using Common.Define;
 using Model;
 using System;

@@ -8,8 +8,6 @@ using Model;
 using Newtonsoft.Json;
 using System.Data;
 using System.Data.SqlClient;
-using Common.Response;
-using Common.EX;
 namespace syvitia.admin.page.ashx.order
 {
     /// <summary>

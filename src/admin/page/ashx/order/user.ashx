@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="user.ashx.cs" Class="syvitia.admin.page.ashx.order.user" %>

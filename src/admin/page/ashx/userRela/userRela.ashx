@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="userRela.ashx.cs" Class="syvitia.admin.page.ashx.userRela.userRela" %>

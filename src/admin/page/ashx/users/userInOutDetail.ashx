@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="userInOutDetail.ashx.cs" Class="syvitia.admin.page.ashx.users.userInOutDetail" %>

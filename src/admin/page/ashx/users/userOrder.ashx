@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="userOrder.ashx.cs" Class="syvitia.admin.page.ashx.users.userOrder" %>

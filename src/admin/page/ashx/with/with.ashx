@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="with.ashx.cs" Class="syvitia.admin.page.ashx.with.with" %>

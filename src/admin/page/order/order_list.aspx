@@ -1,0 +1,60 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="order_list.aspx.cs" Inherits="syvitia.admin.page.order.order_list" %>
+
+<!DOCTYPE html>
+<html>
+<head id="Head1" runat="server">
+    <meta charset="utf-8" />
+    <title>订单列表</title>
+    <script type="text/javascript" src="/admin/js/admin.js"></script>
+</head>
+<body>
+    <form id="form1" runat="server">
+        <div class="filters">
+            <span>商品名称 <asp:TextBox ID="txtTitle" runat="server"></asp:TextBox></span>
+            <span>订单号 <asp:TextBox ID="txtGoodsOrderNO" runat="server"></asp:TextBox></span>
+            <span>订单状态 <asp:DropDownList ID="ddlOrderState" runat="server"></asp:DropDownList></span>
+            <span>订单类型 <asp:DropDownList ID="ddlOrderType" runat="server"></asp:DropDownList></span>
+            <span>支付方式 <asp:DropDownList ID="ddlPayPath" runat="server"></asp:DropDownList></span>
+            <span>下单日期 <input type="date" id="start" /> 至 <input type="date" id="end" /></span>
+            <button type="button" id="btnSearch">查询</button>
+        </div>
+        <table id="dataTable" class="list"></table>
+        <div id="pager"></div>
+    </form>
+    <script type="text/javascript">
+        var list = new AdminList({
+            url: '../ashx/order/order.ashx',
+            params: {
+                title: 'txtTitle', goodsOrderNO: 'txtGoodsOrderNO', orderState: 'ddlOrderState',
+                orderType: 'ddlOrderType', payPath: 'ddlPayPath', start: 'start', end: 'end'
+            },
+            columns: [
+                { field: 'id', title: '编号' },
+                { field: 'goodsOrderNO', title: '订单号' },
+                { field: 'title', title: '商品' },
+                {
+                    title: '用户', render: function (r) {
+                        return '<a href="user_list.aspx?userId=' + r.usersId + '">' + AdminEsc(r.nickName) + '</a>';
+                    }
+                },
+                { field: 'goodsNum', title: '数量' },
+                { field: 'totalPrice', title: '总价' },
+                { field: 'orderStateName', title: '状态' },
+                { field: 'orderTypeName', title: '类型' },
+                { field: 'payPathName', title: '支付方式' },
+                { field: 'insDateTime', title: '下单时间' },
+                { field: 'expressCompany', title: '快递公司' },
+                { field: 'expressNumber', title: '快递单号' },
+                {
+                    title: '操作', render: function (r) {
+                        return '<a href="order_edit.aspx?editId=' + r.id + '">查看</a> ' +
+                            '<a href="javascript:void(0)" onclick="list.ship(' + r.id + ')">发货</a>';
+                    }
+                }
+            ]
+        });
+        list.bindSearch('btnSearch');
+        list.load();
+    </script>
+</body>
+</html>
