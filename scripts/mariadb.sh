@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# MariaDB for the SQL Server stand-in (stubs/SqlServerStandIn): a private server on 127.0.0.1:3306 with
-# its data, socket, pid and log under <repo>/.data/mariadb.
+# MariaDB for the SQL Server stand-in (stubs/SqlServerStandIn), names compared without case as SQL Server does:
+# a private server on 127.0.0.1:3306 with its data, socket, pid and log under <repo>/.data/mariadb.
 #   scripts/mariadb.sh start   install the data folder on first use, start the server, create database
 #                              syvitia (utf8mb4) and user syvitia/syvitia; on a fresh database load
 #                              src/App_Data/schema.sql, then src/App_Data/seed.sql if present, through the
@@ -31,12 +31,12 @@ start() {
         if [ ! -d "$DATA/mysql" ]; then
             echo "mariadb: installing data folder in $DATA"
             mariadb-install-db --no-defaults --user=root --datadir="$DATA" \
-                --auth-root-authentication-method=normal >"$DIR/install.log" 2>&1 \
+                --auth-root-authentication-method=normal --lower-case-table-names=1 >"$DIR/install.log" 2>&1 \
                 || { cat "$DIR/install.log" >&2; exit 1; }
         fi
         mariadbd --no-defaults --user=root --datadir="$DATA" --socket="$SOCK" --pid-file="$PIDFILE" \
             --bind-address=127.0.0.1 --port=$PORT --skip-name-resolve --log-error="$DIR/err.log" \
-            --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci \
+            --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci --lower-case-table-names=1 \
             >/dev/null 2>&1 &
         local pid=$!
         for _ in $(seq 1 60); do

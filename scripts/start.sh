@@ -20,7 +20,9 @@ echo $! > run/nginx.master.pid
 
 # the first request compiles the pages and builds the EF model: wait for it
 for i in $(seq 1 120); do
-    if curl -s -o /dev/null -m 60 -X POST -H 'Content-Type: application/json' -d '{}' http://127.0.0.1:8080/api/BaseSet/GetBaseSetList; then break; fi
+    code=$(curl -s -o /dev/null -w '%{http_code}' -m 120 -X POST -H 'Content-Type: application/json' -d '{}' \
+        http://127.0.0.1:8080/api/BaseSet/GetBaseSetList || true)
+    [ "$code" = "200" ] && break
     sleep 1
 done
 curl -s -m 120 -o /dev/null http://127.0.0.1:8080/admin/page/login.aspx || true

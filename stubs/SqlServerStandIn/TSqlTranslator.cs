@@ -196,6 +196,10 @@ namespace SqlServerStandIn
                 case Kind.QuotedIdent:
                     sb.Append('`').Append(node.Name.Replace("`", "``")).Append('`');
                     break;
+                case Kind.Comment:
+                    // dropped: MariaDB wants "-- " with a space, and a ';' added after a line comment would vanish
+                    sb.Append(node.Text.StartsWith("--") ? "\n" : " ");
+                    break;
                 default:
                     sb.Append(node.Text);
                     break;

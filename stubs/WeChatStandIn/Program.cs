@@ -8,8 +8,11 @@
 //   POST /pay/orderquery     (XML, signed)                            trade_state NOTPAY until marked paid, then SUCCESS
 //
 // Billing answers unpaid: nothing here ever pays an order by itself. Only a test's (or a person's) own call does:
-//   POST /stand-in/pay?out_trade_no=...   marks the order paid, sends the signed result notification XML to the
-//                                         order's notify_url and answers with what that URL answered
+//   POST /stand-in/pay?out_trade_no=...   (or ?prepay_id=..., as found in the JS parameters' package "prepay_id=...")
+//                                         marks the order paid, sends the signed result notification XML to the
+//                                         order's notify_url and answers with what that URL answered (status 200,
+//                                         header X-Transaction-Id; 502 when notify_url failed, 404 for no such order).
+//                                         Called again, it sends the same notification again (as WeChat Pay retries).
 //   GET  /stand-in/orders                 the remembered orders as JSON
 //
 // Usage: mono WeChatStandIn.exe [--port 9100] [--key <merchant key>]
@@ -273,10 +276,11 @@ namespace WeChatStandIn
         {
             if (ctx.Request.HttpMethod != "POST") { Write(ctx, 405, "text/plain", "POST only"); return; }
             string tradeNo = ctx.Request.QueryString["out_trade_no"];
+            string prepayId = ctx.Request.QueryString["prepay_id"];
             PayOrder order;
             lock (sync)
             {
-                orders.TryGetValue(tradeNo ?? "", out order);
+                order = orders.Values.FirstOrDefault(o => (tradeNo != null && o.out_trade_no == tradeNo) || (tradeNo == null && prepayId != null && o.prepay_id == prepayId));
                 if (order != null && !order.paid)
                 {
                     order.paid = true;
@@ -284,7 +288,7 @@ namespace WeChatStandIn
                     order.time_end = DateTime.Now.ToString("yyyyMMddHHmmss");
                 }
             }
-            if (order == null) { Write(ctx, 404, "text/plain", "no such out_trade_no: " + tradeNo); return; }
+            if (order == null) { Write(ctx, 404, "text/plain", "no such order: " + (tradeNo ?? prepayId)); return; }
 
             // the result notification, as WeChat Pay posts it to notify_url (sent again when called again)
             var n = new SortedDictionary<string, string>(StringComparer.Ordinal);

@@ -64,7 +64,7 @@
     }
 
     /*
-     * 提交操作。处理程序答 {"statusCode":..,"info":..}，或 "success"/"error"。
+     * 提交操作。处理程序答 {"statusCode":..,"info":..}（200 为成功），或 "success"/"error"。
      * done(ok, answer)：ok 为真表示成功。
      */
     function post(url, act, data, done) {
@@ -75,7 +75,7 @@
             var ok;
             var msg;
             if (json && typeof json === 'object' && json.statusCode !== undefined) {
-                ok = json.statusCode === 200 || json.statusCode === 0 || json.statusCode === 1 || /成功|OK/i.test(json.info || '');
+                ok = json.statusCode === 200;
                 msg = json.info;
             } else {
                 ok = status === 200 && /^\s*success\s*$/i.test(text);
