@@ -148,6 +148,7 @@ namespace syvitia
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
             Stream st = response.GetResponseStream();
             byte[] by = StreamToBytes(st);
+            response.Close();//释放连接，否则连接池用尽后再请求微信会一直等待
 
             // The hh format is a 12-hour clock and the name has one-second resolution, so two
             // calls in the same second, or twelve hours apart on the same date, overwrite the same
