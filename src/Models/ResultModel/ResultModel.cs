@@ -171,7 +171,7 @@ namespace syvitia.Models.ResultModel
         /// <summary>
         /// 状态 0：进账 1：流水 2：出账
         /// </summary>
-        public int state { get; set; }
+        public int? state { get; set; }
 
         /// <summary>
         /// A state of 0 gives null. Any other value is looked up in withState, and a number with no
@@ -183,7 +183,7 @@ namespace syvitia.Models.ResultModel
             get
             {
                 string stateName = string.Empty;
-                if (state != 0)
+                if ((state ?? 0) != 0)
                 {
                     stateName = Enum.GetName(typeof(Common.Define.Configure.withState), state);
                 }
