@@ -1,6 +1,6 @@
 -- syvitia seed data, written as SQL Server takes it (loaded here through the SQL Server stand-in's translator).
 -- Run once on a fresh database after schema.sql: identities start at 1, so the role and the administrator get id 1
--- (modify_password.aspx edits administrator 1; operLog_list.aspx treats administrator 1 as the super administrator).
+-- (operLog_list.aspx treats administrator 1 as the super administrator).
 --
 -- Back-office login: admin / admin123 (password column = Common.Define.EncryPassword.Encrypt("admin123")).
 --

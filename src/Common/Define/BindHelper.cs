@@ -61,6 +61,11 @@ namespace Common.Define
                     list.ClearSelection();
                     item.Selected = true;
                 }
+                else if (list.Items.Count == 0)
+                {
+                    //列表稍后才绑定数据：SelectedValue 会保留到绑定之后再选中
+                    list.SelectedValue = text;
+                }
             }
             else if (control is ITextControl)
             {

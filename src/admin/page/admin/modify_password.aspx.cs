@@ -15,7 +15,7 @@ namespace syvitia.admin.page.admin
         {
             try
             {
-                var model = baseDao.GetById(1);
+                var model = baseDao.GetById(sessionModel.id);
                 if (model.password == EncryPassword.Encrypt(txtPassword.Text))
                 {
                     SetValue(model);

@@ -151,7 +151,7 @@ namespace syvitia.admin.page.menu
         /// <param name="menu"></param>
         void SetValue(Sys_Menu menu)
         {
-            menu.menuSn = Guid.NewGuid().ToString();
+            menu.menuSn = menu.menuSn ?? Guid.NewGuid().ToString();
             menu.parentSn = ddlParentSn.SelectedValue == "0" ? null : ddlParentSn.SelectedValue;
             menu.menuName = txtMenuName.Text.Trim().ToString();
             menu.menuUrl = txtMenuUrl.Text.Trim().ToString();

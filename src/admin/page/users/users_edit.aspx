@@ -31,7 +31,7 @@
             </tr>
             <tr>
                 <td>注册时间</td>
-                <td><asp:TextBox ID="txtnsDateTime" runat="server" ReadOnly="true"></asp:TextBox></td>
+                <td><asp:TextBox ID="txtInsDateTime" runat="server" ReadOnly="true"></asp:TextBox></td>
             </tr>
         </table>
         <p><a href="users_list.aspx">返回</a></p>

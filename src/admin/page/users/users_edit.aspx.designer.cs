@@ -7,6 +7,6 @@ namespace syvitia.admin.page.users {
         protected global::System.Web.UI.WebControls.TextBox txtAlipayAccount;
         protected global::System.Web.UI.WebControls.TextBox txtOpeningBank;
         protected global::System.Web.UI.WebControls.TextBox txtBankCardNo;
-        protected global::System.Web.UI.WebControls.TextBox txtnsDateTime;
+        protected global::System.Web.UI.WebControls.TextBox txtInsDateTime;
     }
 }

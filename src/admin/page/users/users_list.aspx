@@ -27,7 +27,12 @@
                 { field: 'nickName', title: '昵称' },
                 { field: 'name', title: '姓名' },
                 { field: 'phone', title: '手机' },
-                { field: 'userGrade', title: '等级' },
+                {
+                    title: '等级', render: function (r) {
+                        var o = document.querySelector('#ddlUserGrade option[value="' + r.userGrade + '"]');
+                        return AdminEsc(o && r.userGrade ? o.text : r.userGrade);
+                    }
+                },
                 { field: 'stateName', title: '状态' },
                 { field: 'balance', title: '余额' },
                 { field: 'insDateTime', title: '注册时间' },

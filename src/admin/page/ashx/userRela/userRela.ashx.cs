@@ -99,7 +99,7 @@ namespace syvitia.admin.page.ashx.userRela
                         // Only the parent openId of this user is used. Rows are then matched on
                         // r.pOpenId, so the list holds the users this one referred.
                         Sys_Users user = userDao.GetById(userId);
-                        string openId = user.openId;
+                        string openId = user == null ? "" : user.openId;
                         if (openId != "")
                         {
                             where = where + " and r.pOpenId = @openId";
