@@ -100,10 +100,14 @@ namespace Common
         }
 
         /// <summary>
-        /// 修改：按主键把实体的全部字段写回
+        /// 修改：按主键把实体的全部字段写回；实体为 null 时返回 false
         /// </summary>
         public bool Update(T entity)
         {
+            if (entity == null)
+            {
+                return false;
+            }
             using (var db = new syvitiaEntities())
             {
                 db.Set<T>().Attach(entity);
@@ -115,10 +119,14 @@ namespace Common
         }
 
         /// <summary>
-        /// 删除一条记录
+        /// 删除一条记录；实体为 null 时返回 false
         /// </summary>
         public bool Delete(T entity)
         {
+            if (entity == null)
+            {
+                return false;
+            }
             using (var db = new syvitiaEntities())
             {
                 db.Set<T>().Attach(entity);

@@ -203,7 +203,7 @@ namespace syvitia.Controllers
                 if (user != null)
                 {
 
-                    if (entity.payPassword == EncryPassword.Decrypt(user.payPassword))
+                    if (!string.IsNullOrEmpty(user.payPassword) && entity.payPassword == EncryPassword.Decrypt(user.payPassword))
                     {
                         user.payPassword = EncryPassword.Encrypt(entity.newPassword);
                         bool result = userBaseDao.Update(user);

@@ -303,7 +303,9 @@ namespace syvitia.Tests
             Assert.Equal(2, (int)list["total"]);
             Assert.Equal(u, (string)list["rows"][0]["nickName"]);
             int id = shopper.Orders[0];
-            Assert.Contains((string)Cell("select goodsOrderNO from Order_Order where id=@id", "@id", id), s.Get(P + "order/order_edit.aspx?editId=" + id));
+            string view = s.Get(P + "order/order_edit.aspx?editId=" + id);
+            Assert.Contains((string)Cell("select goodsOrderNO from Order_Order where id=@id", "@id", id), view);
+            Assert.Contains("<option selected=\"selected\" value=\"80\">首页热门新机</option>", view);   // the order type by name
 
             Assert.Equal("success", Call(s, "order/order.ashx", "act", "expressCompany", "id", id, "expressCompany", "顺丰", "expressNumber", "SF" + u));
             var row = Site.Rows("select * from Order_Order where id=@id", "@id", id).Single();

@@ -243,6 +243,7 @@ namespace syvitia.Tests
             Assert.Equal(200, Code(Site.Api("ShoppingCart/DeleteRangeShoppingCart", new { ids = cart[1] + "," + cart[2] })));
             Assert.Empty(Site.Api("ShoppingCart/GetShoppingCartList", new { userId = user })["body"]);
 
+            Assert.Equal(1002, Code(Site.Api("ShoppingCart/DeleteShoppingCart", new { id = cart[0] })));   // deleted already
             Assert.Equal(1002, Code(Site.Api("ShoppingCart/DeleteRangeShoppingCart", new { ids = "" })));
             Assert.Equal(1004, Code(Site.Api("ShoppingCart/AddShoppingCart", new { userId = -1, goodsId = g1, goodsNum = 1 })));
         }
@@ -293,7 +294,7 @@ namespace syvitia.Tests
             Assert.Empty(Site.Api("Order/GetOrderList", new { userId = other, orderState = 0 })["body"]);
             Assert.Empty(Site.Api("Order/SearchOrder", new { orderId = ids[0], userId = other })["body"]);
 
-            Assert.NotEqual(200, Code(Site.Api("Order/CancelOrder", new { id = ids[0], userId = other })));
+            Assert.Equal(1008, Code(Site.Api("Order/CancelOrder", new { id = ids[0], userId = other })));
             Assert.Equal(10, Convert.ToInt32(Site.Scalar("select orderState from Order_Order where id=@id", "@id", ids[0])));
             Assert.Equal(1004, Code(Site.Api("Order/CancelOrder", new { id = ids[0], userId = -1 })));
         }

@@ -66,6 +66,7 @@ namespace syvitia.Tests
         public void UpdatePassWord_ChangesPayPassword_WrongOldOneRefused()
         {
             int userId = NewUserId();
+            Assert.Equal(1018, (int)Site.Api("VerificationCode/UpdatePassWord", new { userId, newPassword = "333333" })["statusCode"]);   // none set yet
             Site.Exec("update Sys_Users set payPassword=@p where id=@u", "@p", EncryPassword.Encrypt("222222"), "@u", userId);
 
             JObject refused = Site.Api("VerificationCode/UpdatePassWord", new { userId, payPassword = "999999", newPassword = "333333" });

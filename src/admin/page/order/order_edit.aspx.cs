@@ -57,7 +57,7 @@ namespace syvitia.admin.page.order
                 ddlOrderState.DataSource = ListTypeForEnum<Configure.orderState>();
                 ddlBind(ddlOrderState, "text", "value", Configure.ChooseItem.None.ToString());
 
-                ddlOrderType.DataSource = ListTypeForEnum<Configure.userGrade>();
+                ddlOrderType.DataSource = ListTypeForEnum<Configure.orderType>();
                 ddlBind(ddlOrderType, "text", "value", Configure.ChooseItem.None.ToString());
 
                 ddlPayPath.DataSource = ListTypeForEnum<Configure.PayType>();

@@ -47,8 +47,8 @@
                 { field: 'expressNumber', title: '快递单号' },
                 {
                     title: '操作', render: function (r) {
-                        return '<a href="order_edit.aspx?editId=' + r.id + '">查看</a> ' +
-                            '<a href="javascript:void(0)" onclick="list.ship(' + r.id + ')">发货</a>';
+                        return '<a href="order_edit.aspx?editId=' + r.id + '">查看</a> ' + (r.orderState !== 20 ? '' :
+                            '<a href="javascript:void(0)" onclick="list.ship(' + r.id + ')">发货</a>');
                     }
                 }
             ]

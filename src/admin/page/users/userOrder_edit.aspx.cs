@@ -39,7 +39,7 @@ namespace syvitia.admin.page.users
                 ddlOrderState.DataSource = ListTypeForEnum<Configure.orderState>();
                 ddlBind(ddlOrderState, "text", "value", ((int)Configure.ChooseItem.Choose).ToString());
 
-                ddlOrderType.DataSource = ListTypeForEnum<Configure.userGrade>();
+                ddlOrderType.DataSource = ListTypeForEnum<Configure.orderType>();
                 ddlBind(ddlOrderType, "text", "value", ((int)Configure.ChooseItem.Choose).ToString());
 
                 ddlPayPath.DataSource = ListTypeForEnum<Configure.PayType>();

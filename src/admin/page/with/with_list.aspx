@@ -33,6 +33,7 @@
                 { field: 'remark', title: '备注' },
                 {
                     title: '操作', render: function (r) {
+                        if (r.state !== 10) { return ''; }
                         return '<a href="javascript:void(0)" onclick="list.act(\'success\',{id:' + r.id + '},\'确认提现成功（已打款）吗？\')">提现成功</a> ' +
                             '<a href="javascript:void(0)" onclick="list.act(\'finish\',{id:' + r.id + '},\'确认驳回该提现（退回余额）吗？\')">驳回</a>';
                     }
