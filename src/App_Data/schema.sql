@@ -2,12 +2,8 @@
 -- One table per entity class in src/Model/Entities, table name = class name, one column per property,
 -- column types matching the property types: int -> INT, int? -> INT NULL, decimal -> DECIMAL(18,2), string -> NVARCHAR.
 -- Times are stored as text "yyyy-MM-dd HH:mm:ss" because the code writes them as strings.
--- The "raw SQL reads" notes list the columns that hand-written SQL in the code names (besides EF's own queries).
 
 -- Mini-program users.
--- Raw SQL reads: select * / count(*) filtered by id, openId, nickName, userGrade, insDateTime (MyCenterController,
--- ashx/users/users.ashx, ashx/order/user.ashx); joins read u.id, u.openId, u.nickName, u.name
--- (inOutDetail.ashx, order.ashx, userRela.ashx, users.userRela.ashx, with.ashx).
 CREATE TABLE [Sys_Users] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [openId] NVARCHAR(100) NULL,
@@ -30,9 +26,6 @@ CREATE TABLE [Sys_Users] (
 GO
 
 -- Back-office administrators.
--- Raw SQL reads: select a.id ,a.adminName,a.roleId from Sys_Admin a inner join Sys_Role r on a.roleId=r.id (BasePage,
--- BaseHandle); s.* filtered by adminName, roleId (ashx/admin/admin.ashx); select * (operLog_list); join a.adminName
--- (operLog.ashx).
 CREATE TABLE [Sys_Admin] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [adminName] NVARCHAR(100) NULL,
@@ -42,7 +35,6 @@ CREATE TABLE [Sys_Admin] (
 GO
 
 -- Roles.
--- Raw SQL reads: select * from Sys_Role (admin_edit, admin_list); joined as B.id, B.roleName (admin.ashx).
 CREATE TABLE [Sys_Role] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [roleName] NVARCHAR(100) NULL,
@@ -51,8 +43,6 @@ CREATE TABLE [Sys_Role] (
 GO
 
 -- Back-office menus; menuUrl is what BasePage.CheckRole / BaseHandle.CheckRole compute ("goods/goods_list.aspx").
--- Raw SQL reads: select * where parentSn is null (menu_edit); s.* filtered by menuName, ordered by sort (menu.ashx);
--- select * where menuSn = (menu.ashx).
 CREATE TABLE [Sys_Menu] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [menuSn] NVARCHAR(100) NULL,
@@ -65,7 +55,6 @@ CREATE TABLE [Sys_Menu] (
 GO
 
 -- Per-role menu permissions; buttonIds is a comma separated list of OperatorType values.
--- Raw SQL reads: delete from Sys_Permission where roleId= (role_edit).
 CREATE TABLE [Sys_Permission] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [roleId] INT NOT NULL DEFAULT 0,
@@ -79,8 +68,6 @@ CREATE TABLE [Sys_Permission] (
 GO
 
 -- Operation log.
--- Raw SQL reads: s.id,s.operatorId,a.adminName,s.page,s.tableName,s.pageName,s.operatorDateTime,s.type, filtered by
--- operatorId, pageName, type, operatorDateTime (operLog.ashx).
 CREATE TABLE [Sys_OperLog] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [operatorId] INT NOT NULL DEFAULT 0,
@@ -93,8 +80,6 @@ CREATE TABLE [Sys_OperLog] (
 GO
 
 -- Operation log detail: the data each logged operation touched.
--- Raw SQL reads: * filtered by operLogId, ordered by id, read through db.Sys_OperLogDtl.SqlQuery, so every column
--- here must be a property of Sys_OperLogDtl (operLogDtl.ashx).
 CREATE TABLE [Sys_OperLogDtl] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [operLogId] INT NOT NULL DEFAULT 0,
@@ -104,8 +89,6 @@ CREATE TABLE [Sys_OperLogDtl] (
 GO
 
 -- Banners.
--- Raw SQL reads: b.id,b.pic,b.title,b.type,b.sort,b.oId inner join Goods_Goods g on b.oId = g.id, filtered by title,
--- type (banner.ashx); select * where id in (banner.ashx).
 CREATE TABLE [Sys_Banner] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [title] NVARCHAR(200) NULL,
@@ -117,7 +100,6 @@ CREATE TABLE [Sys_Banner] (
 GO
 
 -- Base settings (one row).
--- Raw SQL reads: select top 1 * from Sys_BaseSet (BaseSetController, VerificationCodeController).
 CREATE TABLE [Sys_BaseSet] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [withMinPrice] DECIMAL(18,2) NOT NULL DEFAULT 0,
@@ -139,8 +121,6 @@ CREATE TABLE [Sys_BaseSet] (
 GO
 
 -- SMS verification codes.
--- Raw SQL reads: select top 1 * / count(*) where DateDiff(day,codeTime,getdate())=0 and userId=@p0 order by codeTime
--- (VerificationCodeController).
 CREATE TABLE [Sys_VerificationCode] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [userId] INT NOT NULL DEFAULT 0,
@@ -150,9 +130,6 @@ CREATE TABLE [Sys_VerificationCode] (
 GO
 
 -- Goods.
--- Raw SQL reads: select * where goodsType in (...) (banner_edit); * filtered by title, goodsType, isShelves, ordered by
--- a sortable column (goods.ashx); select * where id in (goods.ashx); joins read title, firstPic, id
--- (OrderController, ShoppingCartController, order.ashx, userOrder.ashx, banner.ashx).
 CREATE TABLE [Goods_Goods] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [title] NVARCHAR(200) NULL,
@@ -182,8 +159,6 @@ CREATE TABLE [Goods_Goods] (
 GO
 
 -- Shopping cart.
--- Raw SQL reads: c.*,ca.title ... left join Goods_Goods ca on c.goodsId=ca.id, filtered by userId, ordered by Id
--- (ShoppingCartController).
 CREATE TABLE [Goods_ShoppingCart] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [userId] INT NOT NULL DEFAULT 0,
@@ -204,13 +179,6 @@ CREATE TABLE [Like_Goods] (
 GO
 
 -- Orders (one row per goods line).
--- Raw SQL reads: c.*/o.* joined with Goods_Goods title, firstPic and Sys_Users nickName, filtered by usersId, goodsId,
--- orderState, orderType, payPath, goodsOrderNO, insDateTime (OrderController, order.ashx, userOrder.ashx);
--- select * where id=@orderId and usersId=@userId (OrderController); select sum(totalPrice) where id in (pay.ashx);
--- update ... set signDateTime=CONVERT(varchar(100), GETDATE(), 20),orderState=50 where orderState=30 and
--- DateDiff(MINUTE,deliverDateTime,getdate())>10080, and set orderState=40 where orderState=10 and
--- insDateTime <= dateadd(mi,-30,getdate()) (confirmReceipt.ashx).
--- No title/firstPic/nickName columns here: the joins above add them next to o.*.
 CREATE TABLE [Order_Order] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [payOrderNO] NVARCHAR(100) NULL,
@@ -240,10 +208,6 @@ CREATE TABLE [Order_Order] (
 GO
 
 -- Ledger.
--- Raw SQL reads: select * where tranType = and userId= (PayInOutDetailController); select p.*,b.state ... left join
--- Pay_With B on B.payOrderNO=p.payOrderNO where tranType = and p.userId = order by tranDateTime desc
--- (PayInOutDetailController); p.*, u.nickName filtered by userId, tranType, payPath, tranDateTime (inOutDetail.ashx,
--- userInOutDetail.ashx).
 CREATE TABLE [Pay_InOutDetail] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [userId] INT NOT NULL DEFAULT 0,
@@ -257,9 +221,6 @@ CREATE TABLE [Pay_InOutDetail] (
 GO
 
 -- Withdrawals.
--- Raw SQL reads: p.id,p.userId,u.name,p.amt,p.withDateTime,p.state,p.checkDateTime,p.checkUserId,p.remark filtered by
--- state, withDateTime (with.ashx); b.state, B.payOrderNO (PayInOutDetailController). No tranType/tranDateTime/name
--- columns here: those queries name them unqualified or add them next to p.*.
 CREATE TABLE [Pay_With] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [userId] INT NULL,
@@ -276,9 +237,6 @@ CREATE TABLE [Pay_With] (
 GO
 
 -- Referral relations.
--- Raw SQL reads: select openId where pOpenId=@pOpenId and level= and type= and openId!=@openId (MyCenterController);
--- r.level,r.type,r.openId ... inner join Sys_Users u on r.openId = u.openId, filtered by pOpenId, type, level, ordered
--- by r.id (userRela.ashx, users.userRela.ashx).
 CREATE TABLE [User_Rela] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [openId] NVARCHAR(100) NULL,
@@ -289,8 +247,6 @@ CREATE TABLE [User_Rela] (
 GO
 
 -- Delivery addresses.
--- Raw SQL reads: select * / select top 1 * where userId=, update set isDefault = 2 where userId=@userId
--- (AddressController); * filtered by userId, ordered by isDefault (deliveryAddress.ashx).
 CREATE TABLE [User_DeliveryAddress] (
     [id] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [userId] INT NULL,

@@ -12,14 +12,14 @@ namespace Common.Define
 {
     /// <summary>
     /// 实体与页面控件互相赋值。控件 ID 为前缀加属性名（首字母大写），
-    /// 例如 txtAdminName ⇔ adminName，ddlRoleId ⇔ roleId，hfPic ⇔ pic，txaDescription ⇔ description
+    /// 例如 txtAdminName ⇔ adminName，ddlRoleId ⇔ roleId，hfPic ⇔ pic，txaDescription ⇒ description
     /// </summary>
     public class BindHelper
     {
         /// <summary>
         /// 控件 ID 前缀
         /// </summary>
-        private static readonly string[] Prefixes = { "txt", "txa", "ddl", "hf", "hid", "rbl", "rb", "cbl", "chk", "cb", "lbl", "lit" };
+        private static readonly string[] Prefixes = { "txt", "txa", "ddl", "hf" };
 
         #region 实体 → 控件
 
@@ -42,17 +42,13 @@ namespace Common.Define
                 }
                 object value = pro.GetValue(entity);
                 string text = value == null ? "" : Convert.ToString(value, CultureInfo.InvariantCulture);
-                SetControlValue(control, value, text);
+                SetControlValue(control, text);
             }
         }
 
-        private static void SetControlValue(Control control, object value, string text)
+        private static void SetControlValue(Control control, string text)
         {
-            if (control is CheckBox)
-            {
-                ((CheckBox)control).Checked = ToBool(value);
-            }
-            else if (control is ListControl)
+            if (control is ListControl)
             {
                 ListControl list = (ListControl)control;
                 ListItem item = list.Items.FindByValue(text);
@@ -74,22 +70,6 @@ namespace Common.Define
             else if (control is HiddenField)
             {
                 ((HiddenField)control).Value = text;
-            }
-            else if (control is HtmlInputCheckBox)
-            {
-                ((HtmlInputCheckBox)control).Checked = ToBool(value);
-            }
-            else if (control is HtmlInputControl)
-            {
-                ((HtmlInputControl)control).Value = text;
-            }
-            else if (control is HtmlTextArea)
-            {
-                ((HtmlTextArea)control).Value = text;
-            }
-            else if (control is HtmlSelect)
-            {
-                ((HtmlSelect)control).Value = text;
             }
         }
 
@@ -114,17 +94,12 @@ namespace Common.Define
                 {
                     continue;
                 }
-                bool isChecked;
-                string text = GetControlValue(control, out isChecked);
+                string text = GetControlValue(control);
                 Type type = Nullable.GetUnderlyingType(pro.PropertyType) ?? pro.PropertyType;
                 bool nullable = !pro.PropertyType.IsValueType || Nullable.GetUnderlyingType(pro.PropertyType) != null;
                 if (type == typeof(string))
                 {
                     pro.SetValue(entity, text);
-                }
-                else if (type == typeof(bool))
-                {
-                    pro.SetValue(entity, control is CheckBox || control is HtmlInputCheckBox ? isChecked : ToBool(text));
                 }
                 else if (string.IsNullOrWhiteSpace(text))
                 {
@@ -133,10 +108,6 @@ namespace Common.Define
                         pro.SetValue(entity, null);
                     }
                 }
-                else if (type.IsEnum)
-                {
-                    pro.SetValue(entity, Enum.Parse(type, text.Trim()));
-                }
                 else
                 {
                     pro.SetValue(entity, Convert.ChangeType(text.Trim(), type, CultureInfo.InvariantCulture));
@@ -144,14 +115,8 @@ namespace Common.Define
             }
         }
 
-        private static string GetControlValue(Control control, out bool isChecked)
+        private static string GetControlValue(Control control)
         {
-            isChecked = false;
-            if (control is CheckBox)
-            {
-                isChecked = ((CheckBox)control).Checked;
-                return isChecked ? "1" : "0";
-            }
             if (control is ListControl)
             {
                 return ((ListControl)control).SelectedValue;
@@ -164,22 +129,9 @@ namespace Common.Define
             {
                 return ((HiddenField)control).Value;
             }
-            if (control is HtmlInputCheckBox)
-            {
-                isChecked = ((HtmlInputCheckBox)control).Checked;
-                return isChecked ? "1" : "0";
-            }
-            if (control is HtmlInputControl)
-            {
-                return ((HtmlInputControl)control).Value;
-            }
             if (control is HtmlTextArea)
             {
                 return ((HtmlTextArea)control).Value;
-            }
-            if (control is HtmlSelect)
-            {
-                return ((HtmlSelect)control).Value;
             }
             return null;
         }
@@ -214,7 +166,7 @@ namespace Common.Define
                         }
                     }
                 }
-                if (control is Repeater || control is BaseDataList || control is CompositeDataBoundControl)
+                if (control is Repeater)
                 {
                     continue;
                 }
@@ -224,20 +176,6 @@ namespace Common.Define
                 }
             }
             return map;
-        }
-
-        private static bool ToBool(object value)
-        {
-            if (value == null)
-            {
-                return false;
-            }
-            if (value is bool)
-            {
-                return (bool)value;
-            }
-            string text = Convert.ToString(value, CultureInfo.InvariantCulture).Trim();
-            return text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase);
         }
 
         #endregion

@@ -1,7 +1,7 @@
 /*
  * 后台公用脚本（纯 JavaScript，无框架）：
  *  - AdminList：列表页，向处理程序的 act=getList 取数据（{"total":N,"rows":[...]} 或数组），分页、排序、查询；
- *  - AdminPost：向处理程序提交其它操作（del、delRange、edit、success、finish、expressCompany ...）；
+ *    列表行上的操作向处理程序提交其它 act（del、delRange、edit、success、finish、expressCompany ...）；
  *  - AdminUpload：图片经 ashx/common/upload.ashx 上传（act=upload / uploadm），文件名写入隐藏域。
  */
 (function (window, document) {
@@ -88,15 +88,12 @@
     /*
      * 列表页。cfg：
      *  url      处理程序地址
-     *  table    表格 id（默认 dataTable）
-     *  pager    分页区 id（默认 pager）
      *  pageSize 每页行数（默认 10）
-     *  params   { 参数名: 元素id 或 function() 或 固定值对象 {value:..} }，getList 时都发送，未填为空串；
+     *  params   { 参数名: 元素id 或 固定值对象 {value:..} }，getList 时都发送，未填为空串；
      *           下拉框选中 "0"（不限/全部）时发送空串
-     *  sort     处理程序读 sortName/sortOrder 时为 true
      *  check    显示复选框（批量删除）
-     *  key      主键字段（默认 id）
      *  columns  [{field, title, sort:true, render:function(row){return html;}}]
+     * 表格 id 为 dataTable，分页区 id 为 pager，主键字段为 id。
      */
     function AdminList(cfg) {
         this.cfg = cfg;
@@ -107,9 +104,9 @@
         this.sortOrder = '';
         this.total = 0;
         this.rows = [];
-        this.key = cfg.key || 'id';
-        this.table = $(cfg.table || 'dataTable');
-        this.pager = $(cfg.pager || 'pager');
+        this.key = 'id';
+        this.table = $('dataTable');
+        this.pager = $('pager');
     }
 
     AdminList.prototype.values = function () {
@@ -119,9 +116,7 @@
             if (!Object.prototype.hasOwnProperty.call(ps, name)) { continue; }
             var p = ps[name];
             var v = '';
-            if (typeof p === 'function') {
-                v = p();
-            } else if (p && typeof p === 'object') {
+            if (p && typeof p === 'object') {
                 v = p.value;
             } else if ($(p)) {
                 var el = $(p);
@@ -235,11 +230,7 @@
                 '<button type="button" data-go="first">首页</button> ' +
                 '<button type="button" data-go="prev">上一页</button> ' +
                 '<button type="button" data-go="next">下一页</button> ' +
-                '<button type="button" data-go="last">末页</button> ' +
-                '每页 <select data-size="1"><option>10</option><option>20</option><option>50</option></select> 条';
-            var size = this.pager.querySelector('select');
-            size.value = String(this.pageSize);
-            size.onchange = function () { self.pageSize = parseInt(size.value, 10); self.search(); };
+                '<button type="button" data-go="last">末页</button>';
             var btns = this.pager.querySelectorAll('button');
             for (var b = 0; b < btns.length; b++) {
                 btns[b].onclick = function () {
@@ -365,7 +356,6 @@
     }
 
     window.AdminList = AdminList;
-    window.AdminPost = post;
     window.AdminUpload = AdminUpload;
     window.AdminQuery = query;
     window.AdminEsc = esc;

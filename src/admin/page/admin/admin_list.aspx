@@ -26,7 +26,6 @@
         var list = new AdminList({
             url: '../ashx/admin/admin.ashx',
             params: { adminName: 'txtAdminName', roleId: 'ddlRoleId' },
-            sort: true,
             check: true,
             columns: [
                 { field: 'id', title: '编号', sort: true },

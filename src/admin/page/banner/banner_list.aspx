@@ -25,7 +25,6 @@
         var list = new AdminList({
             url: '../ashx/banner/banner.ashx',
             params: { title: 'title', type: 'ddlBannerType' },
-            sort: true,
             check: true,
             columns: [
                 { field: 'id', title: '编号', sort: true },

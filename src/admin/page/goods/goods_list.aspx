@@ -26,7 +26,6 @@
         var list = new AdminList({
             url: '../ashx/goods/goods.ashx',
             params: { title: 'title', goodsType: 'ddlGoodsType', isShelves: 'ddlIsShelves' },
-            sort: true,
             check: true,
             columns: [
                 { field: 'id', title: '编号', sort: true },

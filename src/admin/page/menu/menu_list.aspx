@@ -21,7 +21,6 @@
         var list = new AdminList({
             url: '../ashx/menu/menu.ashx',
             params: { menuName: 'txtMenuName' },
-            sort: true,
             pageSize: 20,
             columns: [
                 { field: 'id', title: '编号', sort: true },
