@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using MySqlConnector;
@@ -80,8 +79,6 @@ namespace SqlServerStandIn
         {
             using (var cmd = BuildCommand())
             {
-                // a batch of SQL Server session settings only (SET ANSI_NULLS ON ...) leaves nothing to run
-                if (string.IsNullOrWhiteSpace(cmd.CommandText)) return 0;
                 try
                 {
                     running = cmd;
@@ -140,17 +137,12 @@ namespace SqlServerStandIn
             cmd.CommandType = CommandType;
             cmd.Transaction = connection.PhysicalTransaction;
 
-            var stringParams = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (DbParameter p in parameters)
             {
-                var value = p.Value ?? DBNull.Value;
-                string name = MySqlName(p.ParameterName);
-                if (value is string) stringParams.Add(name);
-                cmd.Parameters.Add(new MySqlParameter(name, value));
+                cmd.Parameters.Add(new MySqlParameter(MySqlName(p.ParameterName), p.Value ?? DBNull.Value));
             }
             string text = CommandText ?? string.Empty;
-            cmd.CommandText = CommandType == CommandType.Text ? RenameParameters(TSqlTranslator.Translate(text, stringParams)) : text;
-            Trace(text, cmd.CommandText);
+            cmd.CommandText = CommandType == CommandType.Text ? RenameParameters(TSqlTranslator.Translate(text)) : text;
             return cmd;
         }
 
@@ -173,18 +165,6 @@ namespace SqlServerStandIn
                 parts[i] = NumberedParameter.Replace(parts[i], "@p__$1");
             }
             return string.Concat(parts);
-        }
-
-        private static readonly string TracePath = Environment.GetEnvironmentVariable("SQLSERVERSTANDIN_TRACE");
-
-        /// <summary>With SQLSERVERSTANDIN_TRACE set to a file, each statement is appended there as sent and as translated.</summary>
-        private static void Trace(string original, string translated)
-        {
-            if (string.IsNullOrEmpty(TracePath)) return;
-            lock (NumberedParameter)
-            {
-                File.AppendAllText(TracePath, "-- T-SQL:\n" + original + "\n-- MariaDB:\n" + translated + "\n\n");
-            }
         }
 
         public object Clone()
