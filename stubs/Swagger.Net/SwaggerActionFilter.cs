@@ -1,108 +1,93 @@
-// Replacement of Swagger.Net's action filter (not served here), written from its caller
-// App_Start/SwaggerNet.cs: on a route whose values hold swagger=true (api/docs/{controller}) it
-// answers the controller's API description, taken from Web API's ApiExplorer, instead of running
-// the action.
+// Stand-in for Swagger.Net, written from App_Start/SwaggerNet.cs, which puts this filter on every
+// action and maps api/docs/{controller} with the route value swagger = true. On that route the
+// action is not run; the answer describes the controller's actions as Web API's ApiExplorer lists
+// them, with the texts of the XML documentation. The route has no {action}, so Web API still has to
+// pick one action of the controller for the request's method before this filter is reached.
 using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Description;
 using System.Web.Http.Filters;
-using Newtonsoft.Json;
 using Swagger.Net.UI;
 
 namespace Swagger.Net
 {
     public class SwaggerActionFilter : ActionFilterAttribute
     {
-        /// <summary>Name of the route value that marks a documentation request.</summary>
-        public const string SwaggerKey = "swagger";
+        /// <summary>The route value that SwaggerNet.PreStart gives the docs route.</summary>
+        private const string DocsRouteKey = "swagger";
 
         public override void OnActionExecuting(HttpActionContext actionContext)
         {
-            object value;
-            if (!actionContext.ControllerContext.RouteData.Values.TryGetValue(SwaggerKey, out value)
-                || !string.Equals(Convert.ToString(value), "true", StringComparison.OrdinalIgnoreCase))
+            if (!actionContext.ControllerContext.RouteData.Values.ContainsKey(DocsRouteKey))
                 return;
-
             HttpRequestMessage request = actionContext.Request;
-            HttpControllerDescriptor controller = actionContext.ControllerContext.ControllerDescriptor;
-            ResourceDescription description = Describe(request, controller);
-
-            HttpResponseMessage response = request.CreateResponse(HttpStatusCode.OK);
-            response.Content = new StringContent(JsonConvert.SerializeObject(description, Formatting.Indented), Encoding.UTF8, "application/json");
-            actionContext.Response = response;
+            ControllerDoc doc = Describe(request, actionContext.ControllerContext.ControllerDescriptor);
+            actionContext.Response = request.CreateResponse(HttpStatusCode.OK, doc);
         }
 
-        private static ResourceDescription Describe(HttpRequestMessage request, HttpControllerDescriptor controller)
+        private static ControllerDoc Describe(HttpRequestMessage request, HttpControllerDescriptor controller)
         {
             HttpConfiguration config = controller.Configuration;
-            var requestContext = request.GetRequestContext();
-            string root = requestContext == null || string.IsNullOrEmpty(requestContext.VirtualPathRoot) ? "/" : requestContext.VirtualPathRoot;
-            IDocumentationProvider documentation = config.Services.GetDocumentationProvider();
-
-            var description = new ResourceDescription
+            var doc = new ControllerDoc
             {
-                apiVersion = controller.ControllerType.Assembly.GetName().Version.ToString(),
                 swaggerVersion = "1.1",
-                basePath = request.RequestUri.GetLeftPart(UriPartial.Authority) + root.TrimEnd('/'),
+                basePath = request.RequestUri.GetLeftPart(UriPartial.Authority) + request.GetRequestContext().VirtualPathRoot.TrimEnd('/'),
                 resourcePath = "/" + controller.ControllerName,
-                description = documentation == null ? null : documentation.GetDocumentation(controller)
+                description = config.Services.GetDocumentationProvider().GetDocumentation(controller)
             };
 
-            var apis = config.Services.GetApiExplorer().ApiDescriptions
-                .Where(a => a.ActionDescriptor.ControllerDescriptor.ControllerType == controller.ControllerType
-                    && !a.Route.Defaults.ContainsKey(SwaggerKey));
-            foreach (ApiDescription api in apis)
+            foreach (ApiDescription api in config.Services.GetApiExplorer().ApiDescriptions)
             {
+                // the docs route itself is left out: it lists the URLs of the other routes
+                if (api.ActionDescriptor.ControllerDescriptor.ControllerType != controller.ControllerType
+                    || api.Route.Defaults.ContainsKey(DocsRouteKey))
+                    continue;
+
                 string path = "/" + api.RelativePath.Split('?')[0];
-                ResourceApi resourceApi = description.apis.FirstOrDefault(r => r.path == path);
-                if (resourceApi == null)
+                PathDoc pathDoc = doc.apis.FirstOrDefault(p => p.path == path);
+                if (pathDoc == null)
                 {
-                    resourceApi = new ResourceApi { path = path, description = api.Documentation };
-                    description.apis.Add(resourceApi);
+                    pathDoc = new PathDoc { path = path, description = api.Documentation };
+                    doc.apis.Add(pathDoc);
                 }
 
-                Type responseType = api.ResponseDescription.ResponseType ?? api.ResponseDescription.DeclaredType;
-                var operation = new ResourceApiOperation
+                Type result = api.ResponseDescription.ResponseType ?? api.ResponseDescription.DeclaredType;
+                var method = new MethodDoc
                 {
                     httpMethod = api.HttpMethod.Method,
                     nickname = api.ActionDescriptor.ActionName,
-                    responseClass = responseType == null ? "void" : TypeName(responseType),
+                    responseClass = result == null ? "void" : TypeName(result),
                     summary = api.Documentation,
                     notes = api.ResponseDescription.Documentation
                 };
                 foreach (ApiParameterDescription p in api.ParameterDescriptions)
                 {
-                    HttpParameterDescriptor descriptor = p.ParameterDescriptor;
                     bool inPath = path.IndexOf("{" + p.Name + "}", StringComparison.OrdinalIgnoreCase) >= 0;
-                    operation.parameters.Add(new ResourceApiOperationParameter
+                    method.parameters.Add(new ParameterDoc
                     {
                         paramType = p.Source == ApiParameterSource.FromBody ? "body" : inPath ? "path" : "query",
                         name = p.Name,
                         description = p.Documentation,
-                        dataType = descriptor == null ? "string" : TypeName(descriptor.ParameterType),
-                        required = inPath || descriptor == null || !descriptor.IsOptional,
-                        allowMultiple = false
+                        dataType = TypeName(p.ParameterDescriptor.ParameterType),
+                        required = inPath || !p.ParameterDescriptor.IsOptional
                     });
                 }
-                resourceApi.operations.Add(operation);
+                pathDoc.operations.Add(method);
             }
-            return description;
+            return doc;
         }
 
+        /// <summary>Short name of a type; the arguments of a generic type in brackets: ResultObj[GoodsResult].</summary>
         private static string TypeName(Type type)
         {
-            type = Nullable.GetUnderlyingType(type) ?? type;
-            if (type.IsArray)
-                return "List[" + TypeName(type.GetElementType()) + "]";
             if (!type.IsGenericType)
                 return type.Name;
-            string name = type.Name.Substring(0, type.Name.IndexOf('`'));
-            return name + "[" + string.Join(",", type.GetGenericArguments().Select(TypeName)) + "]";
+            return type.Name.Substring(0, type.Name.IndexOf('`'))
+                + "[" + string.Join(",", type.GetGenericArguments().Select(TypeName)) + "]";
         }
     }
 }
