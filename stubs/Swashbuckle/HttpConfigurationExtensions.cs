@@ -47,19 +47,12 @@ namespace Swashbuckle.Application
             if (configure != null)
                 configure(uiConfig);
 
-            var handler = new SwaggerUiHandler(generator);
             httpConfig.Routes.MapHttpRoute(
                 name: "swagger_ui",
                 routeTemplate: "swagger",
                 defaults: null,
                 constraints: null,
-                handler: handler);
-            httpConfig.Routes.MapHttpRoute(
-                name: "swagger_ui_path",
-                routeTemplate: "swagger/ui/{*assetPath}",
-                defaults: null,
-                constraints: null,
-                handler: handler);
+                handler: new SwaggerUiHandler(generator));
         }
     }
 

@@ -102,15 +102,7 @@ namespace Swashbuckle.Application
             string summary = method == null ? null : Comments.Summary(method);
             if (summary != null)
                 op["summary"] = summary;
-            string remarks = method == null ? null : Comments.Remarks(method);
-            if (remarks != null)
-                op["description"] = remarks;
             op["operationId"] = controllerName + "_" + action.ActionName;
-
-            op["consumes"] = new JArray(api.SupportedRequestBodyFormatters
-                .SelectMany(f => f.SupportedMediaTypes).Select(m => m.MediaType).Distinct());
-            op["produces"] = new JArray(api.SupportedResponseFormatters
-                .SelectMany(f => f.SupportedMediaTypes).Select(m => m.MediaType).Distinct());
 
             var parameters = new JArray();
             foreach (ApiParameterDescription p in api.ParameterDescriptions)
@@ -156,7 +148,6 @@ namespace Swashbuckle.Application
                 responses["200"] = ok;
             }
             op["responses"] = responses;
-            op["deprecated"] = action.GetCustomAttributes<ObsoleteAttribute>().Any();
             return op;
         }
 
