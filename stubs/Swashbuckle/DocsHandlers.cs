@@ -12,13 +12,13 @@ using Newtonsoft.Json.Linq;
 
 namespace Swashbuckle.Application
 {
-    internal class SwaggerDocsHandler : HttpMessageHandler
+    internal class DocumentHandler : HttpMessageHandler
     {
-        private readonly SwaggerGenerator generator;
+        private readonly DocumentBuilder builder;
 
-        public SwaggerDocsHandler(SwaggerGenerator generator)
+        public DocumentHandler(DocumentBuilder builder)
         {
-            this.generator = generator;
+            this.builder = builder;
         }
 
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
@@ -27,7 +27,7 @@ namespace Swashbuckle.Application
             object version = null;
             if (routeData != null)
                 routeData.Values.TryGetValue("apiVersion", out version);
-            JObject doc = generator.Generate(request, version as string);
+            JObject doc = builder.Build(request, version as string);
 
             HttpResponseMessage response;
             if (doc == null)
@@ -44,21 +44,21 @@ namespace Swashbuckle.Application
         }
     }
 
-    internal class SwaggerUiHandler : HttpMessageHandler
+    internal class PageHandler : HttpMessageHandler
     {
-        private readonly SwaggerGenerator generator;
+        private readonly DocumentBuilder builder;
 
-        public SwaggerUiHandler(SwaggerGenerator generator)
+        public PageHandler(DocumentBuilder builder)
         {
-            this.generator = generator;
+            this.builder = builder;
         }
 
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
-            JObject doc = generator.Generate(request, generator.ApiVersion);
-            string root = SwaggerGenerator.VirtualPathRoot(request).TrimEnd('/');
-            string docsUrl = root + "/swagger/docs/" + generator.ApiVersion;
-            string title = (string)doc["info"]["title"] + " " + generator.ApiVersion;
+            JObject doc = builder.Build(request, builder.ApiVersion);
+            string root = DocumentBuilder.VirtualPathRoot(request).TrimEnd('/');
+            string docsUrl = root + "/swagger/docs/" + builder.ApiVersion;
+            string title = (string)doc["info"]["title"] + " " + builder.ApiVersion;
 
             var html = new StringBuilder();
             html.Append("<!DOCTYPE html>\n<html>\n<head>\n<meta charset=\"utf-8\">\n<title>").Append(Enc(title)).Append("</title>\n");

@@ -15,32 +15,32 @@ using Newtonsoft.Json.Linq;
 
 namespace Swashbuckle.Application
 {
-    internal class SwaggerGenerator
+    internal class DocumentBuilder
     {
         private readonly HttpConfiguration httpConfig;
-        private readonly SwaggerDocsConfig docsConfig;
+        private readonly DocsOptions options;
         private readonly object commentsLock = new object();
-        private XmlComments comments;
+        private CommentFile comments;
 
-        public SwaggerGenerator(HttpConfiguration httpConfig, SwaggerDocsConfig docsConfig)
+        public DocumentBuilder(HttpConfiguration httpConfig, DocsOptions options)
         {
             this.httpConfig = httpConfig;
-            this.docsConfig = docsConfig;
+            this.options = options;
         }
 
         public string ApiVersion
         {
-            get { return docsConfig.ApiVersion; }
+            get { return options.ApiVersion; }
         }
 
-        private XmlComments Comments
+        private CommentFile Comments
         {
             get
             {
                 lock (commentsLock)
                 {
                     if (comments == null)
-                        comments = new XmlComments(docsConfig.XmlCommentsPaths);
+                        comments = new CommentFile(options.CommentFiles);
                     return comments;
                 }
             }
@@ -54,9 +54,9 @@ namespace Swashbuckle.Application
         }
 
         /// <summary>The document for apiVersion, or null when that version is not documented.</summary>
-        public JObject Generate(HttpRequestMessage request, string apiVersion)
+        public JObject Build(HttpRequestMessage request, string apiVersion)
         {
-            if (!string.Equals(apiVersion, docsConfig.ApiVersion, StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(apiVersion, options.ApiVersion, StringComparison.OrdinalIgnoreCase))
                 return null;
 
             var definitions = new JObject();
@@ -81,7 +81,7 @@ namespace Swashbuckle.Application
 
             var doc = new JObject();
             doc["swagger"] = "2.0";
-            doc["info"] = new JObject { { "version", docsConfig.ApiVersion }, { "title", docsConfig.Title } };
+            doc["info"] = new JObject { { "version", options.ApiVersion }, { "title", options.Title } };
             doc["host"] = request.RequestUri.Authority;
             doc["basePath"] = VirtualPathRoot(request);
             doc["schemes"] = new JArray(request.RequestUri.Scheme);
@@ -171,10 +171,10 @@ namespace Swashbuckle.Application
     internal class SchemaBuilder
     {
         private readonly JObject definitions;
-        private readonly XmlComments comments;
+        private readonly CommentFile comments;
         private readonly Dictionary<Type, string> names = new Dictionary<Type, string>();
 
-        public SchemaBuilder(JObject definitions, XmlComments comments)
+        public SchemaBuilder(JObject definitions, CommentFile comments)
         {
             this.definitions = definitions;
             this.comments = comments;
@@ -265,9 +265,9 @@ namespace Swashbuckle.Application
             string name;
             if (names.TryGetValue(type, out name))
                 return name;
-            name = FriendlyName(type, false);
+            name = DefinitionName(type, false);
             if (names.ContainsValue(name))
-                name = FriendlyName(type, true);
+                name = DefinitionName(type, true);
             names[type] = name;
 
             var properties = new JObject();
@@ -294,13 +294,13 @@ namespace Swashbuckle.Application
             return name;
         }
 
-        public static string FriendlyName(Type type, bool full)
+        public static string DefinitionName(Type type, bool full)
         {
             string name = full ? (type.FullName ?? type.Name).Replace('+', '.') : type.Name;
             if (!type.IsGenericType)
                 return name;
             name = name.Substring(0, name.IndexOf('`'));
-            return name + "[" + string.Join(",", type.GetGenericArguments().Select(a => FriendlyName(a, full))) + "]";
+            return name + "[" + string.Join(",", type.GetGenericArguments().Select(a => DefinitionName(a, full))) + "]";
         }
     }
 }

@@ -10,11 +10,11 @@ using System.Xml.Linq;
 
 namespace Swashbuckle.Application
 {
-    internal class XmlComments
+    internal class CommentFile
     {
         private readonly Dictionary<string, XElement> members = new Dictionary<string, XElement>();
 
-        public XmlComments(IEnumerable<string> paths)
+        public CommentFile(IEnumerable<string> paths)
         {
             foreach (string path in paths)
             {

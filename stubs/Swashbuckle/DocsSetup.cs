@@ -7,67 +7,65 @@ using System.Web.Http;
 
 namespace Swashbuckle.Application
 {
-    public static class HttpConfigurationExtensions
+    public static class DocsSetup
     {
-        public const string DocsRouteTemplate = "swagger/docs/{apiVersion}";
-
-        public static SwaggerEnabledConfiguration EnableSwagger(this HttpConfiguration httpConfig, Action<SwaggerDocsConfig> configure)
+        public static DocsPageSetup EnableSwagger(this HttpConfiguration httpConfig, Action<DocsOptions> configure)
         {
-            var docsConfig = new SwaggerDocsConfig();
+            var options = new DocsOptions();
             if (configure != null)
-                configure(docsConfig);
+                configure(options);
 
-            var generator = new SwaggerGenerator(httpConfig, docsConfig);
+            var builder = new DocumentBuilder(httpConfig, options);
             httpConfig.Routes.MapHttpRoute(
-                name: "swagger_docs",
-                routeTemplate: DocsRouteTemplate,
+                name: "api_docs_json",
+                routeTemplate: "swagger/docs/{apiVersion}",
                 defaults: null,
                 constraints: null,
-                handler: new SwaggerDocsHandler(generator));
+                handler: new DocumentHandler(builder));
 
-            return new SwaggerEnabledConfiguration(httpConfig, generator);
+            return new DocsPageSetup(httpConfig, builder);
         }
     }
 
     /// <summary>What EnableSwagger returns: the place to switch the HTML page on.</summary>
-    public class SwaggerEnabledConfiguration
+    public class DocsPageSetup
     {
         private readonly HttpConfiguration httpConfig;
-        private readonly SwaggerGenerator generator;
+        private readonly DocumentBuilder builder;
 
-        internal SwaggerEnabledConfiguration(HttpConfiguration httpConfig, SwaggerGenerator generator)
+        internal DocsPageSetup(HttpConfiguration httpConfig, DocumentBuilder builder)
         {
             this.httpConfig = httpConfig;
-            this.generator = generator;
+            this.builder = builder;
         }
 
-        public void EnableSwaggerUi(Action<SwaggerUiConfig> configure)
+        public void EnableSwaggerUi(Action<PageOptions> configure)
         {
-            var uiConfig = new SwaggerUiConfig();
+            var pageOptions = new PageOptions();
             if (configure != null)
-                configure(uiConfig);
+                configure(pageOptions);
 
             httpConfig.Routes.MapHttpRoute(
-                name: "swagger_ui",
+                name: "api_docs_page",
                 routeTemplate: "swagger",
                 defaults: null,
                 constraints: null,
-                handler: new SwaggerUiHandler(generator));
+                handler: new PageHandler(builder));
         }
     }
 
     /// <summary>Settings of the Swagger document.</summary>
-    public class SwaggerDocsConfig
+    public class DocsOptions
     {
         internal string ApiVersion { get; private set; }
         internal string Title { get; private set; }
-        internal System.Collections.Generic.List<string> XmlCommentsPaths { get; private set; }
+        internal System.Collections.Generic.List<string> CommentFiles { get; private set; }
 
-        public SwaggerDocsConfig()
+        public DocsOptions()
         {
             ApiVersion = "v1";
             Title = "API";
-            XmlCommentsPaths = new System.Collections.Generic.List<string>();
+            CommentFiles = new System.Collections.Generic.List<string>();
         }
 
         public void SingleApiVersion(string version, string title)
@@ -78,12 +76,12 @@ namespace Swashbuckle.Application
 
         public void IncludeXmlComments(string filePath)
         {
-            XmlCommentsPaths.Add(filePath);
+            CommentFiles.Add(filePath);
         }
     }
 
     /// <summary>Settings of the HTML page (none are used by the callers).</summary>
-    public class SwaggerUiConfig
+    public class PageOptions
     {
     }
 }
