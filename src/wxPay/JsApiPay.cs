@@ -1,32 +1,30 @@
 using System;
 using System.Web;
+using Newtonsoft.Json;
 
 namespace WxPayAPI
 {
     /// <summary>
-    /// 公众号/小程序 JSAPI 支付：统一下单并生成前端调起支付的参数
+    /// 小程序支付：向微信支付下单，再给出小程序调起支付所需的签名参数
     /// </summary>
     public class JsApiPay
     {
-        /// <summary>
-        /// 当前请求
-        /// </summary>
-        private HttpContext context { get; set; }
+        private HttpContext context;
 
         /// <summary>
-        /// 付款用户的 openid
+        /// 下单得到的预支付交易会话标识
+        /// </summary>
+        private string prepayId;
+
+        /// <summary>
+        /// 付款人的 openid
         /// </summary>
         public string openid { get; set; }
 
         /// <summary>
-        /// 商品金额（单位：分）
+        /// 金额（分）
         /// </summary>
         public int total_fee { get; set; }
-
-        /// <summary>
-        /// 统一下单的结果
-        /// </summary>
-        public WxPayData unifiedOrderResult { get; set; }
 
         public JsApiPay(HttpContext context)
         {
@@ -34,47 +32,45 @@ namespace WxPayAPI
         }
 
         /// <summary>
-        /// 统一下单（trade_type JSAPI，回调地址取自配置）
+        /// 向微信支付下单
         /// </summary>
         /// <param name="body">商品描述</param>
-        /// <param name="attach">附加数据，支付通知时原样带回（"pay|订单id" 或 "WxPayAndBalance|订单id|余额"）</param>
-        /// <returns>统一下单结果</returns>
+        /// <param name="attach">支付结果通知里原样带回："pay|订单id" 或 "WxPayAndBalance|订单id|余额"</param>
+        /// <returns>微信支付的应答</returns>
         public WxPayData GetUnifiedOrderResult(string body, string attach)
         {
-            WxPayData data = new WxPayData();
-            data.SetValue("body", body);
-            data.SetValue("attach", attach);
-            data.SetValue("out_trade_no", WxPayApi.GenerateOutTradeNo());
-            data.SetValue("total_fee", total_fee);
-            data.SetValue("time_start", DateTime.Now.ToString("yyyyMMddHHmmss"));
-            data.SetValue("time_expire", DateTime.Now.AddMinutes(10).ToString("yyyyMMddHHmmss"));
-            data.SetValue("trade_type", "JSAPI");
-            data.SetValue("openid", openid);
-            data.SetValue("notify_url", WxPayConfig.NOTIFY_URL);
-            data.SetValue("spbill_create_ip", context == null ? "127.0.0.1" : context.Request.UserHostAddress);
+            WxPayData order = new WxPayData();
+            order["body"] = body;
+            order["attach"] = attach;
+            order["out_trade_no"] = Guid.NewGuid().ToString("N");
+            order["total_fee"] = total_fee.ToString();
+            order["spbill_create_ip"] = context.Request.UserHostAddress;
+            order["notify_url"] = PayGateway.NotifyUrl;
+            order["trade_type"] = "JSAPI";
+            order["openid"] = openid;
 
-            WxPayData result = WxPayApi.UnifiedOrder(data);
-            if (!result.IsSet("appid") || !result.IsSet("prepay_id") || Convert.ToString(result.GetValue("prepay_id")) == "")
+            WxPayData answer = PayGateway.Post("/pay/unifiedorder", order);
+            if (answer.Value("result_code") != "SUCCESS")
             {
-                throw new WxPayException("UnifiedOrder response error: " + result.GetValue("return_msg") + " " + result.GetValue("err_code_des"));
+                throw new Exception("微信支付下单未成功：" + answer.Value("return_msg") + answer.Value("err_code_des"));
             }
-            unifiedOrderResult = result;
-            return result;
+            prepayId = answer.Value("prepay_id");
+            return answer;
         }
 
         /// <summary>
-        /// 小程序调起支付的参数（appId、timeStamp、nonceStr、package、signType、paySign），JSON 字符串
+        /// 调起支付的参数（JSON）：appId、timeStamp、nonceStr、package、signType、paySign
         /// </summary>
         public string GetJsApiParameters()
         {
-            WxPayData jsApiParam = new WxPayData();
-            jsApiParam.SetValue("appId", unifiedOrderResult.GetValue("appid"));
-            jsApiParam.SetValue("timeStamp", WxPayApi.GenerateTimeStamp());
-            jsApiParam.SetValue("nonceStr", WxPayApi.GenerateNonceStr());
-            jsApiParam.SetValue("package", "prepay_id=" + unifiedOrderResult.GetValue("prepay_id"));
-            jsApiParam.SetValue("signType", "MD5");
-            jsApiParam.SetValue("paySign", jsApiParam.MakeSign());
-            return jsApiParam.ToJson();
+            WxPayData js = new WxPayData();
+            js["appId"] = PayGateway.AppId;
+            js["timeStamp"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
+            js["nonceStr"] = PayGateway.NewNonce();
+            js["package"] = "prepay_id=" + prepayId;
+            js["signType"] = "MD5";
+            js["paySign"] = js.Sign();
+            return JsonConvert.SerializeObject(js);
         }
     }
 }

@@ -2,89 +2,77 @@ using Common;
 using Common.Define;
 using Model;
 using System;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Web.UI;
 
 namespace WxPayAPI
 {
     /// <summary>
-    /// 支付结果通知回调处理类
-    /// 负责接收微信支付后台发送的支付结果并对订单有效性进行验证，将验证结果反馈给微信支付后台
+    /// 微信支付结果通知：核对签名，并向微信支付查实这笔交易已付款，再把 attach 里的订单置为已支付
     /// </summary>
-    public class ResultNotify : Notify
+    public class ResultNotify
     {
-        public ResultNotify(Page page) : base(page)
+        private Page page;
+
+        public ResultNotify(Page page)
         {
+            this.page = page;
         }
 
+        /// <summary>
+        /// 处理通知并答复微信支付（return_code SUCCESS 或 FAIL）
+        /// </summary>
         public void ProcessNotify()
         {
-            WxPayData notifyData;
+            string refused;
             try
             {
-                //读取通知并验证签名
-                notifyData = GetNotifyData();
-            }
-            catch (Exception ex)
-            {
-                LogHelper.LogInfo(this.GetType(), "支付通知无效:" + ex.Message);
-                Reply("FAIL", ex.Message);
-                return;
-            }
-
-            //检查支付结果中transaction_id是否存在
-            if (!notifyData.IsSet("transaction_id"))
-            {
-                LogHelper.LogInfo(this.GetType(), "支付结果中微信订单号不存在:" + notifyData.ToXml());
-                Reply("FAIL", "支付结果中微信订单号不存在");
-                return;
-            }
-
-            string transaction_id = Convert.ToString(notifyData.GetValue("transaction_id"));
-            string attach = Convert.ToString(notifyData.GetValue("attach"));
-            string openid = Convert.ToString(notifyData.GetValue("openid"));
-            LogHelper.LogInfo(this.GetType(), "支付通知:" + transaction_id + " " + attach);
-
-            string error = null;
-            try
-            {
-                //向微信支付查询订单，确认已支付
-                if (!QueryOrder(transaction_id))
-                {
-                    error = "订单查询失败";
-                }
-                else
-                {
-                    SetOrderPaid(attach, openid);
-                }
+                refused = Handle();
             }
             catch (Exception ex)
             {
                 LogHelper.ErrorLog(this.GetType(), ex);
-                error = "订单处理失败";
+                refused = "处理出错";
+            }
+            if (refused != null)
+            {
+                LogHelper.LogInfo(this.GetType(), "支付通知未受理:" + refused);
             }
 
-            if (error != null)
-            {
-                Reply("FAIL", error);
-            }
-            else
-            {
-                Reply("SUCCESS", "OK");
-            }
+            WxPayData reply = new WxPayData();
+            reply["return_code"] = refused == null ? "SUCCESS" : "FAIL";
+            reply["return_msg"] = refused ?? "OK";
+            page.Response.ContentType = "text/xml";
+            page.Response.Write(reply.ToXml());
+            page.Response.End();
         }
 
         /// <summary>
-        /// 查询订单：微信支付确认该交易已支付成功
+        /// 已处理时返回null，否则返回不受理的原因
         /// </summary>
-        private bool QueryOrder(string transaction_id)
+        private string Handle()
         {
-            WxPayData req = new WxPayData();
-            req.SetValue("transaction_id", transaction_id);
-            WxPayData res = WxPayApi.OrderQuery(req);
-            return Convert.ToString(res.GetValue("return_code")) == "SUCCESS"
-                && Convert.ToString(res.GetValue("result_code")) == "SUCCESS"
-                && Convert.ToString(res.GetValue("trade_state")) == "SUCCESS";
+            Stream input = page.Request.InputStream;
+            input.Position = 0;
+            WxPayData notice = WxPayData.Parse(new StreamReader(input, Encoding.UTF8).ReadToEnd());
+            if (!notice.SignMatches())
+            {
+                return "sign不符";
+            }
+            LogHelper.LogInfo(this.GetType(), "支付通知:" + notice.Value("transaction_id") + " " + notice.Value("attach"));
+
+            //只信微信支付查询的结果
+            WxPayData query = new WxPayData();
+            query["transaction_id"] = notice.Value("transaction_id");
+            WxPayData state = PayGateway.Post("/pay/orderquery", query);
+            if (!state.SignMatches() || state.Value("trade_state") != "SUCCESS")
+            {
+                return "未查到该笔交易已付款";
+            }
+            SetOrderPaid(notice.Value("attach"), notice.Value("openid"));
+            return null;
         }
 
         /// <summary>

@@ -49,13 +49,10 @@ namespace Common.Define
             SmsClient client = new SmsClient(profile);
 
             SendSmsRequest request = new SendSmsRequest();
-            //必填:待发送手机号
             request.PhoneNumbers = phone;
-            //必填:短信签名
             request.SignName = signName;
-            //必填:短信模板
             request.TemplateCode = templateCode;
-            //模板中的变量替换JSON串
+            //验证码填进模板的 code 参数
             request.TemplateParam = "{\"code\":\"" + code + "\"}";
 
             SendSmsResponse response = client.SendSms(request);
