@@ -5,10 +5,10 @@
 //   GET  /cgi-bin/token?grant_type=client_credential&appid=&secret=  a new access_token (remembered)
 //   POST /wxa/getwxacodeunlimit?access_token=   (JSON body)           a PNG image drawn from scene/width
 //   POST /pay/unifiedorder   (XML, signed with the merchant key)      prepay_id; the order is remembered
-//   POST /pay/orderquery     (XML, signed)                            trade_state NOTPAY until marked paid, then SUCCESS
+//   POST /pay/orderquery     (XML, signed; by transaction_id)         trade_state SUCCESS for a paid order
 //
 // Billing answers unpaid: nothing here ever pays an order by itself. Only a test's (or a person's) own call does:
-//   POST /stand-in/pay?out_trade_no=...   (or ?prepay_id=..., as found in the JS parameters' package "prepay_id=...")
+//   POST /stand-in/pay?prepay_id=...      (as found in the JS parameters' package "prepay_id=...")
 //                                         marks the order paid, sends the signed result notification XML to the
 //                                         order's notify_url and answers with what that URL answered (status 200,
 //                                         header X-Transaction-Id; 502 when notify_url failed, 404 for no such order).
@@ -62,32 +62,24 @@ namespace WeChatStandIn
         }
     }
 
-    /// <summary>One order as WeChat Pay remembers it.</summary>
+    /// <summary>One order as WeChat Pay remembers it; transaction_id is set once it is paid.</summary>
     public class PayOrder
     {
         public string out_trade_no;
         public string prepay_id;
         public int total_fee;
-        public string body;
         public string attach;
         public string notify_url;
         public string openid;
-        public string appid;
-        public string mch_id;
-        public string trade_type;
-        public string time_start;
         public string transaction_id;
-        public string time_end;
-        public bool paid;
     }
 
     public class StandInServer
     {
         private readonly string key;
         private readonly object sync = new object();
-        private readonly Dictionary<string, PayOrder> orders = new Dictionary<string, PayOrder>();
+        private readonly Dictionary<string, PayOrder> orders = new Dictionary<string, PayOrder>(); // by prepay_id
         private readonly HashSet<string> accessTokens = new HashSet<string>();
-        private long counter;
 
         public StandInServer(string key)
         {
@@ -176,50 +168,22 @@ namespace WeChatStandIn
         {
             SortedDictionary<string, string> req;
             string error = ParseSigned(body, out req);
+            int fee = 0;
+            if (error == null && (!int.TryParse(Get(req, "total_fee"), out fee) || fee <= 0)) error = "total_fee格式错误";
+            if (error == null && Get(req, "notify_url") == null) error = "缺少参数notify_url";
             if (error != null) { WriteXml(ctx, Fail(error)); return; }
-            foreach (string name in new[] { "appid", "mch_id", "nonce_str", "body", "out_trade_no", "total_fee", "spbill_create_ip", "notify_url", "trade_type" })
-            {
-                if (!req.ContainsKey(name)) { WriteXml(ctx, Fail("缺少参数" + name)); return; }
-            }
-            if (req["trade_type"] == "JSAPI" && !req.ContainsKey("openid")) { WriteXml(ctx, Fail("JSAPI支付必须传openid")); return; }
-            int fee;
-            if (!int.TryParse(req["total_fee"], out fee) || fee <= 0) { WriteXml(ctx, Fail("total_fee格式错误")); return; }
 
-            var res = Answer(req);
-            lock (sync)
+            var order = new PayOrder
             {
-                PayOrder order;
-                if (orders.TryGetValue(req["out_trade_no"], out order))
-                {
-                    if (order.paid) { res["result_code"] = "FAIL"; res["err_code"] = "ORDERPAID"; res["err_code_des"] = "该订单已支付"; }
-                    else if (order.total_fee != fee || order.openid != Get(req, "openid")) { res["result_code"] = "FAIL"; res["err_code"] = "INVALID_REQUEST"; res["err_code_des"] = "201 商户订单号重复"; }
-                }
-                else
-                {
-                    order = new PayOrder
-                    {
-                        out_trade_no = req["out_trade_no"],
-                        prepay_id = "wx" + DateTime.Now.ToString("ddHHmmss") + Util.Hex(Util.RandomBytes(12)),
-                        total_fee = fee,
-                        body = req["body"],
-                        attach = Get(req, "attach"),
-                        notify_url = req["notify_url"],
-                        openid = Get(req, "openid"),
-                        appid = req["appid"],
-                        mch_id = req["mch_id"],
-                        trade_type = req["trade_type"],
-                        time_start = DateTime.Now.ToString("yyyyMMddHHmmss"),
-                    };
-                    orders[order.out_trade_no] = order;
-                }
-                if (!res.ContainsKey("err_code"))
-                {
-                    res["result_code"] = "SUCCESS";
-                    res["trade_type"] = order.trade_type;
-                    res["prepay_id"] = order.prepay_id;
-                }
-            }
-            WriteXml(ctx, Signed(res));
+                out_trade_no = Get(req, "out_trade_no"),
+                prepay_id = "wx" + DateTime.Now.ToString("ddHHmmss") + Util.Hex(Util.RandomBytes(12)),
+                total_fee = fee,
+                attach = Get(req, "attach"),
+                notify_url = req["notify_url"],
+                openid = Get(req, "openid"),
+            };
+            lock (sync) orders[order.prepay_id] = order;
+            WriteXml(ctx, Signed("return_code", "SUCCESS", "result_code", "SUCCESS", "prepay_id", order.prepay_id));
         }
 
         private void OrderQuery(HttpListenerContext ctx, string body)
@@ -227,47 +191,12 @@ namespace WeChatStandIn
             SortedDictionary<string, string> req;
             string error = ParseSigned(body, out req);
             if (error != null) { WriteXml(ctx, Fail(error)); return; }
-            string tradeNo = Get(req, "out_trade_no");
             string transactionId = Get(req, "transaction_id");
-            if (tradeNo == null && transactionId == null) { WriteXml(ctx, Fail("out_trade_no和transaction_id不能同时为空")); return; }
-
-            var res = Answer(req);
-            lock (sync)
-            {
-                PayOrder order = orders.Values.FirstOrDefault(o => (transactionId != null && o.transaction_id == transactionId) || (transactionId == null && o.out_trade_no == tradeNo));
-                if (order == null)
-                {
-                    res["result_code"] = "FAIL";
-                    res["err_code"] = "ORDERNOTEXIST";
-                    res["err_code_des"] = "订单不存在";
-                }
-                else
-                {
-                    res["result_code"] = "SUCCESS";
-                    res["out_trade_no"] = order.out_trade_no;
-                    res["total_fee"] = order.total_fee.ToString();
-                    res["trade_type"] = order.trade_type;
-                    if (!string.IsNullOrEmpty(order.attach)) res["attach"] = order.attach;
-                    if (!string.IsNullOrEmpty(order.openid)) res["openid"] = order.openid;
-                    if (order.paid)
-                    {
-                        res["trade_state"] = "SUCCESS";
-                        res["trade_state_desc"] = "支付成功";
-                        res["transaction_id"] = order.transaction_id;
-                        res["time_end"] = order.time_end;
-                        res["bank_type"] = "OTHERS";
-                        res["cash_fee"] = order.total_fee.ToString();
-                        res["fee_type"] = "CNY";
-                        res["is_subscribe"] = "N";
-                    }
-                    else
-                    {
-                        res["trade_state"] = "NOTPAY";
-                        res["trade_state_desc"] = "订单未支付";
-                    }
-                }
-            }
-            WriteXml(ctx, Signed(res));
+            bool found;
+            lock (sync) found = transactionId != null && orders.Values.Any(o => o.transaction_id == transactionId);
+            WriteXml(ctx, found
+                ? Signed("return_code", "SUCCESS", "result_code", "SUCCESS", "trade_state", "SUCCESS")
+                : Signed("return_code", "SUCCESS", "result_code", "FAIL", "err_code", "ORDERNOTEXIST"));
         }
         #endregion
 
@@ -275,56 +204,29 @@ namespace WeChatStandIn
         private void MarkPaid(HttpListenerContext ctx)
         {
             if (ctx.Request.HttpMethod != "POST") { Write(ctx, 405, "text/plain", "POST only"); return; }
-            string tradeNo = ctx.Request.QueryString["out_trade_no"];
-            string prepayId = ctx.Request.QueryString["prepay_id"];
+            string prepayId = ctx.Request.QueryString["prepay_id"] ?? "";
             PayOrder order;
             lock (sync)
             {
-                order = orders.Values.FirstOrDefault(o => (tradeNo != null && o.out_trade_no == tradeNo) || (tradeNo == null && prepayId != null && o.prepay_id == prepayId));
-                if (order != null && !order.paid)
+                if (orders.TryGetValue(prepayId, out order) && order.transaction_id == null)
                 {
-                    order.paid = true;
-                    order.transaction_id = "42000" + DateTime.Now.ToString("yyyyMMdd") + Interlocked.Increment(ref counter).ToString("D5") + Util.RandomDigits(10);
-                    order.time_end = DateTime.Now.ToString("yyyyMMddHHmmss");
+                    order.transaction_id = "42000" + DateTime.Now.ToString("yyyyMMdd") + Util.RandomDigits(15);
                 }
             }
-            if (order == null) { Write(ctx, 404, "text/plain", "no such order: " + (tradeNo ?? prepayId)); return; }
+            if (order == null) { Write(ctx, 404, "text/plain", "no such order: " + prepayId); return; }
 
             // the result notification, as WeChat Pay posts it to notify_url (sent again when called again)
-            var n = new SortedDictionary<string, string>(StringComparer.Ordinal);
-            n["return_code"] = "SUCCESS";
-            n["appid"] = order.appid;
-            n["mch_id"] = order.mch_id;
-            n["nonce_str"] = Util.Hex(Util.RandomBytes(16));
-            n["result_code"] = "SUCCESS";
-            n["openid"] = order.openid;
-            n["is_subscribe"] = "N";
-            n["trade_type"] = order.trade_type;
-            n["bank_type"] = "OTHERS";
-            n["total_fee"] = order.total_fee.ToString();
-            n["cash_fee"] = order.total_fee.ToString();
-            n["fee_type"] = "CNY";
-            n["transaction_id"] = order.transaction_id;
-            n["out_trade_no"] = order.out_trade_no;
-            n["time_end"] = order.time_end;
-            if (!string.IsNullOrEmpty(order.attach)) n["attach"] = order.attach;
-            string notifyXml = Signed(n);
+            string notifyXml = Signed("return_code", "SUCCESS", "result_code", "SUCCESS", "openid", order.openid,
+                "transaction_id", order.transaction_id, "attach", order.attach);
 
             string answer;
             int status;
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create(order.notify_url);
-                request.Method = "POST";
-                request.ContentType = "text/xml; charset=utf-8";
-                request.Timeout = 60000;
-                byte[] data = Encoding.UTF8.GetBytes(notifyXml);
-                request.ContentLength = data.Length;
-                using (Stream s = request.GetRequestStream()) s.Write(data, 0, data.Length);
-                using (var response = (HttpWebResponse)request.GetResponse())
-                using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                using (var web = new WebClient { Encoding = Encoding.UTF8 })
                 {
-                    answer = reader.ReadToEnd();
+                    web.Headers[HttpRequestHeader.ContentType] = "text/xml; charset=utf-8";
+                    answer = web.UploadString(order.notify_url, notifyXml);
                     status = 200;
                 }
             }
@@ -344,28 +246,12 @@ namespace WeChatStandIn
 
         private void ListOrders(HttpListenerContext ctx)
         {
-            var sb = new StringBuilder("[");
             lock (sync)
             {
-                bool first = true;
-                foreach (PayOrder o in orders.Values)
-                {
-                    if (!first) sb.Append(",");
-                    first = false;
-                    sb.Append("{\"out_trade_no\":").Append(Json.Str(o.out_trade_no))
-                      .Append(",\"prepay_id\":").Append(Json.Str(o.prepay_id))
-                      .Append(",\"total_fee\":").Append(o.total_fee)
-                      .Append(",\"body\":").Append(Json.Str(o.body))
-                      .Append(",\"attach\":").Append(Json.Str(o.attach))
-                      .Append(",\"notify_url\":").Append(Json.Str(o.notify_url))
-                      .Append(",\"openid\":").Append(Json.Str(o.openid))
-                      .Append(",\"trade_type\":").Append(Json.Str(o.trade_type))
-                      .Append(",\"trade_state\":").Append(Json.Str(o.paid ? "SUCCESS" : "NOTPAY"))
-                      .Append(",\"transaction_id\":").Append(Json.Str(o.transaction_id))
-                      .Append("}");
-                }
+                WriteJson(ctx, "[" + string.Join(",", orders.Values.Select(o =>
+                    "{\"out_trade_no\":" + Json.Str(o.out_trade_no) + ",\"prepay_id\":" + Json.Str(o.prepay_id)
+                    + ",\"total_fee\":" + o.total_fee + ",\"attach\":" + Json.Str(o.attach) + "}")) + "]");
             }
-            WriteJson(ctx, sb.Append("]").ToString());
         }
         #endregion
 
@@ -378,24 +264,15 @@ namespace WeChatStandIn
             catch (Exception) { return "XML格式错误"; }
             string sign = Get(values, "sign");
             if (sign == null) return "缺少参数sign";
-            if (Get(values, "sign_type") != null && Get(values, "sign_type") != "MD5") return "签名类型错误";
             if (!string.Equals(sign, PayXml.Sign(values, key), StringComparison.Ordinal)) return "签名错误";
             return null;
         }
 
-        private SortedDictionary<string, string> Answer(SortedDictionary<string, string> req)
+        /// <summary>An answer or notification of name, value pairs, signed with the merchant key.</summary>
+        private string Signed(params string[] nameValues)
         {
-            var res = new SortedDictionary<string, string>(StringComparer.Ordinal);
-            res["return_code"] = "SUCCESS";
-            res["return_msg"] = "OK";
-            res["appid"] = Get(req, "appid");
-            res["mch_id"] = Get(req, "mch_id");
-            res["nonce_str"] = Util.Hex(Util.RandomBytes(16));
-            return res;
-        }
-
-        private string Signed(SortedDictionary<string, string> values)
-        {
+            var values = new SortedDictionary<string, string>(StringComparer.Ordinal);
+            for (int i = 0; i < nameValues.Length; i += 2) values[nameValues[i]] = nameValues[i + 1];
             values["sign"] = PayXml.Sign(values, key);
             return PayXml.ToXml(values);
         }
