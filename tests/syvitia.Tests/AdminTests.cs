@@ -30,20 +30,7 @@ namespace syvitia.Tests
             return f;
         }
 
-        /// <summary>POSTs to a handler under ashx/ as its list page x/y_list.aspx does (the referrer).</summary>
-        private static string Call(AdminSession s, string handler, params object[] kv)
-        {
-            var request = (HttpWebRequest)WebRequest.Create(Site.BaseUrl + P + "ashx/" + handler);
-            request.CookieContainer = s.Cookies;
-            request.Referer = Site.BaseUrl + P + handler.Replace(".ashx", "_list.aspx");
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            var f = F(kv);
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", f.AllKeys.Select(k => k + "=" + HttpUtility.UrlEncode(f[k]))));
-            using (var stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
-            using (var response = request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8)) return reader.ReadToEnd();
-        }
+        private static string Call(AdminSession s, string handler, params object[] kv) { return Site.AdminHandler(s, handler, F(kv)); }
 
         /// <summary>act=getList with the first page; answers {total, rows}.</summary>
         private static JObject List(AdminSession s, string handler, params object[] kv)
@@ -104,9 +91,8 @@ namespace syvitia.Tests
             public int Id, Goods; public string OpenId; public int[] Orders;
             public Shopper(string tag)
             {
-                OpenId = (string)JObject.Parse((string)Site.Api("GetOpenId/GetOpenId", new { code = "t-" + Guid.NewGuid().ToString("N") })["body"])["openid"];
+                Id = Site.NewUser(out OpenId);
                 Site.Api("GetOpenId/Authorization", new { openId = OpenId, nickName = tag, phone = "13800000000" });
-                Id = Convert.ToInt32(Cell("select id from Sys_Users where openId=@o", "@o", OpenId));
                 Site.Api("Address/AddAddress", new { userId = Id, name = "A", phone = "1", address = "road 1", isDefault = 1 });
                 Site.Api("Address/AddAddress", new { userId = Id, name = "B", phone = "2", address = "road 2", isDefault = 0 });
                 int address = Convert.ToInt32(Cell("select min(id) from User_DeliveryAddress where userId=@u", "@u", Id));
@@ -314,11 +300,9 @@ namespace syvitia.Tests
             Assert.Equal(u, (string)List(s, "order/user.ashx", "userId", shopper.Id, "state", "")["rows"][0]["nickName"]);
         }
 
-        [Fact]
-        public void C9_C10_C11_C12_Users_TheirOrdersLedgerReferralsAddresses()
+        /// <summary>A shopper (nickname u) who referred u+"r1" and u+"r2" (type 10; u+"r1" also type 20, level 20) and asked to withdraw 20 of 100.</summary>
+        private static Shopper Referrer(string u)
         {
-            var s = AdminSession.Login();
-            string u = U();
             var shopper = new Shopper(u);
             var referred = new[] { new Shopper(u + "r1"), new Shopper(u + "r2") };
             foreach (var r in referred)
@@ -326,8 +310,15 @@ namespace syvitia.Tests
             Site.Exec("insert into User_Rela(openId,pOpenId,type,level) values(@o,@p,20,20)", "@o", referred[0].OpenId, "@p", shopper.OpenId);
             Site.Exec("update Sys_Users set balance=100 where id=@id", "@id", shopper.Id);
             Site.Api("MyCenter/CreateWithdraw", new { userId = shopper.Id, amt = 20m, remark = "r", withDrawWay = 1 });
+            return shopper;
+        }
 
-            // C9: the user, their orders (view, ship), ledger and referrals
+        [Fact]
+        public void C9_Users_TheirOrdersLedgerReferrals()
+        {
+            var s = AdminSession.Login();
+            string u = U();
+            var shopper = Referrer(u);
             JObject users = List(s, "users/users.ashx", "nickName", u, "userGrade", "", "start", "", "end", "");
             Assert.Equal(3, (int)users["total"]);
             Assert.Equal(Cell("select insDateTime from Sys_Users where id=@id", "@id", shopper.Id), Input(s.Get(P + "users/users_edit.aspx?editId=" + shopper.Id), "txtInsDateTime"));
@@ -341,17 +332,34 @@ namespace syvitia.Tests
             Assert.Equal(-20m, (decimal)ledger["rows"].Single()["amount"]);
             JObject mine = List(s, "users/userRela.ashx", "userId", shopper.Id, "type", "10", "level", "");
             Assert.Equal(new[] { u + "r1", u + "r2" }, mine["rows"].Select(r => (string)r["nickName"]).OrderBy(n => n));
+        }
 
-            // C10: every relation, or a referrer's, by type and level
+        [Fact]
+        public void C10_Referrals_AllOrAReferrersByTypeAndLevel()
+        {
+            var s = AdminSession.Login();
+            string u = U();
+            var shopper = Referrer(u);
             Assert.True((int)List(s, "userRela/userRela.ashx", "userId", "", "type", "", "level", "")["total"] >= 3);
             JObject rela = List(s, "userRela/userRela.ashx", "userId", shopper.Id, "type", "", "level", "");
             Assert.Equal(3, (int)rela["total"]);
             Assert.Equal(u + "r1", (string)List(s, "userRela/userRela.ashx", "userId", shopper.Id, "type", "20", "level", "20")["rows"].Single()["nickName"]);
+        }
 
-            // C11: ledger of all users by nickname; C12: a user's addresses
-            JObject all = List(s, "inOutDetail/inOutDetail.ashx", "nickName", u, "tranType", "", "payPath", "", "start", "", "end", "");
+        [Fact]
+        public void C11_Ledger_OfAllUsersByNickname()
+        {
+            string u = U();
+            Referrer(u);
+            JObject all = List(AdminSession.Login(), "inOutDetail/inOutDetail.ashx", "nickName", u, "tranType", "", "payPath", "", "start", "", "end", "");
             Assert.Equal(u, (string)all["rows"].Single()["nickName"]);
-            JObject addresses = List(s, "deliveryAddress/deliveryAddress.ashx", "userId", shopper.Id);
+        }
+
+        [Fact]
+        public void C12_DeliveryAddresses_OfAUser()
+        {
+            var shopper = new Shopper(U());
+            JObject addresses = List(AdminSession.Login(), "deliveryAddress/deliveryAddress.ashx", "userId", shopper.Id);
             Assert.Equal(new[] { "road 1", "road 2" }, addresses["rows"].Select(r => (string)r["address"]).OrderBy(a => a));
         }
 
@@ -415,16 +423,18 @@ namespace syvitia.Tests
         [Fact]
         public void D1_AutoConfirm_FinishesOrdersShippedOver7DaysAndCancelsUnpaidOver30Minutes()
         {
-            Func<int, string, string, long> order = (st, column, age) => Site.Exec("insert into Order_Order(goodsOrderNO,orderState," + column +
-                ") values(@n,@s,date_format(now() - interval " + age + ",'%Y-%m-%d %H:%i:%s'))", "@n", "t5-d1", "@s", st);
-            long old = order(30, "deliverDateTime", "8 day"), recent = order(30, "deliverDateTime", "6 day");
-            long stale = order(10, "insDateTime", "31 minute"), fresh = order(10, "insDateTime", "5 minute");
+            Func<int, string, int, long> order = (st, column, minutes) => Site.Exec("insert into Order_Order(goodsOrderNO,orderState," + column +
+                ") values(@n,@s,date_format(now() - interval @m minute,'%Y-%m-%d %H:%i:%s'))", "@n", "t5-d1", "@s", st, "@m", minutes);
+            long old = order(30, "deliverDateTime", 7 * 1440 + 2), recent = order(30, "deliverDateTime", 7 * 1440 - 2);
+            long stale = order(10, "insDateTime", 31), fresh = order(10, "insDateTime", 29);
             Assert.Contains("confirmReceipt.ashx", Site.Get("/autoConfirm.aspx"));
             Assert.Equal("success", Site.Get(P + "ashx/auto/confirmReceipt.ashx?act=autoConfirmReceipt"));
             Assert.Equal("success", Site.Get(P + "ashx/auto/confirmReceipt.ashx?act=autoCancelOrder"));
             Func<long, object> state = id => Cell("select orderState from Order_Order where id=@id", "@id", id);
             Assert.Equal(new object[] { 50, 30, 40, 10 }, new[] { state(old), state(recent), state(stale), state(fresh) });
-            Assert.NotNull(Cell("select signDateTime from Order_Order where id=@id", "@id", old));
+            string signed = (string)Cell("select signDateTime from Order_Order where id=@id", "@id", old);
+            Assert.Matches(@"^\d{4}-\d{2}-\d{2} \d{2}:\d{2}:\d{2}$", signed);
+            Assert.InRange(DateTime.Parse(signed), DateTime.Now.AddMinutes(-2), DateTime.Now.AddMinutes(1));
         }
     }
 }

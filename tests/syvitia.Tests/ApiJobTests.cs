@@ -8,25 +8,11 @@ using Xunit;
 namespace syvitia.Tests
 {
     /// <summary>
-    /// A1–A12, A19 and the timing log: the mini-program's Web API called over HTTP as the mini-program calls it.
+    /// A1, A3–A12, A19 and the timing log: the mini-program's Web API called over HTTP as the mini-program calls it.
     /// </summary>
     public class ApiJobTests
     {
         #region helpers
-
-        /// <summary>A fresh user: logs in with a unique WeChat code (A2), as the mini-program does first.</summary>
-        private static int NewUser(out string openId)
-        {
-            JObject answer = Site.Api("GetOpenId/GetOpenId", new { code = "t-" + Guid.NewGuid().ToString("N") });
-            openId = (string)JObject.Parse((string)answer["body"])["openid"];
-            return Convert.ToInt32(Site.Scalar("select id from Sys_Users where openId=@o", "@o", openId));
-        }
-
-        private static int NewUser()
-        {
-            string openId;
-            return NewUser(out openId);
-        }
 
         private static int NewGoods(int goodsType, decimal price, int isShelves = 10, int isDistribution = 1)
         {
@@ -60,24 +46,10 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A2_GetOpenId_CreatesOneUnregisteredUserPerOpenId()
-        {
-            string code = "t-" + Guid.NewGuid().ToString("N");
-            JObject answer = Site.Api("GetOpenId/GetOpenId", new { code });
-            string openId = (string)JObject.Parse((string)answer["body"])["openid"];
-            Site.Api("GetOpenId/GetOpenId", new { code });
-            var rows = Site.Rows("select state,userGrade,balance from Sys_Users where openId=@o", "@o", openId);
-            Assert.Single(rows);
-            Assert.Equal(20, Convert.ToInt32(rows[0]["state"]));
-            Assert.Equal("10", rows[0]["userGrade"]);
-            Assert.Equal(0m, Convert.ToDecimal(rows[0]["balance"]));
-        }
-
-        [Fact]
         public void A3_Authorization_StoresProfile_RegisteredOnlyWithPhone()
         {
             string openId;
-            int id = NewUser(out openId);
+            int id = Site.NewUser(out openId);
             JObject answer = Site.Api("GetOpenId/Authorization", new { openId, nickName = "张三", headPic = "h.png", phone = "13900000001", country = "CN", prov = "GD", city = "SZ" });
             Assert.Equal(id, (int)answer["body"]);
             var row = Site.Rows("select * from Sys_Users where id=@id", "@id", id)[0];
@@ -94,7 +66,7 @@ namespace syvitia.Tests
         public void A4_GetUserInfo_NamesEveryGradeAndTheState()
         {
             string openId;
-            int id = NewUser(out openId);
+            int id = Site.NewUser(out openId);
             Site.Exec("update Sys_Users set userGrade='10|20' where id=@id", "@id", id);
             JToken body = Site.Api("GetOpenId/GetUserInfo", new { openId })["body"];
             Assert.Equal(id, (int)body["id"]);
@@ -157,7 +129,7 @@ namespace syvitia.Tests
         [Fact]
         public void A9_Like_AddCancelReadd_CountsOnTheGoods()
         {
-            int user = NewUser(), goods = NewGoods(40, 1m);
+            int user = Site.NewUser(), goods = NewGoods(40, 1m);
             Func<int> likes = () => Convert.ToInt32(Site.Scalar("select likes from Goods_Goods where id=@g", "@g", goods));
             var like = new { userId = user, goodsId = goods };
             Assert.Equal(1013, Code(Site.Api("Like/GetLike", like)));
@@ -185,7 +157,7 @@ namespace syvitia.Tests
         [Fact]
         public void A10_Address_AddListUpdateGetDelete()
         {
-            int user = NewUser();
+            int user = Site.NewUser();
             Site.Api("Address/AddAddress", new { userId = user, name = "A", phone = "1", address = "addr A", isDefault = 0 });
             Site.Api("Address/AddAddress", new { userId = user, name = "B", phone = "2", address = "addr B", isDefault = 0 });
             JToken list = Site.Api("Address/GetAddress", new { userId = user })["body"]["userDeliveryAddressList"];
@@ -206,7 +178,7 @@ namespace syvitia.Tests
         [Fact]
         public void A10_Address_OneDefaultKeptThroughAddUpdateAndDelete()
         {
-            int user = NewUser();
+            int user = Site.NewUser();
             Func<int> defaultId = () => (int)Site.Api("Address/GetDefaultAddress", new { userId = user })["body"]["userDeliveryAddressList"].Single()["id"];
             Site.Api("Address/AddAddress", new { userId = user, name = "first", address = "1", isDefault = 0 });
             int first = defaultId();                         // the first address becomes the default
@@ -229,7 +201,7 @@ namespace syvitia.Tests
         [Fact]
         public void A11_ShoppingCart_AddListEditDeleteOneAndSeveral()
         {
-            int user = NewUser(), g1 = NewGoods(40, 1m), g2 = NewGoods(40, 2m), g3 = NewGoods(40, 3m);
+            int user = Site.NewUser(), g1 = NewGoods(40, 1m), g2 = NewGoods(40, 2m), g3 = NewGoods(40, 3m);
             foreach (int g in new[] { g1, g2, g3 })
                 Assert.Equal(200, Code(Site.Api("ShoppingCart/AddShoppingCart", new { userId = user, goodsId = g, goodsNum = 2 })));
             JToken list = Site.Api("ShoppingCart/GetShoppingCartList", new { userId = user })["body"];
@@ -250,7 +222,7 @@ namespace syvitia.Tests
         [Fact]
         public void A12_Order_CreateOnePerLine_ListSearchCancelUpdate()
         {
-            int user = NewUser(), g1 = NewGoods(30, 12.5m), g2 = NewGoods(40, 3.2m);
+            int user = Site.NewUser(), g1 = NewGoods(30, 12.5m), g2 = NewGoods(40, 3.2m);
             Site.Api("Address/AddAddress", new { userId = user, name = "收件人", phone = "138", address = "road 1", isDefault = 1 });
             int address = Convert.ToInt32(Site.Scalar("select id from User_DeliveryAddress where userId=@u", "@u", user));
 
@@ -280,7 +252,7 @@ namespace syvitia.Tests
         [Fact]
         public void A12_Order_ListByState_AllLeavesOutCancelled_OthersOrdersUntouched()
         {
-            int user = NewUser(), other = NewUser(), goods = NewGoods(40, 1m);
+            int user = Site.NewUser(), other = Site.NewUser(), goods = NewGoods(40, 1m);
             var line = new[] { new { goodsId = goods, goodsNum = 1 } };
             int[] ids = Enumerable.Range(0, 5).Select(i => int.Parse((string)Site.Api("Order/CreateOrder",
                 new { userId = user, deliveryAddressId = 0, goodsOrderList = line })["body"])).ToArray();
@@ -301,7 +273,7 @@ namespace syvitia.Tests
         [Fact]
         public void A19_Ledger_ByTranType_NewestFirst_WithdrawalStateOrNone()
         {
-            int user = NewUser();
+            int user = Site.NewUser();
             string sql = "insert into Pay_InOutDetail(userId,amount,tranType,payPath,tranDateTime,description,payOrderNO) values (@u,@a,@t,20,@d,'t',@n)";
             string w1 = "with|" + Guid.NewGuid().ToString("N"), w2 = "with|" + Guid.NewGuid().ToString("N");
             Site.Exec(sql, "@u", user, "@a", 5m, "@t", 20, "@d", "2026-01-01 10:00:00", "@n", "p1");

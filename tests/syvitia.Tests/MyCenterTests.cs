@@ -22,9 +22,9 @@ namespace syvitia.Tests
 
         private static User NewUser(string grade = null, decimal balance = 0, bool payPassword = true)
         {
-            var body = (string)Site.Api("GetOpenId/GetOpenId", new { code = "t-" + Guid.NewGuid() })["body"];
-            string openId = (string)JObject.Parse(body)["openid"];
-            int id = (int)Site.Api("GetOpenId/Authorization", new { openId, nickName = "mc", phone = "13800000000" })["body"];
+            string openId;
+            int id = Site.NewUser(out openId);
+            Site.Api("GetOpenId/Authorization", new { openId, nickName = "mc", phone = "13800000000" });
             Site.Exec("update Sys_Users set balance=@b, payPassword=@p, userGrade=coalesce(@g, userGrade) where id=@id",
                 "@b", balance, "@p", payPassword ? EncryPassword.Encrypt(Pw) : null, "@g", grade, "@id", id);
             return new User { Id = id, OpenId = openId };

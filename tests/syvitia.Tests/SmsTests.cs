@@ -12,14 +12,6 @@ namespace syvitia.Tests
     {
         static readonly string Outbox = Path.Combine(Path.GetDirectoryName(typeof(SmsTests).Assembly.Location), "../../../../../src/App_Data/sms-outbox.txt");
 
-        /// <summary>A fresh mini-program user (GetOpenId with a code never used before); returns its id.</summary>
-        public static int NewUserId()
-        {
-            JObject rst = Site.Api("GetOpenId/GetOpenId", new { code = "t-" + Guid.NewGuid() });
-            string openId = (string)JObject.Parse((string)rst["body"])["openid"];
-            return Convert.ToInt32(Site.Scalar("select id from Sys_Users where openId=@o", "@o", openId));
-        }
-
         static JObject Send(int userId, string phone)
         {
             return Site.Api("VerificationCode/SendVerificationCode", new { userId, phone });
@@ -33,7 +25,7 @@ namespace syvitia.Tests
         [Fact]
         public void SendVerificationCode_WritesFourDigitCodeToOutboxAndRow()
         {
-            int userId = NewUserId();
+            int userId = Site.NewUser();
             string phone = "139" + (userId % 100000000).ToString("D8");
             Assert.Equal(200, (int)Send(userId, phone)["statusCode"]);
             string code = LastCode(userId);
@@ -45,7 +37,7 @@ namespace syvitia.Tests
         [Fact]
         public void VerificationCode_RightCodeSetsPayPasswordAndPhone_WrongCodeRefused()
         {
-            int userId = NewUserId();
+            int userId = Site.NewUser();
             Send(userId, "13700000001");
             string code = LastCode(userId);
             string wrong = ((int.Parse(code) + 1) % 10000).ToString("D4");
@@ -65,7 +57,7 @@ namespace syvitia.Tests
         [Fact]
         public void UpdatePassWord_ChangesPayPassword_WrongOldOneRefused()
         {
-            int userId = NewUserId();
+            int userId = Site.NewUser();
             Site.Exec("update Sys_Users set payPassword=@p where id=@u", "@p", EncryPassword.Encrypt("222222"), "@u", userId);
 
             JObject refused = Site.Api("VerificationCode/UpdatePassWord", new { userId, payPassword = "999999", newPassword = "333333" });
@@ -79,7 +71,7 @@ namespace syvitia.Tests
         [Fact]
         public void SendVerificationCode_RefusedOnceTodaysCountPassesMaxCodeCount()
         {
-            int userId = NewUserId();
+            int userId = Site.NewUser();
             int max = Convert.ToInt32(Site.Scalar("select maxCodeCount from Sys_BaseSet order by id limit 1"));
             for (int i = 0; i < max; i++)
                 Site.Exec("insert into Sys_VerificationCode (userId, code, codeTime) values (@u, '0000', @t)", "@u", userId, "@t", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));

@@ -46,7 +46,7 @@ namespace syvitia.Tests
         public void B1_WxPay_And_WxPayAndBalance_ReturnSignedJsParameters()
         {
             string openId;
-            int userId = NewUser(out openId);
+            int userId = Site.NewUser(out openId);
             string ids = NewOrders(userId, 12.34m, 2, 5.50m, 1);
             JObject js = Pay("WxPay", openId, ids);
             Assert.Equal(3018, (int)Trade(js)["total_fee"]);
@@ -63,7 +63,7 @@ namespace syvitia.Tests
         public void B2_PaidNotification_MarksOrdersPaid_BalancePartBooked()
         {
             string openId;
-            int userId = NewUser(out openId);
+            int userId = Site.NewUser(out openId);
             Site.Exec("update Sys_Users set balance=10.00 where id=@id", "@id", userId);
             string ids = NewOrders(userId, 12.34m, 1, 5.50m, 2);
             JObject js = Pay("WxPayAndBalance", openId, ids);
@@ -71,7 +71,7 @@ namespace syvitia.Tests
             string transactionId;
             string reply = MarkPaid(js, out transactionId);
             Assert.Contains("<return_code><![CDATA[SUCCESS]]>", reply);
-            foreach (var row in Site.Rows("select orderState, payPath, payDateTime from Order_Order where id in (" + ids + ")"))
+            foreach (var row in Site.Rows("select orderState, payPath, payDateTime from Order_Order where find_in_set(id, @ids)", "@ids", ids))
             {
                 Assert.Equal(20, Convert.ToInt32(row["orderState"]));
                 Assert.Equal(50, Convert.ToInt32(row["payPath"]));
@@ -85,7 +85,7 @@ namespace syvitia.Tests
         public void B2_NotificationForUnpaidTrade_Refused()
         {
             string openId;
-            int userId = NewUser(out openId);
+            int userId = Site.NewUser(out openId);
             string ids = NewOrders(userId, 3.00m, 1);
             JObject trade = Trade(Pay("WxPay", openId, ids));
 
@@ -99,7 +99,7 @@ namespace syvitia.Tests
         public void B2_NotificationWithBadSignature_Refused()
         {
             string openId;
-            int userId = NewUser(out openId);
+            int userId = Site.NewUser(out openId);
             string paidIds = NewOrders(userId, 2.00m, 1);
             JObject js = Pay("WxPay", openId, paidIds);
             string transactionId;
@@ -126,14 +126,6 @@ namespace syvitia.Tests
         }
 
         #region helpers
-        /// <summary>A fresh user through GetOpenId/GetOpenId.</summary>
-        static int NewUser(out string openId)
-        {
-            JObject answer = Site.Api("GetOpenId/GetOpenId", new { code = "t-" + Guid.NewGuid() });
-            openId = (string)JObject.Parse((string)answer["body"])["openid"];
-            return Convert.ToInt32(Site.Scalar("select id from Sys_Users where openId=@o", "@o", openId));
-        }
-
         /// <summary>Orders through Order/CreateOrder on new goods: pairs of (sellPrice, goodsNum); returns "id,id".</summary>
         static string NewOrders(int userId, params object[] priceNum)
         {
