@@ -50,10 +50,6 @@ namespace WxPayAPI
             order["openid"] = openid;
 
             WxPayData answer = PayGateway.Post("/pay/unifiedorder", order);
-            if (answer.Value("result_code") != "SUCCESS")
-            {
-                throw new Exception("微信支付下单未成功：" + answer.Value("return_msg") + answer.Value("err_code_des"));
-            }
             prepayId = answer.Value("prepay_id");
             return answer;
         }
