@@ -51,9 +51,17 @@ namespace syvitia.Tests
             return Post(path, form, out ignored);
         }
 
-        public string Post(string path, NameValueCollection form, out string finalUrl)
+        /// <summary>POSTs a form to a handler under /admin/page/ashx/ as its list page x/y_list.aspx does (the referrer, which the handler logs).</summary>
+        public string Handler(string handler, NameValueCollection form)
+        {
+            string ignored;
+            return Post("/admin/page/ashx/" + handler, form, out ignored, Site.BaseUrl + "/admin/page/" + handler.Replace(".ashx", "_list.aspx"));
+        }
+
+        public string Post(string path, NameValueCollection form, out string finalUrl, string referer = null)
         {
             var request = Request(path);
+            request.Referer = referer;
             request.Method = "POST";
             request.ContentType = "application/x-www-form-urlencoded";
             byte[] body = Encoding.UTF8.GetBytes(string.Join("&", form.AllKeys.Select(k => HttpUtility.UrlEncode(k) + "=" + HttpUtility.UrlEncode(form[k]))));

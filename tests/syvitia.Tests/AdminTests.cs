@@ -30,7 +30,7 @@ namespace syvitia.Tests
             return f;
         }
 
-        private static string Call(AdminSession s, string handler, params object[] kv) { return Site.AdminHandler(s, handler, F(kv)); }
+        private static string Call(AdminSession s, string handler, params object[] kv) { return s.Handler(handler, F(kv)); }
 
         /// <summary>act=getList with the first page; answers {total, rows}.</summary>
         private static JObject List(AdminSession s, string handler, params object[] kv)

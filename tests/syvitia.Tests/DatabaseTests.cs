@@ -27,7 +27,7 @@ namespace syvitia.Tests
             var form = new NameValueCollection { { "act", "getList" }, { "pageNumber", "2" }, { "pageSize", "2" }, { "userId", userId.ToString() },
                 { "tranType", "" }, { "payPath", "" }, { "start", "" }, { "end", "" } };
 
-            JObject page = JObject.Parse(Site.AdminHandler(AdminSession.Login(), "users/userInOutDetail.ashx", form));
+            JObject page = JObject.Parse(AdminSession.Login().Handler("users/userInOutDetail.ashx", form));
 
             Assert.Equal(3, (int)page["total"]);
             var row = ((JArray)page["rows"]).Single();                 // newest first: page 2 holds only the oldest

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Text;
-using System.Web;
 using MySqlConnector;
 using Newtonsoft.Json.Linq;
 
@@ -40,20 +36,6 @@ namespace syvitia.Tests
             {
                 return web.DownloadString(pathOrUrl.StartsWith("http") ? pathOrUrl : BaseUrl + pathOrUrl);
             }
-        }
-
-        /// <summary>POSTs a form to a handler under /admin/page/ashx/ as its list page x/y_list.aspx does (the referrer, which the handler logs).</summary>
-        public static string AdminHandler(AdminSession admin, string handler, NameValueCollection form)
-        {
-            var request = (HttpWebRequest)WebRequest.Create(BaseUrl + "/admin/page/ashx/" + handler);
-            request.CookieContainer = admin.Cookies;
-            request.Referer = BaseUrl + "/admin/page/" + handler.Replace(".ashx", "_list.aspx");
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", form.AllKeys.Select(k => k + "=" + HttpUtility.UrlEncode(form[k]))));
-            using (var stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
-            using (var response = request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8)) return reader.ReadToEnd();
         }
 
         /// <summary>A fresh mini-program user: signs in with a WeChat code never used before (A2); returns its id.</summary>
