@@ -195,6 +195,11 @@ namespace syvitia.Controllers
                     }
 
                 }
+                else
+                {
+                    code = (int)StatusCodeEnum.查询结果为空;
+                    info = ((StatusCodeEnum)StatusCodeEnum.查询结果为空).GetEnumText();
+                }
                 #endregion
             }
             catch (Exception err)
@@ -225,7 +230,13 @@ namespace syvitia.Controllers
             try
             {
                 #region
-                var address = db.User_DeliveryAddress.FirstOrDefault(p => p.id == entity.id);
+                var address = db.User_DeliveryAddress.FirstOrDefault(p => p.id == entity.id && p.userId == entity.userId);
+                if (address == null)
+                {
+                    code = (int)StatusCodeEnum.查询结果为空;
+                    info = ((StatusCodeEnum)StatusCodeEnum.查询结果为空).GetEnumText();
+                    return msg;
+                }
                 if (entity.isDefault == 1)
                 {
                     int i = db.Database.ExecuteSqlCommand("update User_DeliveryAddress set isDefault = 2  where userId=@userId", new SqlParameter("@userId", entity.userId));

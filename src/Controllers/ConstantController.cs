@@ -30,7 +30,7 @@ namespace syvitia.Controllers
             string info = ((StatusCodeEnum)StatusCodeEnum.ACCESS).GetEnumText();
             try
             {
-                obj.body = "{\"technical\":示例技术服务商,\"telephone\":13000000000}";
+                obj.body = "{\"technical\":\"示例技术服务商\",\"telephone\":13000000000}";
                
             }
             catch (Exception ex)

@@ -50,8 +50,10 @@ namespace syvitia.Controllers
                 obj.body = msg;
                 //解析
                 UserInfo userInfo = JsonConvert.DeserializeObject<UserInfo>(msg);
-                if (userInfo != null)
+                if (userInfo != null && !string.IsNullOrEmpty(userInfo.openid))
                 {
+                    //session_key 只留在服务端，不返回给小程序
+                    obj.body = JsonConvert.SerializeObject(new { userInfo.openid });
                     //查询是否存在数据
                     Sys_Users user= db.Sys_Users.FirstOrDefault(u => u.openId == userInfo.openid);
                     if (user == null)
@@ -187,7 +189,7 @@ namespace syvitia.Controllers
                     result.prov = user.prov;
                     result.state = user.state;
                     result.stateName = Enum.GetName(typeof(Configure.userState), user.state);
-                    result.payPassword = user.payPassword;
+                    result.payPassword = string.IsNullOrEmpty(user.payPassword) ? user.payPassword : "******";//只表示是否已设置支付密码
                     result.userGrade = user.userGrade;
                     result.name = user.name;
                     result.id = user.id;

@@ -50,10 +50,19 @@ namespace syvitia.Controllers
                 {
                     using (var scope = new TransactionScope())
                     {
+                        //在事务内重新读取余额，并发的支付不会用到旧余额
+                        db.Entry(user).Reload();
                         string[] orderIds = entity.orderIds.Split(',');
                         for (int i = 0; i < orderIds.Count(); i++)
                         {
                             var order = orderBaseDao.GetById(Convert.ToInt32(orderIds[i]));
+                            //只能支付本人待支付的订单
+                            if (order.usersId != user.id || order.orderState != (int)OrderStateEnum.待支付)
+                            {
+                                statusCode = (int)StatusCodeEnum.订单不存在;
+                                info = StatusCodeEnum.订单不存在.GetEnumText();
+                                continue;
+                            }
                             decimal totalPrice = Convert.ToDecimal(order.totalPrice);
                             int goodsNum = Convert.ToInt32(order.goodsNum);
                             var goods = db.Goods_Goods.FirstOrDefault(o => o.id == order.goodsId);
@@ -175,12 +184,7 @@ namespace syvitia.Controllers
                                                 }
                                             }
                                         }
-                                        else
-                                        {
-                                            statusCode = (int)StatusCodeEnum.余额不足;
-                                            info = StatusCodeEnum.余额不足.GetEnumText();
-                                            continue;
-                                        }
+                                        //其他等级购买会员商品：已支付，无推荐提成
                                     }
                                     #endregion
                                     else
@@ -512,6 +516,8 @@ namespace syvitia.Controllers
                 {
                     using (var scope = new TransactionScope())
                     {
+                        //在事务内重新读取余额，并发的提现不会都通过余额检查
+                        db.Entry(user).Reload();
                         var baseSet = db.Sys_BaseSet.FirstOrDefault();
                         if (Convert.ToDecimal(user.balance) >= entity.amt)
                         {
@@ -588,25 +594,29 @@ namespace syvitia.Controllers
                 if (user != null)
                 {
                     //提现信息
-                    var withState = db.Pay_With.FirstOrDefault(p => p.id == entity.id);
+                    var withState = db.Pay_With.FirstOrDefault(p => p.id == entity.id && p.userId == entity.userId);
                     if (withState != null)
                     {
-                        if (withState.state == (int)WithStateEnum.审核中)
+                        if (withState.state == (int)Configure.withState.提现成功)
                         {
                             statusCode = (int)StatusCodeEnum.订单已完成锁死無法操作;
                             info = StatusCodeEnum.订单已完成锁死無法操作.GetEnumText();
                         }
-                        else if (withState.state == (int)WithStateEnum.成功)
+                        else if (withState.state == (int)Configure.withState.驳回申请)
                         {
                             statusCode = (int)StatusCodeEnum.订单申请被拒绝不能取消;
                             info = StatusCodeEnum.订单申请被拒绝不能取消.GetEnumText();
                         }
                         else
                         {
-                            //取消提现，记录台账
+                            //取消提现：申请关闭，金额退回余额，记录台账
+                            withState.state = (int)Configure.withState.驳回申请;
+                            payWithBaseDao.Update(withState);
+                            user.balance = user.balance + withState.amt;
+                            userBaseDao.Update(user);
                             var inOut = new Pay_InOutDetail();
                             inOut.userId = entity.userId;
-                            inOut.amount = Convert.ToDecimal("-" + entity.amt);
+                            inOut.amount = Convert.ToDecimal(withState.amt);
                             inOut.tranType = (int)TranTypeEnum.Out;
                             inOut.tranDateTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                             inOut.payPath = entity.payPath;
@@ -615,6 +625,11 @@ namespace syvitia.Controllers
                             statusCode = (int)StatusCodeEnum.取消成功;
                             info = StatusCodeEnum.取消成功.GetEnumText();
                         }
+                    }
+                    else
+                    {
+                        statusCode = (int)StatusCodeEnum.订单不存在;
+                        info = StatusCodeEnum.订单不存在.GetEnumText();
                     }
                 }
                 else
@@ -649,9 +664,13 @@ namespace syvitia.Controllers
                 var user = db.Sys_Users.FirstOrDefault(u => u.id == entity.userId);
                 if (user != null)
                 {
-                    var order = db.Order_Order.FirstOrDefault(o => o.id == entity.orderId);
-                    order.orderState = (int)OrderStateEnum.已完成;
-                    order.signDateTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                    //只能确认本人已发货的订单
+                    var order = db.Order_Order.FirstOrDefault(o => o.id == entity.orderId && o.usersId == entity.userId && o.orderState == (int)OrderStateEnum.已发货);
+                    if (order != null)
+                    {
+                        order.orderState = (int)OrderStateEnum.已完成;
+                        order.signDateTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                    }
                     var falg = orderBaseDao.Update(order);
                     if (falg)
                     {

@@ -157,7 +157,7 @@ namespace syvitia.Controllers {
                             var goods = goodsBaseDao.GetById(Convert.ToInt32(model.goodsId));
                             order.totalPrice = (goods == null ? 0 : goods.sellPrice) * Convert.ToInt32(model.goodsNum);
                             order.insDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                            order.orderType = goods.goodsType;
+                            order.orderType = goods == null ? null : goods.goodsType;
                             order.orderState = (int)OrderStatusEnum.noPayment;
                             order.deliveryAddressId = entity.deliveryAddressId;
                             order.postage = "0.00";
@@ -165,6 +165,12 @@ namespace syvitia.Controllers {
                             //根据选中地址显示
                             if (entity.deliveryAddressId != 0) {
                                 var model2 = addressBaseDao.GetById(entity.deliveryAddressId);
+                                //只能用本人的收货地址
+                                if (model2 == null || model2.userId != entity.userId) {
+                                    statusCode = (int)StatusCodeEnum.CreateOrderFail;
+                                    info = ((StatusCodeEnum)StatusCodeEnum.CreateOrderFail).GetEnumText();
+                                    continue;
+                                }
                                 order.name = model2.name;
                                 order.phone = model2.phone;
                                 order.prov = model2.prov;
@@ -175,8 +181,6 @@ namespace syvitia.Controllers {
 
                             bool flag = baseDao.Insert(order);
                             if (flag) {
-                                statusCode = (int)StatusCodeEnum.OK;
-                                info = ((StatusCodeEnum)StatusCodeEnum.OK).GetEnumText();
                                 returnValue += order.id.ToString() + ",";
                             } else {
                                 statusCode = (int)StatusCodeEnum.CreateOrderFail;

@@ -199,9 +199,12 @@ namespace syvitia.Controllers
                 Sys_Users user = db.Sys_Users.FirstOrDefault(u => u.id == entity.userId);
                 if (user != null)
                 {
-                    Goods_ShoppingCart shoppingCart = db.Goods_ShoppingCart.FirstOrDefault(s => s.id == entity.shoppingCartId);
-                    shoppingCart.goodsId = entity.goodsId;
-                    shoppingCart.goodsNum = entity.goodsNum;
+                    Goods_ShoppingCart shoppingCart = db.Goods_ShoppingCart.FirstOrDefault(s => s.id == entity.shoppingCartId && s.userId == entity.userId);
+                    if (shoppingCart != null)
+                    {
+                        shoppingCart.goodsId = entity.goodsId;
+                        shoppingCart.goodsNum = entity.goodsNum;
+                    }
 
                     bool result = baseDao.Update(shoppingCart);
                     if (result == true)

@@ -58,12 +58,16 @@ namespace syvitia.Controllers
                     Sys_VerificationCode vCode = db.Database.SqlQuery<Sys_VerificationCode>(sqlCode, entity.userId).FirstOrDefault<Sys_VerificationCode>();
                     if (vCode != null)
                     {
-                        if (vCode.code == entity.code)
+                        //验证码只能校验一次，对错都作废
+                        string sentCode = vCode.code;
+                        vCode.code = null;
+                        baseDao.Update(vCode);
+                        if (sentCode != null && sentCode == entity.code)
                         {
                             user.payPassword = EncryPassword.Encrypt(entity.payPassword);
-                            user.phone = entity.phone;
                             if (entity.phone != null)
                             {
+                                user.phone = entity.phone;
                                 user.state = 10;
                             }
                             bool result = userBaseDao.Update(user);
@@ -134,11 +138,13 @@ namespace syvitia.Controllers
                 {
                     string sqlNum = "select count(*) from Sys_VerificationCode where DateDiff(day,codeTime,getdate())=0 and userId=@p0";
                     int countNum = db.Database.SqlQuery<int>(sqlNum, entity.userId).FirstOrDefault<int>();//获取用户今天验证码次数
-                    if (countNum <= baseSet.maxCodeCount)
+                    if (countNum < baseSet.maxCodeCount)
                     {
                         string code = GenerateRandomNumber();
+                        //已有手机号的用户，验证码只发到该手机
+                        Sys_Users user = db.Sys_Users.FirstOrDefault(u => u.id == entity.userId);
                         SendSmsHelper.sendSms("示例商城",
-                        "SMS_TEMPLATE_CODE", entity.phone, code);
+                        "SMS_TEMPLATE_CODE", user != null && !string.IsNullOrEmpty(user.phone) ? user.phone : entity.phone, code);
 
                         Sys_VerificationCode verificationcode = new Sys_VerificationCode();
                         verificationcode.userId = entity.userId;

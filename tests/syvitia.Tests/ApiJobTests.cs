@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Common.Define;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -67,9 +68,12 @@ namespace syvitia.Tests
         {
             string openId;
             int id = Site.NewUser(out openId);
-            Site.Exec("update Sys_Users set userGrade='10|20' where id=@id", "@id", id);
+            string stored = EncryPassword.Encrypt("135790");
+            Site.Exec("update Sys_Users set userGrade='10|20', payPassword=@p where id=@id", "@p", stored, "@id", id);
             JToken body = Site.Api("GetOpenId/GetUserInfo", new { openId })["body"];
             Assert.Equal(id, (int)body["id"]);
+            Assert.False(string.IsNullOrEmpty((string)body["payPassword"]));      // set, but not handed out
+            Assert.NotEqual(stored, (string)body["payPassword"]);
             Assert.Equal("微商城客户|VIP会员", (string)body["userGradeName"]);
             Assert.Equal("未注册", (string)body["stateName"]);
             Assert.Equal(JTokenType.Null, Site.Api("GetOpenId/GetUserInfo", new { openId = "t-unknown-" + Guid.NewGuid() })["body"].Type);
@@ -87,7 +91,9 @@ namespace syvitia.Tests
         [Fact]
         public void A6_Constants_BothForms()
         {
-            Assert.Contains("13000000000", (string)Site.Api("Constant/GetConstantList", new { })["body"]);
+            JObject list = JObject.Parse((string)Site.Api("Constant/GetConstantList", new { })["body"]);
+            Assert.Equal("13000000000", (string)list["telephone"]);
+            Assert.False(string.IsNullOrEmpty((string)list["technical"]));
             JToken body = Site.Api("Constant/GetConstantList1", new { })["body"];
             Assert.Equal("13000000000", (string)body["telephone"]);
             Assert.False(string.IsNullOrEmpty((string)body["technical"]));
@@ -169,6 +175,11 @@ namespace syvitia.Tests
             Assert.Equal("B2", (string)one["name"]);
             Assert.Equal("addr B2", (string)one["address"]);
             Assert.Equal(2, (int)one["isDefault"]);
+            // another user's id can neither change the address nor take it over
+            int other = Site.NewUser();
+            Assert.NotEqual(200, Code(Site.Api("Address/UpdateAddress", new { userId = other, id = b, name = "X", phone = "9", address = "x", isDefault = 1 })));
+            var row = Site.Rows("select userId, name, isDefault from User_DeliveryAddress where id=@id", "@id", b).Single();
+            Assert.Equal(new object[] { user, "B2", 2 }, new[] { row["userId"], row["name"], row["isDefault"] });
 
             Assert.Equal(200, Code(Site.Api("Address/DeleteAddress", new { id = b })));
             Assert.Single(Site.Api("Address/GetAddress", new { userId = user })["body"]["userDeliveryAddressList"]);
@@ -211,6 +222,8 @@ namespace syvitia.Tests
 
             Site.Api("ShoppingCart/EditShoppingCart", new { shoppingCartId = cart[2], userId = user, goodsId = g1, goodsNum = 7 });
             Assert.Equal(7, Convert.ToInt32(Site.Scalar("select goodsNum from Goods_ShoppingCart where id=@id", "@id", cart[2])));
+            Assert.NotEqual(200, Code(Site.Api("ShoppingCart/EditShoppingCart", new { shoppingCartId = cart[2], userId = Site.NewUser(), goodsId = g2, goodsNum = 9 })));
+            Assert.Equal(7, Convert.ToInt32(Site.Scalar("select goodsNum from Goods_ShoppingCart where id=@id", "@id", cart[2])));
             Assert.Equal(200, Code(Site.Api("ShoppingCart/DeleteShoppingCart", new { id = cart[0] })));
             Assert.Equal(200, Code(Site.Api("ShoppingCart/DeleteRangeShoppingCart", new { ids = cart[1] + "," + cart[2] })));
             Assert.Empty(Site.Api("ShoppingCart/GetShoppingCartList", new { userId = user })["body"]);
@@ -248,6 +261,11 @@ namespace syvitia.Tests
             Assert.Equal(40, Convert.ToInt32(Site.Scalar("select orderState from Order_Order where id=@id", "@id", ids[1])));
             Assert.Equal(200, Code(Site.Api("Order/updateOrder", new { orderId = ids[0], deliveryAddressId = address, payPath = 20, userId = user })));
             Assert.Equal(1004, Code(Site.Api("Order/CreateOrder", new { userId = -1, deliveryAddressId = 0, goodsOrderList = new[] { new { goodsId = g1, goodsNum = 1 } } })));
+
+            // another user's address is not copied into an order
+            int other = Site.NewUser();
+            Assert.Equal(1009, Code(Site.Api("Order/CreateOrder", new { userId = other, deliveryAddressId = address, goodsOrderList = new[] { new { goodsId = g1, goodsNum = 1 } } })));
+            Assert.Equal(0L, Site.Scalar("select count(*) from Order_Order where usersId=@u", "@u", other));
         }
 
         [Fact]

@@ -104,6 +104,48 @@ namespace syvitia.Tests
         }
 
         [Fact]
+        public void BalancePay_RefusesPaidAndOthersOrders()
+        {
+            int g = NewGoods(60, 10, 10m);
+            var u = NewUser(balance: 100m);
+            var other = NewUser(balance: 100m);
+            string id = Order(u, g, 1);
+            Assert.Equal(200, Pay(u, id));
+            Assert.NotEqual(200, Pay(u, id));
+            Assert.NotEqual(200, Pay(other, Order(u, g, 1)));
+            Assert.Equal(90m, Balance(u));
+            Assert.Equal(100m, Balance(other));
+            Assert.Equal(1L, Site.Scalar("select count(*) from Pay_InOutDetail where userId in (@u,@o)", "@u", u.Id, "@o", other.Id));
+        }
+
+        [Fact]
+        public void BalancePay_ParallelPaymentsAndWithdrawalsDeductEachOnce()
+        {
+            int g = NewGoods(60, 10, 10m);
+            var u = NewUser(balance: 50m);
+            string[] ids = Enumerable.Range(0, 4).Select(i => Order(u, g, 1)).ToArray();
+            System.Threading.Tasks.Parallel.ForEach(ids, id => Pay(u, id));
+            long paid = Convert.ToInt64(Site.Scalar("select count(*) from Order_Order where usersId=@u and orderState=20", "@u", u.Id));
+            Assert.Equal(50m - 10m * paid, Balance(u));
+
+            var w = NewUser(balance: 50m);
+            System.Threading.Tasks.Parallel.For(0, 4, i => Site.Api("MyCenter/CreateWithdraw", new { userId = w.Id, amt = 20m }));
+            long withdrawn = Convert.ToInt64(Site.Scalar("select count(*) from Pay_With where userId=@u", "@u", w.Id));
+            Assert.InRange(withdrawn, 1, 2);
+            Assert.Equal(50m - 20m * withdrawn, Balance(w));
+        }
+
+        [Fact]
+        public void BalancePay_MemberGoodsForAGradeOutsideTheRules_PaidWithoutCommission()
+        {
+            var u = NewUser("30", 100m);
+            string id = Order(u, NewGoods(20, 20, 10m), 1);
+            Assert.Equal(200, Pay(u, id));
+            Assert.Equal(90m, Balance(u));
+            Assert.Equal(20, Site.Scalar("select orderState from Order_Order where id=@id", "@id", int.Parse(id)));
+        }
+
+        [Fact]
         public void BalancePay_FailingMidwayRollsBackEarlierOrders()
         {
             var u = NewUser(balance: 100m);
@@ -227,24 +269,26 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void WithdrawResult_AnswersByState()
+        public void WithdrawResult_CancelsOnlyUnderReview_RefundsTheBalance()
         {
             var u = NewUser(balance: 50m);
-            Site.Api("MyCenter/CreateWithdraw", new { userId = u.Id, amt = Math.Max(Set("withMinPrice"), 20m) });
+            decimal amt = Math.Max(Set("withMinPrice"), 20m);
+            Site.Api("MyCenter/CreateWithdraw", new { userId = u.Id, amt });
             int id = (int)Site.Scalar("select id from Pay_With where userId=@u", "@u", u.Id);
-            Func<int, int> cancel = state =>
-            {
-                Site.Exec("update Pay_With set state=@s where id=@id", "@s", state, "@id", id);
-                return (int)Site.Api("MyCenter/WithdrawResult", new { userId = u.Id, id, amt = 20m, payPath = 40 })["statusCode"];
-            };
-            Assert.Equal(1023, cancel(10));
-            Assert.Equal(1024, cancel(20));
-            Assert.Equal(1L, Site.Scalar("select count(*) from Pay_InOutDetail where userId=@u", "@u", u.Id));
-            Assert.Equal(200, cancel(30));
+            Func<int, int> cancel = userId => (int)Site.Api("MyCenter/WithdrawResult", new { userId, id, amt = 1m, payPath = 40 })["statusCode"];
+            Assert.NotEqual(200, cancel(NewUser().Id));          // not another user's
+            Assert.Equal(50m - amt, Balance(u));
+
+            Assert.Equal(200, cancel(u.Id));
+            Assert.Equal(50m, Balance(u));
+            Assert.Equal(30, Site.Scalar("select state from Pay_With where id=@id", "@id", id));
             var l = Site.Rows("select * from Pay_InOutDetail where userId=@u order by id", "@u", u.Id).Last();
-            Assert.Equal(-20m, l["amount"]);
-            Assert.Equal(30, l["tranType"]);
+            Assert.Equal(amt, l["amount"]);
             Assert.Equal(40, l["payPath"]);
+            Assert.Equal(1024, cancel(u.Id));                    // cancelled (or rejected) already
+            Assert.Equal(50m, Balance(u));
+            Site.Exec("update Pay_With set state=20 where id=@id", "@id", id);
+            Assert.Equal(1023, cancel(u.Id));                    // paid out: locked
             Assert.Equal(1005, (int)Site.Api("MyCenter/WithdrawResult", new { userId = 0, id })["statusCode"]);
         }
 
@@ -253,7 +297,12 @@ namespace syvitia.Tests
         {
             var u = NewUser();
             string id = Order(u, NewGoods(60, 10, 1m), 1);
-            Assert.Equal(200, (int)Site.Api("MyCenter/ConfirmGoods", new { userId = u.Id, orderId = int.Parse(id) })["statusCode"]);
+            Func<int, int> confirm = userId => (int)Site.Api("MyCenter/ConfirmGoods", new { userId, orderId = int.Parse(id) })["statusCode"];
+            Assert.NotEqual(200, confirm(u.Id));                // not shipped yet
+            Site.Exec("update Order_Order set orderState=30 where id=@id", "@id", int.Parse(id));
+            Assert.NotEqual(200, confirm(NewUser().Id));         // not another user's
+            Assert.Equal(30, Site.Scalar("select orderState from Order_Order where id=@id", "@id", int.Parse(id)));
+            Assert.Equal(200, confirm(u.Id));
             var o = Row("select orderState,signDateTime from Order_Order where id=@id", "@id", int.Parse(id));
             Assert.Equal(50, o["orderState"]);
             Assert.NotNull(o["signDateTime"]);

@@ -26,8 +26,10 @@ namespace syvitia.Tests
             string code = "t-" + Guid.NewGuid();
             JObject answer = Site.Api("GetOpenId/GetOpenId", new { code });
             Assert.Equal(200, (int)answer["statusCode"]);
-            string openId = (string)JObject.Parse((string)answer["body"])["openid"];
+            JObject body = JObject.Parse((string)answer["body"]);
+            string openId = (string)body["openid"];
             Assert.False(string.IsNullOrEmpty(openId));
+            Assert.Null(body["session_key"]);                   // WeChat's session key stays on the server
             var rows = Site.Rows("select state, userGrade, balance from Sys_Users where openId=@o", "@o", openId);
             Assert.Single(rows);
             Assert.Equal(20, Convert.ToInt32(rows[0]["state"]));

@@ -67,8 +67,7 @@ namespace Common.Define
     /// </summary>
     public enum WithStateEnum
     {
-        审核中 = 10,
-        成功 = 20
+        审核中 = 10
     }
 
     /// <summary>
