@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
+using System.Web.Caching;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Text;
@@ -82,7 +83,7 @@ namespace syvitia.Filters
                 var bTryDblValue = double.TryParse(MyTimestamp, out TimeSTam);
                 double difference = TimeNow - TimeSTam;
                 //判断时间戳的有效期
-                if ((difference > int.Parse(WebSettingsConfig.UrlExpireTime) * 1000) || (bTryDblValue == false))
+                if ((Math.Abs(difference) > int.Parse(WebSettingsConfig.UrlExpireTime) * 1000) || (bTryDblValue == false))
                 {
                     rstm = new ResultObj<Token>();
                     rstm.statusCode = (int)StatusCodeEnum.UrlOutDate;
@@ -118,6 +119,7 @@ namespace syvitia.Filters
                         {
                             case "POST":
                                 var Stream = HttpContext.Current.Request.InputStream;
+                                Stream.Position = 0;//参数绑定已读过请求体
                                 var stramString = string.Empty;
                                 var reader = new System.IO.StreamReader(Stream);
                                 LinkData = reader.ReadToEnd();
@@ -128,7 +130,10 @@ namespace syvitia.Filters
                                 for (int i = 0; i < HeaderBody.Count; i++)
                                 {
                                     string k = HeaderBody.Keys[i];
-                                    dic.Add(k, HeaderBody[k]);
+                                    if (k != null)
+                                    {
+                                        dic.Add(k, HeaderBody[k]);
+                                    }
                                 }
                                 IDictionary<string, string> dicSort = new SortedDictionary<string, string>(dic);
                                 IEnumerator<KeyValuePair<string, string>> em = dicSort.GetEnumerator();
@@ -158,6 +163,13 @@ namespace syvitia.Filters
                         #endregion
                         //调用验证签名方法，验证签名的合法性
                         bool bTryValue = SignExtension.Validate(MyTimestamp, MyNonce, iStaffId, C_SignToken, LinkData, MySignArry);
+                        //同一员工的nonce在有效期内只能使用一次
+                        if (bTryValue)
+                        {
+                            var existing = HttpRuntime.Cache.Add("api_nonce_" + iStaffId + "_" + MyNonce, MyTimestamp, null,
+                                DateTime.UtcNow.AddSeconds(int.Parse(WebSettingsConfig.UrlExpireTime) * 2), Cache.NoSlidingExpiration, CacheItemPriority.Normal, null);
+                            bTryValue = existing == null;
+                        }
                         //如果签名验证失败，则返回错误
                         if (!bTryValue)
                         {

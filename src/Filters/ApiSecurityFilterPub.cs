@@ -103,8 +103,9 @@ namespace syvitia.Filters
                     //根据json字符串接受参数
                     StreamReader streamReader = new StreamReader((HttpContext.Current.Request.InputStream));
                     string json = string.Empty;
-                    // The input stream is read from its current position, so it must not have been
-                    // consumed earlier in the pipeline.
+                    // Parameter binding has read the body before this filter runs: read it again from
+                    // the start.
+                    HttpContext.Current.Request.InputStream.Position = 0;
                     body = streamReader.ReadToEnd();
 
                     break;
@@ -116,7 +117,10 @@ namespace syvitia.Filters
                     for (int i = 0; i < form.Count; i++)
                     {
                         var formKey = form.Keys[i];
-                        dictForm.Add(formKey, form[formKey]);
+                        if (formKey != null)
+                        {
+                            dictForm.Add(formKey, form[formKey]);
+                        }
                     }
                    
                     // Sorting by key (ordinal) makes the string independent of parameter order.

@@ -45,6 +45,7 @@ namespace syvitia.Tests
                 Stream unused = aspRequest.Filter;
                 aspRequest.Filter = new MemoryStream(Encoding.UTF8.GetBytes(body));
                 HttpContext.Current = new HttpContext(aspRequest, new HttpResponse(new StringWriter()));
+                new StreamReader(aspRequest.InputStream).ReadToEnd();   // parameter binding has read the body before action filters run
                 try
                 {
                     HttpActionContext context = Context(Type.GetType("syvitia.Controllers." + controller + "Controller, syvitia"), action,
@@ -149,10 +150,14 @@ namespace syvitia.Tests
             Assert.Equal(400, r.Run(false, "Goods", "GetGoodsById", "POST", "", body, id, ts, n, null));
             string old = Now(-301);
             Assert.Equal(408, r.Run(false, "Goods", "GetGoodsById", "POST", "", body, id, old, n, SignExtension.Sign(old, n, staff, token, body)));
+            string future = Now(301);
+            Assert.Equal(408, r.Run(false, "Goods", "GetGoodsById", "POST", "", body, id, future, n, SignExtension.Sign(future, n, staff, token, body)));
             Assert.Equal(401, r.Run(false, "Goods", "GetGoodsById", "POST", "", body, id, ts, n, SignExtension.Sign(ts, n, staff, "", body)));
             Assert.Equal(0, r.Run(false, "Goods", "GetGoodsById", "POST", "", body, id, ts, n, SignExtension.Sign(ts, n, staff, token, body)));
-            Assert.Equal(0, r.Run(false, "Goods", "GetGoodsById", "GET", "id=3&b=x", "", id, ts, n, SignExtension.Sign(ts, n, staff, token, "bxid3")));
-            Assert.Equal(405, r.Run(false, "Goods", "GetGoodsById", "PUT", "", body, id, ts, n, SignExtension.Sign(ts, n, staff, token, body)));
+            Assert.Equal(401, r.Run(false, "Goods", "GetGoodsById", "POST", "", body, id, ts, n, SignExtension.Sign(ts, n, staff, token, body)));   // the nonce once only
+            string n2 = Guid.NewGuid().ToString("N"), n3 = Guid.NewGuid().ToString("N");
+            Assert.Equal(0, r.Run(false, "Goods", "GetGoodsById", "GET", "id=3&b=x", "", id, ts, n2, SignExtension.Sign(ts, n2, staff, token, "bxid3")));
+            Assert.Equal(405, r.Run(false, "Goods", "GetGoodsById", "PUT", "", body, id, ts, n3, SignExtension.Sign(ts, n3, staff, token, body)));
         }
 
         [Fact]
