@@ -74,6 +74,10 @@ namespace syvitia.admin
                 sqlStr += " inner join Sys_Role r on a.roleId=r.id";
                 sqlStr += " where a.id = @p0";
                 sessionModel = db.Database.SqlQuery<SessionModel>(sqlStr, id).FirstOrDefault();
+                if (sessionModel == null)
+                {
+                    Response.Redirect("/admin/page/login.aspx");
+                }
             }
             operLog = new Sys_OperLog();
             operLog.operatorId = sessionModel.id;
@@ -98,7 +102,7 @@ namespace syvitia.admin
                     {
                         if (!permission.buttonIds.Contains(((int)OperatorType.Add).ToString()) && !permission.buttonIds.Contains(((int)OperatorType.Edit).ToString()))
                         {
-                            PageHelper.StartScript("location.href='../login.aspx';");
+                            Response.Redirect("/admin/page/login.aspx");
                         }
                     }
                     //列表页面访问权限控制  OperatorType.View
@@ -106,14 +110,14 @@ namespace syvitia.admin
                     {
                         if (!permission.buttonIds.Contains(((int)OperatorType.View).ToString()))
                         {
-                            PageHelper.StartScript("location.href='../login.aspx';");
+                            Response.Redirect("/admin/page/login.aspx");
                         }
                     }
                 }
                 else
                 {
                     //当前管理员没有该页面管理权限
-                    PageHelper.StartScript("location.href='../login.aspx';");
+                    Response.Redirect("/admin/page/login.aspx");
                 }
             }
             else

@@ -67,11 +67,11 @@ namespace syvitia.Tests
             return Convert.ToInt32(Cell("select id from Sys_Admin where adminName=@n", "@n", name));
         }
 
-        private static string Upload(string act, string dic, int maxWidth = 0)
+        private static string Upload(string act, string dic, int maxWidth = 0, string name = "p.png")
         {
             string boundary = "----t5" + Guid.NewGuid().ToString("N");
             var body = new MemoryStream();
-            byte[] head = Encoding.UTF8.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"name\"\r\n\r\np.png\r\n--" + boundary +
+            byte[] head = Encoding.UTF8.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"name\"\r\n\r\n" + name + "\r\n--" + boundary +
                 "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"p.png\"\r\nContent-Type: image/png\r\n\r\n");
             byte[] tail = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
             body.Write(head, 0, head.Length); body.Write(Png, 0, Png.Length); body.Write(tail, 0, tail.Length);
@@ -80,8 +80,7 @@ namespace syvitia.Tests
                 web.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
                 byte[] answer = web.UploadData(Site.BaseUrl + P + "ashx/common/upload.ashx?act=" + act + "&dic=" + dic + "&maxWidth=" + maxWidth, body.ToArray());
                 JObject json = JObject.Parse(Encoding.UTF8.GetString(answer));
-                Assert.Equal("success", (string)json["result"]);
-                return (string)json["id"];
+                return (string)json["result"] == "success" ? (string)json["id"] : null;
             }
         }
 
@@ -111,8 +110,11 @@ namespace syvitia.Tests
             string url;
             Assert.Contains("admin/admin_list.aspx", s.Get(P + "index.aspx", out url));
             Assert.EndsWith("index.aspx", url);
-            Assert.NotNull(s.Cookies.GetCookies(new Uri(Site.BaseUrl))["userInfo"]);
-            Assert.Equal("admin", Input(s.Get(P + "login.aspx"), "txtName"));
+            Cookie remembered = s.Cookies.GetCookies(new Uri(Site.BaseUrl))["userInfo"];
+            Assert.DoesNotContain("password", remembered.Value);
+            string login = s.Get(P + "login.aspx");
+            Assert.Equal("admin", Input(login, "txtName"));
+            Assert.DoesNotContain("admin123", login);
             Assert.Contains("欢迎", s.Get(P + "userOrder_edit.aspx"));
             Assert.Equal("success", Call(s, "admin/admin.ashx", "act", "loginOut"));
             s.Get(P + "admin/admin_list.aspx", out url);
@@ -130,6 +132,9 @@ namespace syvitia.Tests
             Assert.Equal(3, (int)list["total"]);
             Assert.Equal("超级管理员", (string)list["rows"][0]["roleName"]);
 
+            Assert.DoesNotContain("p1", Input(s.Get(P + "admin/admin_edit.aspx?editId=" + a), "txtPassword"));
+            s.PostBack(P + "admin/admin_edit.aspx?editId=" + a, F("txtAdminName", u + "d", "txtPassword", "", "btnSubmit", "保存"));
+            Assert.Equal(EncryPassword.Encrypt("p1"), Cell("select password from Sys_Admin where id=@id and adminName=@n", "@id", a, "@n", u + "d"));
             s.PostBack(P + "admin/admin_edit.aspx?editId=" + a, F("txtAdminName", u + "e", "txtPassword", "p2", "btnSubmit", "保存"));
             Assert.Equal(EncryPassword.Encrypt("p2"), Cell("select password from Sys_Admin where id=@id and adminName=@n", "@id", a, "@n", u + "e"));
             Assert.Equal(1001, Code(Call(s, "admin/admin.ashx", "act", "edit", "id", b, "adminName", u + "e")));
@@ -165,13 +170,19 @@ namespace syvitia.Tests
             Assert.Equal("10", Cell("select buttonIds from Sys_Permission where roleId=@r and menuSn='menu-admin'", "@r", role));
             Assert.Equal(2L, Cell("select count(*) from Sys_Permission where roleId=@r", "@r", role));
             Assert.Contains(u, s.PostBack(P + "role/role_list.aspx", F("txtRoleName", u)));
+            string url;
+            Assert.Contains("权限名称已存在", s.PostBack(P + "role/role_edit.aspx", F("txtRoleName", u, "txaDescription", "t", "hf", view, "btnSubmit", "保存"), out url));
+            Assert.Contains("role_edit.aspx", url);
             int limited = NewAdmin(s, u, "p", role);
 
-            const string refused = "location.href='../login.aspx'";
+            Func<AdminSession, string, bool> refused = (session, page) => { session.Get(P + page, out url); return url.EndsWith("/admin/page/login.aspx"); };
             var lim = AdminSession.Login(u, "p");
-            Assert.DoesNotContain(refused, lim.Get(P + "admin/admin_list.aspx"));
-            Assert.Contains(refused, lim.Get(P + "admin/admin_edit.aspx"));
-            Assert.Contains(refused, lim.Get(P + "banner/banner_list.aspx"));
+            Assert.False(refused(lim, "admin/admin_list.aspx"));
+            Assert.True(refused(lim, "admin/admin_edit.aspx"));
+            Assert.True(refused(lim, "banner/banner_list.aspx"));
+            Assert.Equal(1003, Code(Call(lim, "banner/banner.ashx", "act", "getList", "pageNumber", 1, "pageSize", 10, "title", "", "type", "")));
+            Assert.Equal(1003, Code(Call(new AdminSession(), "order/user.ashx", "act", "getList", "pageNumber", 1, "pageSize", 10, "state", "", "userId", "")));
+            Assert.Equal(1003, Code(Call(new AdminSession(), "admin/admin.ashx", "act", "loginOut")));
             Assert.Equal(1003, Code(Call(lim, "admin/admin.ashx", "act", "del", "id", limited)));
             Assert.Equal(1003, Code(Call(lim, "admin/admin.ashx", "act", "delRange", "data", limited)));
             Assert.Equal(1003, Code(Call(lim, "admin/admin.ashx", "act", "edit", "id", limited, "adminName", u + "x")));
@@ -180,7 +191,7 @@ namespace syvitia.Tests
             string edit = view.Replace("\"10\"", "\"10,30\"");
             s.PostBack(P + "role/role_edit.aspx?editId=" + role, F("txtRoleName", u, "hf", edit, "btnSubmit", "保存"));
             Assert.Equal("10,30", Cell("select buttonIds from Sys_Permission where roleId=@r and menuSn='menu-admin'", "@r", role));
-            Assert.DoesNotContain(refused, lim.Get(P + "admin/admin_edit.aspx"));
+            Assert.False(refused(lim, "admin/admin_edit.aspx"));
         }
 
         [Fact]
@@ -198,6 +209,7 @@ namespace syvitia.Tests
             s.PostBack(edit + "?editId=" + parent["id"], F("txtMenuName", u + "q", "btnSubmit", "保存"));
             Assert.Equal(parent["menuSn"], Cell("select menuSn from Sys_Menu where id=@id and menuName=@n", "@id", parent["id"], "@n", u + "q"));
 
+            Site.Exec("update Sys_Menu set buttonIds='10,' where id=@id", "@id", child["id"]);
             JObject list = List(s, "menu/menu.ashx", "menuName", u);
             Assert.Equal(2, (int)list["total"]);
             Assert.Equal(200, Code(Call(s, "menu/menu.ashx", "act", "edit", "id", child["id"], "sort", "92")));
@@ -255,6 +267,8 @@ namespace syvitia.Tests
             Assert.Contains(d2, page);
             s.PostBack(edit + "?editId=" + x["id"], F("txtSellPrice", "11", "btnSubmit", "保存"));
             Assert.Equal(11m, Cell("select sellPrice from Goods_Goods where id=@id and goodsDetail=@d", "@id", x["id"], "@d", d1 + "|" + d2));
+            s.PostBack(edit + "?editId=" + x["id"], F("hfPicThree", "/upload/goods/" + d1 + "|/upload/goods/" + d2, "btnSubmit", "保存"));
+            Assert.Equal(d1 + "|" + d2, Cell("select goodsDetail from Goods_Goods where id=@id", "@id", x["id"]));
 
             JObject list = List(s, "goods/goods.ashx", "title", u, "goodsType", "80", "isShelves", "");
             Assert.Equal(3, (int)list["total"]);
@@ -300,6 +314,12 @@ namespace syvitia.Tests
             Assert.NotNull(row["deliverDateTime"]);
             Assert.Equal(1, (int)List(s, "order/order.ashx", "title", u, "goodsOrderNO", "", "orderState", "30", "orderType", "", "payPath", "", "start", "", "end", "")["total"]);
             Assert.Equal(u, (string)List(s, "order/user.ashx", "userId", shopper.Id, "state", "")["rows"][0]["nickName"]);
+            Assert.Equal(0, (int)List(s, "order/user.ashx", "userId", shopper.Id, "state", "20")["total"]);   // registered (10)
+
+            Site.Exec("delete from Goods_Goods where id=@id", "@id", shopper.Goods);
+            view = s.Get(P + "order/order_edit.aspx?editId=" + id);
+            Assert.DoesNotContain("页面初始化失败", view);
+            Assert.Equal("road 1", Input(view, "txtAddress"));
         }
 
         /// <summary>A shopper (nickname u) who referred u+"r1" and u+"r2" (type 10; u+"r1" also type 20, level 20) and asked to withdraw 20 of 100.</summary>
@@ -334,6 +354,7 @@ namespace syvitia.Tests
             Assert.Equal(-20m, (decimal)ledger["rows"].Single()["amount"]);
             JObject mine = List(s, "users/userRela.ashx", "userId", shopper.Id, "type", "10", "level", "");
             Assert.Equal(new[] { u + "r1", u + "r2" }, mine["rows"].Select(r => (string)r["nickName"]).OrderBy(n => n));
+            Assert.Equal(0, (int)List(s, "users/userRela.ashx", "userId", "", "type", "", "level", "")["total"]);
         }
 
         [Fact]
@@ -381,6 +402,7 @@ namespace syvitia.Tests
 
             JObject list = List(s, "operLog/operLog.ashx", "pageName", "管理员编辑页面", "type", "20", "operatorId", "1", "start", "", "end", "");
             Assert.Contains(list["rows"], r => (int)r["id"] == (int)logs[0]["id"]);
+            Assert.Contains(List(s, "operLog/operLog.ashx", "pageName", "管理员编辑页面", "type", "20", "operatorId", "1", "start", "")["rows"], r => (int)r["id"] == (int)logs[0]["id"]);
             JObject detail = List(s, "operLog/operLogDtl.ashx", "operLogId", logs[1]["id"]);
             Assert.Contains(u + "e", (string)detail["rows"].Single()["newJson"]);
         }
@@ -403,13 +425,23 @@ namespace syvitia.Tests
             Assert.Equal(100m - 20m, Cell("select balance from Sys_Users where id=@id", "@id", shopper.Id));
             Assert.Equal(-20m, Cell("select amount from Pay_InOutDetail where payOrderNO=@n", "@n", w[0]["payOrderNO"]));
             Assert.Equal(25m, Cell("select amount from Pay_InOutDetail where payOrderNO=@n", "@n", w[1]["payOrderNO"]));
+
+            // a decided request stays as it is
+            Assert.NotEqual("success", Call(s, "with/with.ashx", "act", "finish", "id", w[1]["id"]));
+            Assert.NotEqual("success", Call(s, "with/with.ashx", "act", "finish", "id", w[0]["id"]));
+            Assert.NotEqual("success", Call(s, "with/with.ashx", "act", "success", "id", w[1]["id"]));
+            Assert.Equal(100m - 20m, Cell("select balance from Sys_Users where id=@id", "@id", shopper.Id));
+            Assert.Equal(new object[] { 20, 30 }, Site.Rows("select state from Pay_With where userId=@u order by id", "@u", shopper.Id).Select(r => r["state"]));
         }
 
         [Fact]
-        public void C15_Upload_SavesThePictureAndAThumbnailOfMaxWidth()
+        public void C15_Upload_SavesThePictureAndAThumbnailOfMaxWidth_PicturesOnly()
         {
             string id = Upload("upload", "goods");
             Assert.EndsWith(".png", id);
+            foreach (string act in new[] { "upload", "uploadm" })
+                Assert.Null(Upload(act, "goods", 4, "p.aspx"));
+            Assert.Empty(Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../src/upload/goods"), "*.aspx"));
             using (var web = new WebClient())
             {
                 Assert.Equal(Png, web.DownloadData(Site.BaseUrl + "/upload/goods/" + id));

@@ -32,8 +32,6 @@ namespace syvitia.admin.page
                 {
                     txtName.Text = HttpUtility.UrlDecode(cookie["adminName"], System.Text.Encoding.GetEncoding("UTF-8"));
 
-                    txtPassword.Attributes.Add("Value", Common.Define.EncryPassword.Decrypt(cookie["password"]));
-
                     chkRememberMe.Checked = true;
 
                     rememberMe.Value = "1";
@@ -69,7 +67,6 @@ namespace syvitia.admin.page
                         //设置Cookie的值
                         cookie["id"] = user.id.ToString();
                         cookie["adminName"] = HttpUtility.UrlEncode(user.adminName, System.Text.Encoding.GetEncoding("UTF-8"));
-                        cookie["password"] = Common.Define.EncryPassword.Encrypt(txtPassword.Text.Trim());
 
                         //设置Cookie的过期时间 
                         cookie.Expires = DateTime.MaxValue;

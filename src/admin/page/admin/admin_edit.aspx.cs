@@ -36,7 +36,6 @@ namespace syvitia.admin.page.admin
                 {
                     var model = baseDao.GetById(editId);
                     BindHelper.EntityBindingToControls(model, this.Page.Controls);
-                    txtPassword.Attributes.Add("Value", EncryPassword.Decrypt(model.password));
                 }
             }
             catch (Exception ex)
@@ -126,8 +125,10 @@ namespace syvitia.admin.page.admin
 
         private void SetValue(Sys_Admin admin)
         {
+            //修改时密码不回显，留空即保留原密码
+            string password = admin.password;
             BindHelper.EntityGetFromControls(admin, this.Page.Controls);
-            admin.password = EncryPassword.Encrypt(txtPassword.Text.Trim());
+            admin.password = password != null && txtPassword.Text.Trim() == "" ? password : EncryPassword.Encrypt(txtPassword.Text.Trim());
         }
     }
 }

@@ -6,6 +6,7 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Web.SessionState;
+using Newtonsoft.Json;
 using static Common.Define.Configure;
 
 namespace syvitia.admin.page.ashx
@@ -34,7 +35,7 @@ namespace syvitia.admin.page.ashx
                 sqlStr += " where a.id = @p0";
                 sessionModel = db.Database.SqlQuery<Model.Models.SessionModel.SessionModel>(sqlStr, id).FirstOrDefault();
                 this.operLog = new Model.Sys_OperLog();
-                this.operLog.operatorId = sessionModel.id;
+                this.operLog.operatorId = sessionModel == null ? 0 : sessionModel.id;
             }
             else
             {
@@ -47,6 +48,11 @@ namespace syvitia.admin.page.ashx
 
             string pageId;
             Sys_Menu menu;
+            //未登录（或会话中的管理员已不存在）
+            if (sessionModel == null)
+            {
+                Deny();
+            }
             if (flag)
             {
                 pageId = HttpContext.Current.Request.Url.ToString().Split('/').Last().Split('?').First();
@@ -58,12 +64,12 @@ namespace syvitia.admin.page.ashx
                 {
                     if (!permission.buttonIds.Contains(((int)OperatorType.View).ToString()))
                     {
-                        return;
+                        Deny();
                     }
                 }
                 else
                 {
-                    return;
+                    Deny();
                 }
             }
             else
@@ -77,6 +83,17 @@ namespace syvitia.admin.page.ashx
                 ids = ids == "" ? "" : ids.Substring(0, ids.Length - 1);
                 permission.buttonIds = ids;
             }
+        }
+        /// <summary>
+        /// 无权限：答复“暂无权限”并结束请求
+        /// </summary>
+        private void Deny()
+        {
+            ResultData result = new ResultData();
+            result.statusCode = (int)StatusCodeEnum.NoPermission;
+            result.info = StatusCodeEnum.NoPermission.GetEnumText();
+            HttpContext.Current.Response.Write(JsonConvert.SerializeObject(result));
+            HttpContext.Current.Response.End();
         }
         public virtual void AjaxProcess(HttpContext context)
         {

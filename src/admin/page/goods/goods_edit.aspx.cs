@@ -172,7 +172,7 @@ namespace syvitia.admin.page.goods
             BindHelper.EntityGetFromControls(goods, this.Page.Controls);
 
             goods.firstPic= hfPic.Value.Substring(hfPic.Value.LastIndexOf("/") + 1);
-            goods.goodsDetail = hfPicThree.Value.Substring(hfPicThree.Value.LastIndexOf("/") + 1);
+            goods.goodsDetail = string.Join("|", hfPicThree.Value.Split('|').Select(p => p.Substring(p.LastIndexOf("/") + 1)));
             goods.isDistribution = 1;
         }
 

@@ -97,7 +97,7 @@ namespace syvitia.admin.page.menu
                         {
                             SetLog.SetOperLog(operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "菜单编辑页面", (int)Configure.OperatorType.插入, menu, null, null);
                             string queryString = System.Web.HttpContext.Current.Request.Url.Query;
-                            Response.Redirect("menu_list.aspx" + queryString);
+                            Response.Redirect("menu_list.aspx" + queryString, false);
                         }
                         else
                         {
@@ -124,7 +124,7 @@ namespace syvitia.admin.page.menu
                             {
                                 SetLog.SetOperLog(operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "菜单编辑页面", (int)Configure.OperatorType.修改, menu, oldmenu, null);
                                 string queryString = System.Web.HttpContext.Current.Request.Url.Query;
-                                Response.Redirect("menu_list.aspx" + queryString);
+                                Response.Redirect("menu_list.aspx" + queryString, false);
                             }
                             else
                             {

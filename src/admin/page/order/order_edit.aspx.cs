@@ -71,7 +71,7 @@ namespace syvitia.admin.page.order
                     txtExpressCompany.Text = order.expressCompany;
                     txtExpressNumber.Text = order.expressNumber;
                     var goods = db.Goods_Goods.FirstOrDefault(g => g.id == order.goodsId);
-                    txtTitle.Text = goods.title;
+                    txtTitle.Text = goods == null ? "" : goods.title;
                     var addr = db.User_DeliveryAddress.FirstOrDefault(a => a.id == order.deliveryAddressId);
                     if (addr != null)
                     {

@@ -106,11 +106,13 @@ namespace syvitia.admin.page.role
                             }
                             else
                             {
+                                isSuccess = false;
                                 PageHelper.Alert("提示！", "权限名称已存在！");
                             }
                         }
                         else
                         {
+                            isSuccess = false;
                             PageHelper.Alert("提示！", EnumExtension.GetEnumText(StatusCodeEnum.NO_RIGHTS));
                         }
                     }
@@ -138,20 +140,25 @@ namespace syvitia.admin.page.role
                             }
                             else
                             {
+                                isSuccess = false;
                                 PageHelper.Alert("提示！", "权限名称已存在！");
                             }
                         }
                         else
                         {
+                            isSuccess = false;
                             PageHelper.Alert("提示！", EnumExtension.GetEnumText(StatusCodeEnum.NO_RIGHTS));
                         }
                     }
-                    ts.Complete();
+                    if (isSuccess)
+                    {
+                        ts.Complete();
+                    }
                 }
                 if (isSuccess)
                 {
                     string queryString = System.Web.HttpContext.Current.Request.Url.Query;
-                    Response.Redirect("role_list.aspx" + queryString);
+                    Response.Redirect("role_list.aspx" + queryString, false);
                 }
             }
             catch (Exception ex)

@@ -55,7 +55,7 @@ namespace syvitia.admin.page.users
                     txtExpressNumber.Text = order.expressNumber;
 
                     var go = db.Goods_Goods.FirstOrDefault(g => g.id == order.goodsId);
-                    txtTitle.Text = go.title;
+                    txtTitle.Text = go == null ? "" : go.title;
 
                     // 获取地址
                     var adres = db.User_DeliveryAddress.FirstOrDefault(a => a.id == order.deliveryAddressId);

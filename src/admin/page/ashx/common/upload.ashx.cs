@@ -53,6 +53,18 @@ namespace syvitia.admin.page.ashx.common
             }
         }
 
+        /// <summary>
+        /// 只保存图片：扩展名不是图片的文件（例如 .aspx）不能写进网站目录
+        /// </summary>
+        private static void EnsurePicture(string fileName)
+        {
+            string[] pictures = { ".jpg", ".jpeg", ".png", ".gif", ".bmp" };
+            if (!pictures.Contains(Path.GetExtension(fileName).ToLowerInvariant()))
+            {
+                throw new UnauthorizedAccessException(fileName);
+            }
+        }
+
         private void SaveFile( string dic)
         {
 
@@ -78,6 +90,7 @@ namespace syvitia.admin.page.ashx.common
                 id = Guid.NewGuid().ToString().Replace("-", "") + "." + typeStr;
                 string filename = targetDir + id;
                 EnsureInside(targetDir, filename);
+                EnsurePicture(filename);
 
                 //保存文件到指定路径
                 //另存为一个新的文件并获取到带扩展名的文件名  
@@ -115,7 +128,7 @@ namespace syvitia.admin.page.ashx.common
                 //示例：给新文件重命名   
                 //根据上传文件的类型,获取类型字符串(.xls/.doc)
                 string[] type = files[0].ContentType.Split('/');
-                string typeStr = (type[1].Equals("jpeg", StringComparison.CurrentCultureIgnoreCase) ? "" : type[1]);
+                string typeStr = (type[1].Equals("jpeg", StringComparison.CurrentCultureIgnoreCase) ? "jpg" : type[1]);
                 string sourceName = HttpContext.Current.Request["name"];
                 if (!string.IsNullOrEmpty(sourceName))
                 {
@@ -127,6 +140,7 @@ namespace syvitia.admin.page.ashx.common
                 }
                 string filename = targetDir + id;
                 EnsureInside(targetDir, filename);
+                EnsurePicture(filename);
 
                 files[0].SaveAs(filename);
                 string str = "{\"jsonrpc\" : \"2.0\", \"result\" : \"success\", \"id\" : \"" + id + "\"}";
@@ -163,7 +177,7 @@ namespace syvitia.admin.page.ashx.common
                 //示例：给新文件重命名   
                 //根据上传文件的类型,获取类型字符串(.xls/.doc)
                 string[] type = files[0].ContentType.Split('/');
-                string typeStr = (type[1].Equals("jpeg", StringComparison.CurrentCultureIgnoreCase) ? "" : type[1]);
+                string typeStr = (type[1].Equals("jpeg", StringComparison.CurrentCultureIgnoreCase) ? "jpg" : type[1]);
                 string sourceName = HttpContext.Current.Request["name"];
                 if (!string.IsNullOrEmpty(sourceName))
                 {
@@ -175,6 +189,7 @@ namespace syvitia.admin.page.ashx.common
                 }
                 string filename = targetDir + id;
                 EnsureInside(targetDir, filename);
+                EnsurePicture(filename);
                 EnsureInside(targetDir, targetDir + "m" + id);
 
                 //另存为一个新的文件并获取到带扩展名的文件名   
@@ -189,6 +204,8 @@ namespace syvitia.admin.page.ashx.common
                 System.Drawing.Bitmap b = SizeImageWithOldPercent(image, maxWidth, iHeight);
 
                 b.Save(targetDir + "m" + id, System.Drawing.Imaging.ImageFormat.Gif);
+                b.Dispose();
+                image.Dispose();
 
                 string str = "{\"jsonrpc\" : \"2.0\", \"result\" : \"success\", \"id\" : \"m" + id + "\"}";
                 HttpContext.Current.Response.Write(str);
@@ -306,10 +323,12 @@ namespace syvitia.admin.page.ashx.common
                 g.InterpolationMode = InterpolationMode.Default;
                 g.DrawImage(ResultBitmap, new Rectangle(0, 0, iWidth, iHeight), new Rectangle(0, 0, ResultBitmap.Width, ResultBitmap.Height), GraphicsUnit.Pixel);
                 g.Dispose();
+                ResultBitmap.Dispose();
                 return bmpOut;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.ErrorLog(GetType(), ex);
                 return null;
             }
         }

@@ -70,7 +70,7 @@ namespace syvitia.admin.page.ashx.inOutDetail
                     {
                         where += " and p.tranDateTime >= @start";
                     }
-                    if (end != "")
+                    if (!string.IsNullOrEmpty(end))
                     {
                         where += " and p.tranDateTime <= @end";
                     }

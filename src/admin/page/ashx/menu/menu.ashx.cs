@@ -280,7 +280,7 @@ namespace syvitia.admin.page.ashx.menu
                     // by a space; a non-numeric id throws.
                     if (buttonIds != null)
                     {
-                        String[] ids = buttonIds.Split(',');
+                        String[] ids = buttonIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                         if (ids.Length == 0)
                         {
                             buttonNames = "";

@@ -70,7 +70,7 @@ namespace syvitia.admin.page.ashx.operLog
                     {
                         where += " and s.operatorDateTime >= @start";
                     }
-                    if (end != "")
+                    if (!string.IsNullOrEmpty(end))
                     {
                         where += " and s.operatorDateTime <= @end";
                     }

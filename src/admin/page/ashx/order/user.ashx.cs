@@ -42,6 +42,10 @@ namespace syvitia.admin.page.ashx.order
                     {
                         sql_where += " and id ='" + Where_userId + "'";
                     }
+                    if (Where_state != 0)
+                    {
+                        sql_where += " and state ='" + Where_state + "'";
+                    }
                     var sql_select = "SELECT TOP " + pageSize + " * FROM ";
                     sql_select += " (SELECT ROW_NUMBER() OVER (" + OrderBy + ") AS rownumber,* FROM [Sys_Users] where 1=1" + sql_where + ") A where rownumber > " + pageSize * (pageNumber - 1);
                     var data = db.Database.SqlQuery<usersResult>(sql_select).ToList();

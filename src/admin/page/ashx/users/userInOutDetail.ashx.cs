@@ -113,15 +113,15 @@ namespace syvitia.admin.page.ashx.users
                             where = where + " and  payPath ='" + payPath + "'";
                         }
 
-                        // A missing start or end arrives as null, which is not "", so the filter
-                        // is still added with "" or " 23:59:59" as its value.
+                        // A missing start arrives as null, which is not "", so its filter is still
+                        // added with "" as its value; a missing end adds no filter.
                         if (start != "")
                         {
                             where = where + " and tranDateTime >= @start";
                             paras.Add("@start", start ?? "");
                         }
 
-                        if (end != "")
+                        if (!string.IsNullOrEmpty(end))
                         {
                             where = where + " and tranDateTime <= @end";
                             // Appending the time makes a date-only end cover that whole day, for

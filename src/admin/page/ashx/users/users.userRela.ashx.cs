@@ -94,9 +94,9 @@ namespace syvitia.admin.page.ashx.users
                         string where = "";
                         Dictionary<string, object> paras = new Dictionary<string, object>();
                         // The filter matches r.pOpenId against this user's openId, listing the
-                        // users this one referred.
+                        // users this one referred; an unknown user (or none) matches no row.
                         Sys_Users user = userDao.GetById(userId);
-                        string openId = user.openId;
+                        string openId = user == null ? null : user.openId;
                         if (openId != "")
                         {
                             where = where + " and r.pOpenId = @openId";

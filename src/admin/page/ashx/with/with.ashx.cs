@@ -80,14 +80,14 @@ namespace syvitia.admin.page.ashx.@with
                     {
                         strWhere += " and p.state ='" + state + "'";
                     }
-                    // Only an empty string skips the date filter. The check must stay the same as
-                    // in DateParams, so each @start/@end named in the SQL has a matching
-                    // parameter.
+                    // Only an empty string skips the start filter, an empty or missing end skips the
+                    // end filter. The checks must stay the same as in DateParams, so each
+                    // @start/@end named in the SQL has a matching parameter.
                     if (start != "")
                     {
                         strWhere += " and p.withDateTime >= @start";
                     }
-                    if (end != "")
+                    if (!string.IsNullOrEmpty(end))
                     {
                         strWhere += " and p.withDateTime <= @end";
                     }
@@ -142,7 +142,8 @@ namespace syvitia.admin.page.ashx.@with
 
                     string checkUser = admin.adminName;
                     with = baseDao.GetById(id);
-                    if (with != null)
+                    // Only a request still under review is decided.
+                    if (with != null && with.state == (int)Common.Define.Configure.withState.审核中)
                     {
                         string checkDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                         with.state = (int)Common.Define.Configure.withState.提现成功;
@@ -196,7 +197,8 @@ namespace syvitia.admin.page.ashx.@with
 
                     var InOutUpdate = db.Pay_InOutDetail.FirstOrDefault(n => n.payOrderNO == with.payOrderNO);
 
-                    if (with != null)
+                    // Only a request still under review is decided, so the amount goes back once.
+                    if (with != null && with.state == (int)Common.Define.Configure.withState.审核中)
                     {
                         with.state = (int)Common.Define.Configure.withState.驳回申请;
                         with.checkDateTime = checkDateTime;
@@ -242,7 +244,7 @@ namespace syvitia.admin.page.ashx.@with
             {
                 sqlParams.Add(new SqlParameter("@start", start ?? ""));
             }
-            if (end != "")
+            if (!string.IsNullOrEmpty(end))
             {
                 sqlParams.Add(new SqlParameter("@end", end + " 23:59:59"));
             }
