@@ -30,7 +30,10 @@ namespace syvitia
             if (!IsPostBack)
             {
                 string accessToken = GetAccessToken();
-                CreateWxCode(accessToken);
+                if (!string.IsNullOrEmpty(accessToken))
+                {
+                    CreateWxCode(accessToken);
+                }
             }
 
         }
@@ -97,8 +100,7 @@ namespace syvitia
         public static string CreateWxCode(string accessToken)
         {
             string img = string.Empty;
-            // On any failure the exception message is returned in place of an image path, so
-            // callers cannot tell a path from an error by type.
+            // On any failure the error is logged and null is returned in place of an image path.
             try
             {
                 string ReJson = string.Empty;
@@ -120,7 +122,8 @@ namespace syvitia
             }
             catch (Exception ex)
             {
-                img = ex.Message;
+                LogHelper.ErrorLog(typeof(testClient), ex);
+                img = null;
             }
 
             return img;
@@ -150,10 +153,8 @@ namespace syvitia
             byte[] by = StreamToBytes(st);
             response.Close();//释放连接，否则连接池用尽后再请求微信会一直等待
 
-            // The hh format is a 12-hour clock and the name has one-second resolution, so two
-            // calls in the same second, or twelve hours apart on the same date, overwrite the same
-            // file.
-            string fileName = System.DateTime.Now.ToString("yyyyMMddhhmmss") + ".jpg";
+            // A 24-hour clock down to the tick, so later calls do not overwrite an earlier file.
+            string fileName = System.DateTime.Now.ToString("yyyyMMddHHmmssfffffff") + ".jpg";
             string imgUrl = "/image/";
             string testPath = System.AppDomain.CurrentDomain.BaseDirectory+imgUrl;
             Directory.CreateDirectory(testPath);
@@ -251,6 +252,8 @@ namespace syvitia
                     g.DrawImage(bmp, 0, 0);
                     g.Dispose();
                     newBmp.Save(HttpContext.Current.Server.MapPath(newPath + fileName), ImageFormat.Jpeg);
+                    newBmp.Dispose();
+                    bmp.Dispose();
                     ms.Close();
                     return newPath + fileName;
                 }
