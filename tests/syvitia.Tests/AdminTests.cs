@@ -115,7 +115,7 @@ namespace syvitia.Tests
             string login = s.Get(P + "login.aspx");
             Assert.Equal("admin", Input(login, "txtName"));
             Assert.DoesNotContain("admin123", login);
-            Assert.Contains("欢迎", s.Get(P + "userOrder_edit.aspx"));
+            Assert.Contains("欢迎", s.Get(P + "welcome.aspx"));
             Assert.Equal("success", Call(s, "admin/admin.ashx", "act", "loginOut"));
             s.Get(P + "admin/admin_list.aspx", out url);
             Assert.EndsWith("login.aspx", url);

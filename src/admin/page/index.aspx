@@ -15,7 +15,7 @@
 </head>
 <body>
     <div id="nav">
-        <a href="userOrder_edit.aspx" target="main">欢迎页</a>
+        <a href="welcome.aspx" target="main">欢迎页</a>
         <h4>系统管理</h4>
         <a href="admin/admin_list.aspx" target="main">管理员</a>
         <a href="role/role_list.aspx" target="main">角色权限</a>
@@ -36,7 +36,7 @@
         <h4>&nbsp;</h4>
         <a href="ashx/admin/admin.ashx?act=loginOut" id="loginOut">退出登录</a>
     </div>
-    <iframe id="main" name="main" src="userOrder_edit.aspx"></iframe>
+    <iframe id="main" name="main" src="welcome.aspx"></iframe>
     <script type="text/javascript">
         // 退出：请求 admin.ashx?act=loginOut 清除会话，再回登录页
         document.getElementById('loginOut').onclick = function () {

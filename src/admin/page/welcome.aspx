@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="userOrder_edit.aspx.cs" Inherits="syvitia.admin.page.welcome" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="welcome.aspx.cs" Inherits="syvitia.admin.page.welcome" %>
 
 <!DOCTYPE html>
 <html>
