@@ -1,1 +1,1 @@
-<%@ WebHandler Language="C#" CodeBehind="users.userRela.ashx.cs" Class="syvitia.admin.page.ashx.users.userRela" %>
+<%@ WebHandler Language="C#" CodeBehind="userRela.ashx.cs" Class="syvitia.admin.page.ashx.users.userRela" %>
