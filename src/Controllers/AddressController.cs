@@ -51,14 +51,14 @@ namespace syvitia.Controllers
                 else
                 {
                     code = (int)StatusCodeEnum.参数或数据为空;
-                    info = ((StatusCodeEnum)StatusCodeEnum.参数或数据为空).GetEnumText();
+                    info = StatusCodeEnum.参数或数据为空.GetEnumText();
                 }
                 #endregion
             }
             catch (Exception err)
             {
                 code = (int)StatusCodeEnum.系统错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.系统错误).GetEnumText();
+                info = StatusCodeEnum.系统错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), err);
             }
             finally
@@ -119,14 +119,14 @@ namespace syvitia.Controllers
                 else
                 {
                     code = (int)StatusCodeEnum.参数或数据为空;
-                    info = ((StatusCodeEnum)StatusCodeEnum.参数或数据为空).GetEnumText();
+                    info = StatusCodeEnum.参数或数据为空.GetEnumText();
                 }
                 #endregion
             }
             catch (Exception err)
             {
                 code = (int)StatusCodeEnum.系统错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.系统错误).GetEnumText();
+                info = StatusCodeEnum.系统错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), err);
             }
             finally
@@ -171,12 +171,12 @@ namespace syvitia.Controllers
                         if (deleteresult)
                         {
                             code = (int)StatusCodeEnum.OK;
-                            info = ((StatusCodeEnum)StatusCodeEnum.OK).GetEnumText();
+                            info = StatusCodeEnum.OK.GetEnumText();
                         }
                         else
                         {
                             code = (int)StatusCodeEnum.查询结果为空;
-                            info = ((StatusCodeEnum)StatusCodeEnum.查询结果为空).GetEnumText();
+                            info = StatusCodeEnum.查询结果为空.GetEnumText();
                         }
                     }
                     else
@@ -185,12 +185,12 @@ namespace syvitia.Controllers
                         if (deleteresult)
                         {
                             code = (int)StatusCodeEnum.OK;
-                            info = ((StatusCodeEnum)StatusCodeEnum.OK).GetEnumText();
+                            info = StatusCodeEnum.OK.GetEnumText();
                         }
                         else
                         {
                             code = (int)StatusCodeEnum.查询结果为空;
-                            info = ((StatusCodeEnum)StatusCodeEnum.查询结果为空).GetEnumText();
+                            info = StatusCodeEnum.查询结果为空.GetEnumText();
                         }
                     }
 
@@ -198,14 +198,14 @@ namespace syvitia.Controllers
                 else
                 {
                     code = (int)StatusCodeEnum.查询结果为空;
-                    info = ((StatusCodeEnum)StatusCodeEnum.查询结果为空).GetEnumText();
+                    info = StatusCodeEnum.查询结果为空.GetEnumText();
                 }
                 #endregion
             }
             catch (Exception err)
             {
                 code = (int)StatusCodeEnum.系统错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.系统错误).GetEnumText();
+                info = StatusCodeEnum.系统错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), err);
             }
             finally
@@ -234,7 +234,7 @@ namespace syvitia.Controllers
                 if (address == null)
                 {
                     code = (int)StatusCodeEnum.查询结果为空;
-                    info = ((StatusCodeEnum)StatusCodeEnum.查询结果为空).GetEnumText();
+                    info = StatusCodeEnum.查询结果为空.GetEnumText();
                     return msg;
                 }
                 if (entity.isDefault == 1)
@@ -266,7 +266,7 @@ namespace syvitia.Controllers
             catch (Exception err)
             {
                 code = (int)StatusCodeEnum.系统错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.系统错误).GetEnumText();
+                info = StatusCodeEnum.系统错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), err);
             }
             finally
@@ -306,14 +306,14 @@ namespace syvitia.Controllers
                 else
                 {
                     code = (int)StatusCodeEnum.参数或数据为空;
-                    info = ((StatusCodeEnum)StatusCodeEnum.参数或数据为空).GetEnumText();
+                    info = StatusCodeEnum.参数或数据为空.GetEnumText();
                 }
                 #endregion
             }
             catch (Exception err)
             {
                 code = (int)StatusCodeEnum.系统错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.系统错误).GetEnumText();
+                info = StatusCodeEnum.系统错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), err);
             }
             finally
@@ -354,7 +354,7 @@ namespace syvitia.Controllers
             catch (Exception err)
             {
                 code = (int)StatusCodeEnum.系统错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.系统错误).GetEnumText();
+                info = StatusCodeEnum.系统错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), err);
             }
             finally

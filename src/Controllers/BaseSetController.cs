@@ -39,7 +39,7 @@ namespace syvitia.Controllers
         {
             ResultObj<Sys_BaseSet> obj = new ResultObj<Sys_BaseSet>();
             int statusCode = 200;
-            string info = ((StatusCodeEnum)StatusCodeEnum.ACCESS).GetEnumText();
+            string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
                 //查询
@@ -53,7 +53,7 @@ namespace syvitia.Controllers
             catch (Exception ex)
             {
                 statusCode = 500;
-                info = ((StatusCodeEnum)StatusCodeEnum.ERROR).GetEnumText();
+                info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally

@@ -39,7 +39,7 @@ namespace syvitia.Controllers
         {
             ResultObj<ChannelIndexResult> obj = new ResultObj<ChannelIndexResult>();
             int statusCode = 200;
-            string info = ((StatusCodeEnum)StatusCodeEnum.ACCESS).GetEnumText();
+            string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
                 ChannelIndexResult result = new ChannelIndexResult();
@@ -60,7 +60,7 @@ namespace syvitia.Controllers
             catch (Exception ex)
             {
                 statusCode = 500;
-                info = ((StatusCodeEnum)StatusCodeEnum.ERROR).GetEnumText();
+                info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally

@@ -27,7 +27,7 @@ namespace syvitia.Controllers
         {
             ResultData obj = new ResultData();
             int statusCode = 200;
-            string info = ((StatusCodeEnum)StatusCodeEnum.ACCESS).GetEnumText();
+            string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
                 obj.body = "{\"technical\":\"示例技术服务商\",\"telephone\":13000000000}";
@@ -36,7 +36,7 @@ namespace syvitia.Controllers
             catch (Exception ex)
             {
                 statusCode = 500;
-                info = ((StatusCodeEnum)StatusCodeEnum.ERROR).GetEnumText();
+                info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -58,7 +58,7 @@ namespace syvitia.Controllers
         {
             ResultObj<ConstantResult> obj = new ResultObj<ConstantResult>();
             int statusCode = 200;
-            string info = ((StatusCodeEnum)StatusCodeEnum.ACCESS).GetEnumText();
+            string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
                 //查询
@@ -70,7 +70,7 @@ namespace syvitia.Controllers
             catch (Exception ex)
             {
                 statusCode = 500;
-                info = ((StatusCodeEnum)StatusCodeEnum.ERROR).GetEnumText();
+                info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally

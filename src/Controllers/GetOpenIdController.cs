@@ -40,7 +40,7 @@ namespace syvitia.Controllers
         {
             ResultData obj = new ResultData();
             int statusCode = 200;
-            string info = ((StatusCodeEnum)StatusCodeEnum.ACCESS).GetEnumText();
+            string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
                 string msg = string.Empty;
@@ -71,7 +71,7 @@ namespace syvitia.Controllers
             catch (Exception ex)
             {
                 statusCode = 500;
-                info = ((StatusCodeEnum)StatusCodeEnum.ERROR).GetEnumText();
+                info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -106,7 +106,7 @@ namespace syvitia.Controllers
         {
             ResultDataInt obj = new ResultDataInt();
             int statusCode = 200;
-            string info = ((StatusCodeEnum)StatusCodeEnum.ACCESS).GetEnumText();
+            string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
                 bool flag = false;
@@ -145,7 +145,7 @@ namespace syvitia.Controllers
             catch (Exception ex)
             {
                 statusCode = 500;
-                info = ((StatusCodeEnum)StatusCodeEnum.ERROR).GetEnumText();
+                info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -168,7 +168,7 @@ namespace syvitia.Controllers
         {
             ResultObj<UserResult> obj = new ResultObj<UserResult>();
             int statusCode = 200;
-            string info = ((StatusCodeEnum)StatusCodeEnum.ACCESS).GetEnumText();
+            string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
                 Sys_Users user = db.Sys_Users.FirstOrDefault(p => p.openId == entity.openId);
@@ -209,7 +209,7 @@ namespace syvitia.Controllers
             catch (Exception ex)
             {
                 statusCode = 500;
-                info = ((StatusCodeEnum)StatusCodeEnum.ERROR).GetEnumText();
+                info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally

@@ -21,7 +21,7 @@ namespace syvitia.Controllers
             {
                 result = new ResultObj<Token>();
                 result.statusCode = 400;
-                result.info = ((StatusCodeEnum)StatusCodeEnum.BADREQUEST).GetEnumText();
+                result.info = StatusCodeEnum.BADREQUEST.GetEnumText();
                 result.body = null;
                 return HttpResponseExtension.toJson(JsonConvert.SerializeObject(result));
             }

@@ -38,7 +38,7 @@ namespace syvitia.Controllers
         {
             ResultObj<GoodsResult> obj = new ResultObj<GoodsResult>();
             int statusCode = 200;
-            string info = ((StatusCodeEnum)StatusCodeEnum.ACCESS).GetEnumText();
+            string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
                 GoodsResult result = new GoodsResult();
@@ -70,7 +70,7 @@ namespace syvitia.Controllers
             catch (Exception ex)
             {
                 statusCode = 500;
-                info = ((StatusCodeEnum)StatusCodeEnum.ERROR).GetEnumText();
+                info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally

@@ -43,7 +43,7 @@ namespace syvitia.Controllers {
         public ResultList<OrderResult> GetOrderList(GetUserIdOrderQuery entity) {
             ResultList<OrderResult> result = new ResultList<OrderResult>();
             int statusCode = (int)StatusCodeEnum.OK;
-            string info = ((StatusCodeEnum)StatusCodeEnum.OK).GetEnumText();
+            string info = StatusCodeEnum.OK.GetEnumText();
 
             try {
                 var user = db.Sys_Users.FirstOrDefault(u => u.id == entity.userId);
@@ -67,11 +67,11 @@ namespace syvitia.Controllers {
                     result.body = retList;
                 } else {
                     statusCode = (int)StatusCodeEnum.CheckUserFail;
-                    info = ((StatusCodeEnum)StatusCodeEnum.CheckUserFail).GetEnumText();
+                    info = StatusCodeEnum.CheckUserFail.GetEnumText();
                 }
             } catch (Exception ex) {
                 statusCode = (int)StatusCodeEnum.Error;
-                info = ((StatusCodeEnum)StatusCodeEnum.Error).GetEnumText();
+                info = StatusCodeEnum.Error.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             } finally {
                 result.statusCode = statusCode;
@@ -92,7 +92,7 @@ namespace syvitia.Controllers {
         public ResultData CancelOrder(CancelOrderQuery entity) {
             ResultData result = new ResultData();
             int statusCode = (int)StatusCodeEnum.OK;
-            string info = ((StatusCodeEnum)StatusCodeEnum.OK).GetEnumText();
+            string info = StatusCodeEnum.OK.GetEnumText();
 
             try {
                 var user = db.Sys_Users.FirstOrDefault(u => u.id == entity.userId);
@@ -104,18 +104,18 @@ namespace syvitia.Controllers {
                     bool flag = this.baseDao.Update(model);
                     if (flag) {
                         statusCode = (int)StatusCodeEnum.OK;
-                        info = ((StatusCodeEnum)StatusCodeEnum.OK).GetEnumText();
+                        info = StatusCodeEnum.OK.GetEnumText();
                     } else {
                         statusCode = (int)StatusCodeEnum.CancelOrderFail;
-                        info = ((StatusCodeEnum)StatusCodeEnum.CancelOrderFail).GetEnumText();
+                        info = StatusCodeEnum.CancelOrderFail.GetEnumText();
                     }
                 } else {
                     statusCode = (int)StatusCodeEnum.CheckUserFail;
-                    info = ((StatusCodeEnum)StatusCodeEnum.CheckUserFail).GetEnumText();
+                    info = StatusCodeEnum.CheckUserFail.GetEnumText();
                 }
             } catch (Exception ex) {
                 statusCode = (int)StatusCodeEnum.Error;
-                info = ((StatusCodeEnum)StatusCodeEnum.Error).GetEnumText();
+                info = StatusCodeEnum.Error.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             } finally {
                 result.statusCode = statusCode;
@@ -135,7 +135,7 @@ namespace syvitia.Controllers {
         public ResultData CreateOrder(CreateOrderQuery entity) {
             ResultData result = new ResultData();
             int statusCode = (int)StatusCodeEnum.OK;
-            string info = ((StatusCodeEnum)StatusCodeEnum.OK).GetEnumText();
+            string info = StatusCodeEnum.OK.GetEnumText();
 
             try {
                 var user = db.Sys_Users.FirstOrDefault(u => u.id == entity.userId);
@@ -168,7 +168,7 @@ namespace syvitia.Controllers {
                                 //只能用本人的收货地址
                                 if (model2 == null || model2.userId != entity.userId) {
                                     statusCode = (int)StatusCodeEnum.CreateOrderFail;
-                                    info = ((StatusCodeEnum)StatusCodeEnum.CreateOrderFail).GetEnumText();
+                                    info = StatusCodeEnum.CreateOrderFail.GetEnumText();
                                     continue;
                                 }
                                 order.name = model2.name;
@@ -184,7 +184,7 @@ namespace syvitia.Controllers {
                                 returnValue += order.id.ToString() + ",";
                             } else {
                                 statusCode = (int)StatusCodeEnum.CreateOrderFail;
-                                info = ((StatusCodeEnum)StatusCodeEnum.CreateOrderFail).GetEnumText();
+                                info = StatusCodeEnum.CreateOrderFail.GetEnumText();
                             }
                         }
                     }
@@ -192,11 +192,11 @@ namespace syvitia.Controllers {
                     result.body = returnValue.TrimEnd(',');
                 } else {
                     statusCode = (int)StatusCodeEnum.CheckUserFail;
-                    info = ((StatusCodeEnum)StatusCodeEnum.CheckUserFail).GetEnumText();
+                    info = StatusCodeEnum.CheckUserFail.GetEnumText();
                 }
             } catch (Exception ex) {
                 statusCode = (int)StatusCodeEnum.Error;
-                info = ((StatusCodeEnum)StatusCodeEnum.Error).GetEnumText();
+                info = StatusCodeEnum.Error.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             } finally {
                 result.statusCode = statusCode;
@@ -216,14 +216,14 @@ namespace syvitia.Controllers {
         public ResultData updateOrder(updateOrderQuery entity) {
             ResultData result = new ResultData();
             int statusCode = (int)StatusCodeEnum.OK;
-            string info = ((StatusCodeEnum)StatusCodeEnum.OK).GetEnumText();
+            string info = StatusCodeEnum.OK.GetEnumText();
 
             try {
                 statusCode = (int)StatusCodeEnum.OK;
-                info = ((StatusCodeEnum)StatusCodeEnum.OK).GetEnumText();
+                info = StatusCodeEnum.OK.GetEnumText();
             } catch (Exception ex) {
                 statusCode = (int)StatusCodeEnum.Error;
-                info = ((StatusCodeEnum)StatusCodeEnum.Error).GetEnumText();
+                info = StatusCodeEnum.Error.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             } finally {
                 result.statusCode = statusCode;
@@ -242,7 +242,7 @@ namespace syvitia.Controllers {
         public ResultList<Order_Order> SearchOrder(SearchOrderQuery entity) {
             ResultList<Order_Order> result = new ResultList<Order_Order>();
             int statusCode = (int)StatusCodeEnum.OK;
-            string info = ((StatusCodeEnum)StatusCodeEnum.OK).GetEnumText();
+            string info = StatusCodeEnum.OK.GetEnumText();
 
             try {
                 var user = db.Sys_Users.FirstOrDefault(u => u.id == entity.userId);
@@ -256,11 +256,11 @@ namespace syvitia.Controllers {
                     }
                 } else {
                     statusCode = (int)StatusCodeEnum.CheckUserFail;
-                    info = ((StatusCodeEnum)StatusCodeEnum.CheckUserFail).GetEnumText();
+                    info = StatusCodeEnum.CheckUserFail.GetEnumText();
                 }
             } catch (Exception ex) {
                 statusCode = (int)StatusCodeEnum.Error;
-                info = ((StatusCodeEnum)StatusCodeEnum.Error).GetEnumText();
+                info = StatusCodeEnum.Error.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             } finally {
                 result.statusCode = statusCode;

@@ -39,7 +39,7 @@ namespace syvitia.Controllers
         {
             ResultList<PayInOutDetailResult> result = new ResultList<PayInOutDetailResult>();
             int statusCode = (int)StatusCodeEnum.OK;
-            string info = ((StatusCodeEnum)StatusCodeEnum.OK).GetEnumText();
+            string info = StatusCodeEnum.OK.GetEnumText();
 
             try
             {
@@ -72,13 +72,13 @@ namespace syvitia.Controllers
                 else
                 {
                     statusCode = (int)StatusCodeEnum.CheckUserFail;
-                    info = ((StatusCodeEnum)StatusCodeEnum.CheckUserFail).GetEnumText();
+                    info = StatusCodeEnum.CheckUserFail.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.Error;
-                info = ((StatusCodeEnum)StatusCodeEnum.Error).GetEnumText();
+                info = StatusCodeEnum.Error.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally

@@ -64,7 +64,7 @@ namespace syvitia.Filters
             {
                 resultMsg = new ResultObj<Token>();
                 resultMsg.statusCode = (int)StatusCodeEnum.CodeErrorParams;
-                resultMsg.info = ((StatusCodeEnum)StatusCodeEnum.CodeErrorParams).GetEnumText();
+                resultMsg.info = StatusCodeEnum.CodeErrorParams.GetEnumText();
                 resultMsg.body = null;
                 actionContext.Response = JsonConvert.SerializeObject(resultMsg).toJson();
                 base.OnActionExecuting(actionContext);
@@ -84,7 +84,7 @@ namespace syvitia.Filters
             {
                 resultMsg = new ResultObj<Token>();
                 resultMsg.statusCode = (int)StatusCodeEnum.UrlHasExpied;
-                resultMsg.info = ((StatusCodeEnum)StatusCodeEnum.UrlHasExpied).GetEnumText();
+                resultMsg.info = StatusCodeEnum.UrlHasExpied.GetEnumText();
                 resultMsg.body = null;
                 actionContext.Response = JsonConvert.SerializeObject(resultMsg).toJson();
                 base.OnActionExecuting(actionContext);
@@ -145,7 +145,7 @@ namespace syvitia.Filters
                 default:
                     resultMsg = new ResultObj<Token>();
                     resultMsg.statusCode = (int)StatusCodeEnum.VerifyFail;
-                    resultMsg.info = ((StatusCodeEnum)StatusCodeEnum.VerifyFail).GetEnumText();
+                    resultMsg.info = StatusCodeEnum.VerifyFail.GetEnumText();
                     resultMsg.body = null;
                     actionContext.Response = JsonConvert.SerializeObject(resultMsg).toJson();
                     base.OnActionExecuting(actionContext);
@@ -170,7 +170,7 @@ namespace syvitia.Filters
             {
                 resultMsg = new ResultObj<Token>();
                 resultMsg.statusCode = (int)StatusCodeEnum.InvalidRequest;
-                resultMsg.info = ((StatusCodeEnum)StatusCodeEnum.InvalidRequest).GetEnumText();
+                resultMsg.info = StatusCodeEnum.InvalidRequest.GetEnumText();
                 resultMsg.body = null;
                 actionContext.Response = JsonConvert.SerializeObject(resultMsg).toJson();
                 base.OnActionExecuting(actionContext);

@@ -81,7 +81,7 @@ namespace syvitia.admin.page.admin
                     }
                     else
                     {
-                        PageHelper.Alert("提示！", ((StatusCodeEnum)StatusCodeEnum.暂无权限).GetEnumText());
+                        PageHelper.Alert("提示！", StatusCodeEnum.暂无权限.GetEnumText());
                     }
                 }
                 else
@@ -112,7 +112,7 @@ namespace syvitia.admin.page.admin
                     }
                     else
                     {
-                        PageHelper.Alert("提示！", ((StatusCodeEnum)StatusCodeEnum.暂无权限).GetEnumText());
+                        PageHelper.Alert("提示！", StatusCodeEnum.暂无权限.GetEnumText());
                     }
                 }
             }
