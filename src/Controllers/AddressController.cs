@@ -90,20 +90,20 @@ namespace syvitia.Controllers
                     User_DeliveryAddress add = new User_DeliveryAddress();
                     if (addressList.Count == 0)
                     {
-                        add.isDefault = 1;
+                        add.isDefault = (int)Configure.isDefault.默认;
                     }
                     else
                     {
-                        if (entity.isDefault == 1)
+                        if (entity.isDefault == (int)Configure.isDefault.默认)
                         {
-                            add.isDefault = 1;
+                            add.isDefault = (int)Configure.isDefault.默认;
                             //write default=2
                             int i = db.Database.ExecuteSqlCommand("update User_DeliveryAddress set isDefault = 2  where userId=@userId", new SqlParameter("@userId", entity.userId));
 
                         }
                         else
                         {
-                            add.isDefault = 2;
+                            add.isDefault = (int)Configure.isDefault.非默认;
                         }
 
 
@@ -154,7 +154,7 @@ namespace syvitia.Controllers
                 var address = db.User_DeliveryAddress.FirstOrDefault(p => p.id == entity.id);
                 if (address != null)
                 {
-                    if (address.isDefault == 1)//默认地址
+                    if (address.isDefault == (int)Configure.isDefault.默认)//默认地址
                     {
                         bool deleteresult = baseDao.Delete(address);
 
@@ -164,7 +164,7 @@ namespace syvitia.Controllers
                         if (addresss != null)
                         {
 
-                            addresss.isDefault = 1;
+                            addresss.isDefault = (int)Configure.isDefault.默认;
 
                             baseDao.Update(addresss);
                         }
@@ -237,21 +237,21 @@ namespace syvitia.Controllers
                     info = StatusCodeEnum.查询结果为空.GetEnumText();
                     return msg;
                 }
-                if (entity.isDefault == 1)
+                if (entity.isDefault == (int)Configure.isDefault.默认)
                 {
                     int i = db.Database.ExecuteSqlCommand("update User_DeliveryAddress set isDefault = 2  where userId=@userId", new SqlParameter("@userId", entity.userId));
-                    address.isDefault = 1;
+                    address.isDefault = (int)Configure.isDefault.默认;
 
                 }
                 else
                 {
-                    if (address.isDefault == 1)
+                    if (address.isDefault == (int)Configure.isDefault.默认)
                     {
-                        address.isDefault = 1;
+                        address.isDefault = (int)Configure.isDefault.默认;
                     }
                     else
                     {
-                        address.isDefault = 2;
+                        address.isDefault = (int)Configure.isDefault.非默认;
                     }
 
 
@@ -298,7 +298,7 @@ namespace syvitia.Controllers
 
                     List<User_DeliveryAddress> addressList =
                         db.User_DeliveryAddress
-                            .Where(c => c.userId == user.id && c.isDefault == 1)
+                            .Where(c => c.userId == user.id && c.isDefault == (int)Configure.isDefault.默认)
                                 .OrderBy(c => c.isDefault).ToList();
                     result.userDeliveryAddressList = addressList;
                     msg.body = result;

@@ -38,7 +38,7 @@ namespace syvitia.Controllers
         public ResultObj<Sys_BaseSet> GetBaseSetList()
         {
             ResultObj<Sys_BaseSet> obj = new ResultObj<Sys_BaseSet>();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.ACCESS;
             string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
@@ -52,7 +52,7 @@ namespace syvitia.Controllers
             }
             catch (Exception ex)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ERROR;
                 info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }

@@ -38,7 +38,7 @@ namespace syvitia.Controllers
         public ResultObj<ChannelIndexResult> GetIndex()
         {
             ResultObj<ChannelIndexResult> obj = new ResultObj<ChannelIndexResult>();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.ACCESS;
             string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
@@ -59,7 +59,7 @@ namespace syvitia.Controllers
             }
             catch (Exception ex)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ERROR;
                 info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }

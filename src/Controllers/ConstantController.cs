@@ -26,7 +26,7 @@ namespace syvitia.Controllers
         public ResultData GetConstantList()
         {
             ResultData obj = new ResultData();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.ACCESS;
             string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
@@ -35,7 +35,7 @@ namespace syvitia.Controllers
             }
             catch (Exception ex)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ERROR;
                 info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
@@ -57,7 +57,7 @@ namespace syvitia.Controllers
         public ResultObj<ConstantResult> GetConstantList1()
         {
             ResultObj<ConstantResult> obj = new ResultObj<ConstantResult>();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.ACCESS;
             string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
@@ -69,7 +69,7 @@ namespace syvitia.Controllers
             }
             catch (Exception ex)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ERROR;
                 info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }

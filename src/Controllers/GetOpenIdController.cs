@@ -39,7 +39,7 @@ namespace syvitia.Controllers
         public ResultData GetOpenId(GetOpenIdQuery entity)
         {
             ResultData obj = new ResultData();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.ACCESS;
             string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
@@ -70,7 +70,7 @@ namespace syvitia.Controllers
             }
             catch (Exception ex)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ERROR;
                 info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
@@ -105,7 +105,7 @@ namespace syvitia.Controllers
         public ResultDataInt Authorization(UsersQuery entity)
         {
             ResultDataInt obj = new ResultDataInt();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.ACCESS;
             string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
@@ -144,7 +144,7 @@ namespace syvitia.Controllers
             }
             catch (Exception ex)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ERROR;
                 info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
@@ -167,7 +167,7 @@ namespace syvitia.Controllers
         public ResultObj<UserResult> GetUserInfo(GetUserQuery entity)
         {
             ResultObj<UserResult> obj = new ResultObj<UserResult>();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.ACCESS;
             string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
@@ -208,7 +208,7 @@ namespace syvitia.Controllers
             }
             catch (Exception ex)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ERROR;
                 info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }

@@ -20,7 +20,7 @@ namespace syvitia.Controllers
             if (string.IsNullOrEmpty(staffId) || !Int32.TryParse(staffId, out id))
             {
                 result = new ResultObj<Token>();
-                result.statusCode = 400;
+                result.statusCode = (int)StatusCodeEnum.BADREQUEST;
                 result.info = StatusCodeEnum.BADREQUEST.GetEnumText();
                 result.body = null;
                 return HttpResponseExtension.toJson(JsonConvert.SerializeObject(result));
@@ -36,7 +36,7 @@ namespace syvitia.Controllers
                 HttpRuntime.Cache.Insert(token.StaffId.ToString(), token, null, token.ExpireTime, TimeSpan.Zero);
             }
             result = new ResultObj<Token>();
-            result.statusCode = 200;
+            result.statusCode = (int)StatusCodeEnum.OK;
             result.info = "";
             result.body = token;
             return HttpResponseExtension.toJson(JsonConvert.SerializeObject(result));

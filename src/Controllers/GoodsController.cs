@@ -37,7 +37,7 @@ namespace syvitia.Controllers
         public ResultObj<GoodsResult> GetGoodsById(GetGoodsByIdQuery entity)
         {
             ResultObj<GoodsResult> obj = new ResultObj<GoodsResult>();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.ACCESS;
             string info = StatusCodeEnum.ACCESS.GetEnumText();
             try
             {
@@ -69,7 +69,7 @@ namespace syvitia.Controllers
             }
             catch (Exception ex)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ERROR;
                 info = StatusCodeEnum.ERROR.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }

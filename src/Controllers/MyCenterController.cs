@@ -82,7 +82,7 @@ namespace syvitia.Controllers
                                     user.balance = user.balance - totalPrice;
                                     userBaseDao.Update(user);
                                     //台账
-                                    InsertInOutDetail(now, user.id, order, totalPrice, 10, (int)PayPathEnum.BalancePay, "消费");
+                                    InsertInOutDetail(now, user.id, order, totalPrice, (int)Configure.tradeType.支出, (int)PayPathEnum.BalancePay, "消费");
                                     order.orderState = (int)OrderStateEnum.已支付;
                                     order.payDateTime = now;
                                     order.payPath = (int)PayPathEnum.BalancePay;

@@ -57,7 +57,7 @@ namespace syvitia.Controllers {
                     if (entity.orderState != 0) {
                         wherestr += " and c.orderState = " + entity.orderState;
                     } else {
-                        wherestr += " and c.orderState = " + 10 + " or c.orderState = " + 20 + " or c.orderState = " + 30 + " or c.orderState = " + 50 + " ";
+                        wherestr += " and c.orderState = " + (int)OrderStateEnum.待支付 + " or c.orderState = " + (int)OrderStateEnum.已支付 + " or c.orderState = " + (int)OrderStateEnum.已发货 + " or c.orderState = " + (int)OrderStateEnum.已完成 + " ";
                     }
 
                     wherestr += " ) A where rownumber > 0 and usersId =" + user.id;

@@ -68,7 +68,7 @@ namespace syvitia.Controllers
                             if (entity.phone != null)
                             {
                                 user.phone = entity.phone;
-                                user.state = 10;
+                                user.state = (int)Configure.userState.已注册;
                             }
                             bool result = userBaseDao.Update(user);
                             if (result == true)

@@ -21,7 +21,6 @@ namespace Common.Define
 
         /// <summary>
         /// 操作类型：菜单的按钮、角色权限 Sys_Permission.buttonIds（逗号分隔）、操作日志 Sys_OperLog.type。
-        /// 列表接口记录日志时直接写 10（查看）。
         /// </summary>
         public enum OperatorType
         {

@@ -54,13 +54,13 @@ namespace syvitia.admin.page.banner
                     // Banner type 10 links to the used-phone goods types. Type 20 links to the
                     // new-phone, recycling and coupon goods types. These sets must match those in
                     // ddlType_SelectedIndexChanged.
-                    if (banner.type == 10)
+                    if (banner.type == (int)Configure.bannerType.二手手机)
                     {
                         var cateH = goodsBaseDao.GetListBySql("select * from Goods_Goods where goodsType in (" + (int)Configure.goodsType.推荐二手手机 + "," + (int)Configure.goodsType.热门二手手机 + ")");
                         ddlOid.DataSource = cateH;
                         ddlBind(ddlOid, "title", "id", Configure.ChooseItem.请选择.ToString());
                     }
-                    else if (banner.type == 20)
+                    else if (banner.type == (int)Configure.bannerType.首页)
                     {
                         var cateN = goodsBaseDao.GetListBySql("select * from Goods_Goods where goodsType in (" + (int)Configure.goodsType.首页热门新机 + "," + (int)Configure.goodsType.上门回收机型 + "," + (int)Configure.goodsType.买新领券 + ") ");
                         ddlOid.DataSource = cateN;
@@ -184,7 +184,7 @@ namespace syvitia.admin.page.banner
             List<Model.Goods_Goods> cate = null;
             // Type 0 is the "please choose" entry. It loads goodsType 0, so the choice list shows
             // no linked goods.
-            if (Convert.ToInt32(ddlType.SelectedValue) == 10)
+            if (Convert.ToInt32(ddlType.SelectedValue) == (int)Configure.bannerType.二手手机)
             {
                 cate = goodsBaseDao.GetListBySql("select * from Goods_Goods where goodsType in (" + (int)Configure.goodsType.推荐二手手机 + "," + (int)Configure.goodsType.热门二手手机 + ")");
             }

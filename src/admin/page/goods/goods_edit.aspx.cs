@@ -173,7 +173,7 @@ namespace syvitia.admin.page.goods
 
             goods.firstPic= hfPic.Value.Substring(hfPic.Value.LastIndexOf("/") + 1);
             goods.goodsDetail = string.Join("|", hfPicThree.Value.Split('|').Select(p => p.Substring(p.LastIndexOf("/") + 1)));
-            goods.isDistribution = 1;
+            goods.isDistribution = (int)Distribution.支持;
         }
 
         /// <summary>

@@ -95,7 +95,7 @@ namespace syvitia.admin.page.ashx.goods
             //添加多表删除直接往下加即可
             {
                 ResultData resultData = new ResultData();
-                resultData.statusCode = 200;
+                resultData.statusCode = (int)StatusCodeEnum.Success;
                 resultData.info = (StatusCodeEnum.Success).GetEnumText();
                 try
                 {
@@ -129,7 +129,7 @@ namespace syvitia.admin.page.ashx.goods
             //批量删除
             {
                 ResultData resultData = new ResultData();
-                resultData.statusCode = 200;
+                resultData.statusCode = (int)StatusCodeEnum.Success;
                 resultData.info = (StatusCodeEnum.Success).GetEnumText();
                 try
                 {
@@ -167,7 +167,7 @@ namespace syvitia.admin.page.ashx.goods
             //修改接口
             {
                 ResultData resultData = new ResultData();
-                resultData.statusCode = 200;
+                resultData.statusCode = (int)StatusCodeEnum.Success;
                 resultData.info = (StatusCodeEnum.Success).GetEnumText();
                 try
                 {
@@ -212,7 +212,7 @@ namespace syvitia.admin.page.ashx.goods
                         }
                         else
                         {
-                            resultData.statusCode = 1001;
+                            resultData.statusCode = (int)StatusCodeEnum.AlreadyExists;
                             resultData.info = ("商品已存在");
                         }
                     }

@@ -101,7 +101,7 @@ namespace syvitia.admin.page.ashx.order
                     context.Response.Write("{\"total\":" + total + ",\"rows\":" + json + "}");
 
                     SetLog.SetOperLog<Order_Order>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(),
-                      "订单页面", 10, null, null, null);
+                      "订单页面", (int)Configure.OperatorType.View, null, null, null);
                 }
                 catch (Exception ex)
                 {
@@ -120,7 +120,7 @@ namespace syvitia.admin.page.ashx.order
                         string expressNumber = context.Request.Form["expressNumber"];
                         model.expressCompany = expressCompany;
                         model.expressNumber = expressNumber;
-                        model.orderState = 30;//已发货
+                        model.orderState = (int)Configure.orderState.已发货;
                         model.deliverDateTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                         var flag = baseDao.Update(model);
                         if (flag)

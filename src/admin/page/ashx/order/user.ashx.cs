@@ -56,7 +56,7 @@ namespace syvitia.admin.page.ashx.order
                     context.Response.Write("{\"total\":" + total + ",\"rows\":" + json + "}");
 
                     SetLog.SetOperLog<Sys_Users>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(),
-                      "用户页面", 10, null, null, null);
+                      "用户页面", (int)Configure.OperatorType.View, null, null, null);
                 }
                 catch (Exception ex)
                 {

@@ -140,7 +140,7 @@ namespace syvitia.admin.page.ashx.userRela
                         // Envelope of total plus rows, in the shape the page's table expects.
                         context.Response.Write("{\"total\":" + total + ",\"rows\":" + json + "}");
 
-                        SetLog.SetOperLog<User_Rela>(this.operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "用户关系页面", 10);  //记录日志
+                        SetLog.SetOperLog<User_Rela>(this.operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "用户关系页面", (int)Configure.OperatorType.View);  //记录日志
                     }
                     catch (Exception ex)
                     {

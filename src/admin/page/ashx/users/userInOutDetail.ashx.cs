@@ -153,7 +153,7 @@ namespace syvitia.admin.page.ashx.users
 
                         // Logged only after a successful write. The page name comes from the
                         // referrer's last path segment.
-                        SetLog.SetOperLog<Pay_InOutDetail>(this.operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "收支明细页面", 10);  //记录日志
+                        SetLog.SetOperLog<Pay_InOutDetail>(this.operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "收支明细页面", (int)Configure.OperatorType.View);  //记录日志
                     }
                     catch (Exception ex)
                     {

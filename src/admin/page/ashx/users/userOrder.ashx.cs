@@ -188,7 +188,7 @@ namespace syvitia.admin.page.ashx.users
 
                         // Logged after the write. The referrer's last segment without its query
                         // string is recorded as the page.
-                        SetLog.SetOperLog<Order_Order>(this.operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "订单页面", 10);  //记录日志
+                        SetLog.SetOperLog<Order_Order>(this.operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "订单页面", (int)Configure.OperatorType.View);  //记录日志
                     }
                     catch (Exception ex)
                     {
@@ -210,9 +210,9 @@ namespace syvitia.admin.page.ashx.users
 
                             model.expressCompany = expressCompany;
                             model.expressNumber = expressNumber;
-                            // Shipping sets the state to 30 together with the courier fields and
+                            // Shipping sets the state to 已发货 together with the courier fields and
                             // the deliver time, saved in one update.
-                            model.orderState = 30;
+                            model.orderState = (int)Configure.orderState.已发货;
                             // Stored as text in local server time, formatted as yyyy-MM-dd
                             // HH:mm:ss.
                             model.deliverDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");

@@ -138,7 +138,7 @@ namespace syvitia.admin.page.ashx.users
 
                         // Runs after the JSON is written. The page name is the referrer's last
                         // segment without its query string.
-                        SetLog.SetOperLog<User_Rela>(this.operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "用户关系页面", 10);  //记录日志
+                        SetLog.SetOperLog<User_Rela>(this.operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "用户关系页面", (int)Configure.OperatorType.View);  //记录日志
                     }
                     catch (Exception ex)
                     {

@@ -117,7 +117,7 @@ namespace syvitia.admin.page.ashx.users
 
                         // Logged only once the JSON has been written. The page name is taken from
                         // the referrer URL.
-                        SetLog.SetOperLog<Sys_Users>(this.operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "用户页面", 10);  //记录日志
+                        SetLog.SetOperLog<Sys_Users>(this.operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "用户页面", (int)Configure.OperatorType.View);  //记录日志
                     }
                     catch (Exception ex)
                     {
