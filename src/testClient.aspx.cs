@@ -134,13 +134,11 @@ namespace syvitia
 
         public static string PostMoths(string url, string param)
         {
-            string strURL = url;
             //创建请求   
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(strURL);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/json;charset=UTF-8";
-            string paraUrlCoded = param;
-            byte[] payload = System.Text.Encoding.UTF8.GetBytes(paraUrlCoded);
+            byte[] payload = System.Text.Encoding.UTF8.GetBytes(param);
             request.ContentLength = payload.Length;
             // ContentLength must be set before the request stream is opened, and the stream must
             // be closed before GetResponse is called.

@@ -98,7 +98,7 @@ namespace syvitia.Controllers
                         {
                             add.isDefault = (int)Configure.isDefault.默认;
                             //write default=2
-                            int i = db.Database.ExecuteSqlCommand("update User_DeliveryAddress set isDefault = 2  where userId=@userId", new SqlParameter("@userId", entity.userId));
+                            db.Database.ExecuteSqlCommand("update User_DeliveryAddress set isDefault = 2  where userId=@userId", new SqlParameter("@userId", entity.userId));
 
                         }
                         else
@@ -239,7 +239,7 @@ namespace syvitia.Controllers
                 }
                 if (entity.isDefault == (int)Configure.isDefault.默认)
                 {
-                    int i = db.Database.ExecuteSqlCommand("update User_DeliveryAddress set isDefault = 2  where userId=@userId", new SqlParameter("@userId", entity.userId));
+                    db.Database.ExecuteSqlCommand("update User_DeliveryAddress set isDefault = 2  where userId=@userId", new SqlParameter("@userId", entity.userId));
                     address.isDefault = (int)Configure.isDefault.默认;
 
                 }

@@ -249,7 +249,7 @@ namespace syvitia.Controllers {
                 if (user != null) {
                     string wheerstr = "select * from Order_Order where id=@orderId and usersId=@userId";
                     List<Order_Order> list = db.Database.SqlQuery<Order_Order>(wheerstr,
-                        new SqlParameter("@orderId", (object)entity.orderId ?? DBNull.Value),
+                        new SqlParameter("@orderId", entity.orderId),
                         new SqlParameter("@userId", entity.userId)).ToList();
                     if (list != null) {
                         result.body = list;

@@ -120,7 +120,6 @@ namespace syvitia.Filters
                             case "POST":
                                 var Stream = HttpContext.Current.Request.InputStream;
                                 Stream.Position = 0;//参数绑定已读过请求体
-                                var stramString = string.Empty;
                                 var reader = new System.IO.StreamReader(Stream);
                                 LinkData = reader.ReadToEnd();
                                 break;

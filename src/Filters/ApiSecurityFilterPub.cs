@@ -102,7 +102,6 @@ namespace syvitia.Filters
                 case "POST":
                     //根据json字符串接受参数
                     StreamReader streamReader = new StreamReader((HttpContext.Current.Request.InputStream));
-                    string json = string.Empty;
                     // Parameter binding has read the body before this filter runs: read it again from
                     // the start.
                     HttpContext.Current.Request.InputStream.Position = 0;

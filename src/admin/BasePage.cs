@@ -156,7 +156,7 @@ namespace syvitia.admin
                     chooseItem = "不限";
                 }
                 chooseItem = "--" + chooseItem + "--";
-                ListItem item = new ListItem(chooseItem.ToString(), "0");
+                ListItem item = new ListItem(chooseItem, "0");
                 ddl.Items.Insert(0, item);
             }
         }

@@ -31,8 +31,7 @@ namespace syvitia.Models.ResultModel
             {
                 // Returns the enum member name for tranType, or null when tranType matches no
                 // member of tradeType.
-                string nametypes = Enum.GetName(typeof(Common.Define.Configure.tradeType), tranType);
-                return nametypes;
+                return Enum.GetName(typeof(Common.Define.Configure.tradeType), tranType);
             }
             // The setter is empty so serializers can write this property; any assigned value is
             // discarded and the getter always recomputes from tranType.

@@ -81,7 +81,7 @@ namespace syvitia.admin.page.banner
             try
             {
                 Model.Sys_Banner baseBanner = new Model.Sys_Banner();
-                baseBanner.title = txtTitle.Text.Trim().ToString();
+                baseBanner.title = txtTitle.Text.Trim();
                 // Looks up a banner with the typed title, used to keep titles unique.
                 var banner = baseDao.GetEntityByQuery(baseBanner);
                 Model.Sys_Banner oldBanner = null;

@@ -79,7 +79,7 @@ namespace syvitia.admin.page.goods
             try
             {
                 Goods_Goods checkGoods = new Goods_Goods();
-                checkGoods.title = this.txtTitle.Text.Trim().ToString();
+                checkGoods.title = this.txtTitle.Text.Trim();
                 Goods_Goods oldGoods = baseDao.GetEntityByQuery(checkGoods);
 
                 Goods_Goods goods = null;

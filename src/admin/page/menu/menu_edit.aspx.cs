@@ -153,8 +153,8 @@ namespace syvitia.admin.page.menu
         {
             menu.menuSn = menu.menuSn ?? Guid.NewGuid().ToString();
             menu.parentSn = ddlParentSn.SelectedValue == "0" ? null : ddlParentSn.SelectedValue;
-            menu.menuName = txtMenuName.Text.Trim().ToString();
-            menu.menuUrl = txtMenuUrl.Text.Trim().ToString();
+            menu.menuName = txtMenuName.Text.Trim();
+            menu.menuUrl = txtMenuUrl.Text.Trim();
             menu.sort = Convert.ToInt32(txtSort.Text.Trim());
             menu.buttonIds = Request["hidButton"].ToString() == "" ? null : Request["hidButton"].ToString();
         }

@@ -174,7 +174,7 @@ namespace syvitia.admin.page.ashx.admin
                             List<Sys_Admin> liEntitys = db.Database.SqlQuery<Sys_Admin>(sqlStr).ToList();
 
                             //删除数据
-                            bool a = Dao.DeleteRange(dataStr);
+                            Dao.DeleteRange(dataStr);
 
                             //日志
                             SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", (int)OperLogTypeEnum.DataBatchDelete, liEntity: liEntitys);

@@ -168,7 +168,7 @@ namespace syvitia.admin.page.ashx.banner
                             List<Sys_Banner> liEntitys = db.Database.SqlQuery<Sys_Banner>(sqlStr).ToList();
 
                             //删除数据
-                            bool a = Dao.DeleteRange(dataStr);
+                            Dao.DeleteRange(dataStr);
 
                             //日志
                             SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "轮播图列表页面", (int)OperLogTypeEnum.DataBatchDelete, liEntity: liEntitys);

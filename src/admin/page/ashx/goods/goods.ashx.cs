@@ -65,11 +65,11 @@ namespace syvitia.admin.page.ashx.goods
                     }
                     if (goodsType != 0)
                     {
-                        sqlWhere += " and goodsType =" + int.Parse(goodsType + "");
+                        sqlWhere += " and goodsType =" + goodsType;
                     }
                     if (isShelves != 0)
                     {
-                        sqlWhere += " and isShelves =" + int.Parse(isShelves + "");
+                        sqlWhere += " and isShelves =" + isShelves;
                     }
                     var sql = "SELECT TOP " + pageSize + @" * FROM (SELECT ROW_NUMBER() " +
                           "OVER (ORDER BY " + (string.IsNullOrEmpty(sortName) ? "Id" : sortName) + " " + sortOrder + ") AS rownumber,* FROM [Goods_Goods] where 1=1" +

@@ -29,13 +29,13 @@ namespace syvitia.admin.page.ashx.pay
             if (act == "WxPay")
             {
                 string openId = context.Request.QueryString["openId"];
-                string orderIds = string.IsNullOrEmpty(context.Request.QueryString["orderIds"]) ? "" : context.Request.QueryString["orderIds"]; ;//订单id集合
+                string orderIds = string.IsNullOrEmpty(context.Request.QueryString["orderIds"]) ? "" : context.Request.QueryString["orderIds"];//订单id集合
 
 
                 LogHelper.LogInfo(this.GetType(), "27:" + openId);
                 //计算订单总金额
                 string sql = "select sum(totalPrice) from Order_Order where id in(" + SafeIds(orderIds) + ")";
-                var totalPrice = Convert.ToDecimal(db.Database.SqlQuery<decimal>(sql).FirstOrDefault());
+                var totalPrice = db.Database.SqlQuery<decimal>(sql).FirstOrDefault();
                 int total_fee = Convert.ToInt32(totalPrice * 100);//微信支付以分为单位 100为1元 
 
 
@@ -57,12 +57,12 @@ namespace syvitia.admin.page.ashx.pay
             else if (act == "WxPayAndBalance")
             {
                 string openId = context.Request.QueryString["openId"];
-                string orderIds = string.IsNullOrEmpty(context.Request.QueryString["orderIds"]) ? "" : context.Request.QueryString["orderIds"]; ;//订单id集合
+                string orderIds = string.IsNullOrEmpty(context.Request.QueryString["orderIds"]) ? "" : context.Request.QueryString["orderIds"];//订单id集合
 
 
                 //计算订单总金额
                 string sql = "select sum(totalPrice) from Order_Order where id in(" + SafeIds(orderIds) + ")";
-                var totalPrice = Convert.ToDecimal(db.Database.SqlQuery<decimal>(sql).FirstOrDefault());
+                var totalPrice = db.Database.SqlQuery<decimal>(sql).FirstOrDefault();
 
                 //会员的余额
                 var user = db.Sys_Users.Where(c => c.openId == openId).FirstOrDefault();
