@@ -42,29 +42,29 @@ namespace syvitia.Controllers
             try
             {
                 GoodsResult result = new GoodsResult();
-                Goods_Goods entity1 = baseDao.GetById(entity.id);
-                result.title = entity1.title;
-                result.firstPic = entity1.firstPic;
-                result.goodsType = Convert.ToInt32(entity1.goodsType);
-                result.goodsAddress = entity1.goodsAddress;
-                result.goodsDetail = entity1.goodsDetail;
-                result.initBrowseVolume = Convert.ToInt32(entity1.initBrowseVolume);
-                result.browseVolume = Convert.ToInt32(entity1.browseVolume);
-                result.showBrowseVolume = Convert.ToInt32(entity1.showBrowseVolume);
-                result.sellPrice = Convert.ToDecimal(entity1.sellPrice);
-                result.originalPrice = Convert.ToDecimal(entity1.originalPrice);
-                result.postage =Convert.ToDecimal(entity1.postage);
-                result.initSellStock = Convert.ToInt32(entity1.initSellStock);
-                result.sellStock = Convert.ToInt32(entity1.sellStock);
-                result.showSellStock = Convert.ToInt32(entity1.showSellStock);
-                result.num = Convert.ToInt32(entity1.num);
-                result.isShelves = Convert.ToInt32(entity1.isShelves);
-                result.receiptDays = Convert.ToInt32(entity1.receiptDays);
-                result.isDistribution = Convert.ToInt32(entity1.isDistribution);
-                result.saleType = Convert.ToInt32(entity1.saleType);
-                result.bannerOne = entity1.bannerOne;
-                result.banneTwo = entity1.bannerTwo;
-                result.likes = Convert.ToInt32(entity1.likes);
+                Goods_Goods goods = baseDao.GetById(entity.id);
+                result.title = goods.title;
+                result.firstPic = goods.firstPic;
+                result.goodsType = Convert.ToInt32(goods.goodsType);
+                result.goodsAddress = goods.goodsAddress;
+                result.goodsDetail = goods.goodsDetail;
+                result.initBrowseVolume = Convert.ToInt32(goods.initBrowseVolume);
+                result.browseVolume = Convert.ToInt32(goods.browseVolume);
+                result.showBrowseVolume = Convert.ToInt32(goods.showBrowseVolume);
+                result.sellPrice = Convert.ToDecimal(goods.sellPrice);
+                result.originalPrice = Convert.ToDecimal(goods.originalPrice);
+                result.postage =Convert.ToDecimal(goods.postage);
+                result.initSellStock = Convert.ToInt32(goods.initSellStock);
+                result.sellStock = Convert.ToInt32(goods.sellStock);
+                result.showSellStock = Convert.ToInt32(goods.showSellStock);
+                result.num = Convert.ToInt32(goods.num);
+                result.isShelves = Convert.ToInt32(goods.isShelves);
+                result.receiptDays = Convert.ToInt32(goods.receiptDays);
+                result.isDistribution = Convert.ToInt32(goods.isDistribution);
+                result.saleType = Convert.ToInt32(goods.saleType);
+                result.bannerOne = goods.bannerOne;
+                result.banneTwo = goods.bannerTwo;
+                result.likes = Convert.ToInt32(goods.likes);
                 obj.body = result;
             }
             catch (Exception ex)

@@ -337,9 +337,9 @@ namespace syvitia.Controllers
                         if (otherSysUser == null)
                         {
                             //比较推荐人与当前用户的渠道身份
-                            var userGradeFlag = Convert.ToInt32(relaUser.userGrade.Split('|')[1]);
-                            var goodsFalg = user.userGrade.Contains("|") ? Convert.ToInt32(user.userGrade.Split('|')[1]) : 0;
-                            if (userGradeFlag >= goodsFalg)
+                            var relaGradeFlag = Convert.ToInt32(relaUser.userGrade.Split('|')[1]);
+                            var userGradeFlag = user.userGrade.Contains("|") ? Convert.ToInt32(user.userGrade.Split('|')[1]) : 0;
+                            if (relaGradeFlag >= userGradeFlag)
                             {
                                 relaUser.balance = relaUser.balance + (totalPrice * Convert.ToDecimal(baseSet.recommendChannelFirst * 0.01));
                                 InsertInOutDetail(now, relaUser.id, order, totalPrice * Convert.ToDecimal(baseSet.recommendChannelFirst * 0.01), (int)TranTypeEnum.InCome, (int)PayPathEnum.Surplus, "提成");
@@ -594,15 +594,15 @@ namespace syvitia.Controllers
                 if (user != null)
                 {
                     //提现信息
-                    var withState = db.Pay_With.FirstOrDefault(p => p.id == entity.id && p.userId == entity.userId);
-                    if (withState != null)
+                    var payWith = db.Pay_With.FirstOrDefault(p => p.id == entity.id && p.userId == entity.userId);
+                    if (payWith != null)
                     {
-                        if (withState.state == (int)Configure.withState.提现成功)
+                        if (payWith.state == (int)Configure.withState.提现成功)
                         {
                             statusCode = (int)StatusCodeEnum.订单已完成锁死無法操作;
                             info = StatusCodeEnum.订单已完成锁死無法操作.GetEnumText();
                         }
-                        else if (withState.state == (int)Configure.withState.驳回申请)
+                        else if (payWith.state == (int)Configure.withState.驳回申请)
                         {
                             statusCode = (int)StatusCodeEnum.订单申请被拒绝不能取消;
                             info = StatusCodeEnum.订单申请被拒绝不能取消.GetEnumText();
@@ -610,13 +610,13 @@ namespace syvitia.Controllers
                         else
                         {
                             //取消提现：申请关闭，金额退回余额，记录台账
-                            withState.state = (int)Configure.withState.驳回申请;
-                            payWithBaseDao.Update(withState);
-                            user.balance = user.balance + withState.amt;
+                            payWith.state = (int)Configure.withState.驳回申请;
+                            payWithBaseDao.Update(payWith);
+                            user.balance = user.balance + payWith.amt;
                             userBaseDao.Update(user);
                             var inOut = new Pay_InOutDetail();
                             inOut.userId = entity.userId;
-                            inOut.amount = Convert.ToDecimal(withState.amt);
+                            inOut.amount = Convert.ToDecimal(payWith.amt);
                             inOut.tranType = (int)TranTypeEnum.Out;
                             inOut.tranDateTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                             inOut.payPath = entity.payPath;

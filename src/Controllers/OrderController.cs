@@ -164,19 +164,19 @@ namespace syvitia.Controllers {
 
                             //根据选中地址显示
                             if (entity.deliveryAddressId != 0) {
-                                var model2 = addressBaseDao.GetById(entity.deliveryAddressId);
+                                var address = addressBaseDao.GetById(entity.deliveryAddressId);
                                 //只能用本人的收货地址
-                                if (model2 == null || model2.userId != entity.userId) {
+                                if (address == null || address.userId != entity.userId) {
                                     statusCode = (int)StatusCodeEnum.CreateOrderFail;
                                     info = StatusCodeEnum.CreateOrderFail.GetEnumText();
                                     continue;
                                 }
-                                order.name = model2.name;
-                                order.phone = model2.phone;
-                                order.prov = model2.prov;
-                                order.city = model2.city;
-                                order.area = model2.area;
-                                order.address = model2.address;
+                                order.name = address.name;
+                                order.phone = address.phone;
+                                order.prov = address.prov;
+                                order.city = address.city;
+                                order.area = address.area;
+                                order.address = address.address;
                             }
 
                             bool flag = baseDao.Insert(order);

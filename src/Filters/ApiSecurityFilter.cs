@@ -27,7 +27,7 @@ namespace syvitia.Filters
             string MyStaffID = string.Empty;
             string MyTimestamp = string.Empty;
             string MyNonce = string.Empty;
-            string MySignArry = string.Empty;
+            string MySignature = string.Empty;
             int iStaffId = 0;
 
             if (MyReq.Headers.Contains("staffid"))
@@ -46,7 +46,7 @@ namespace syvitia.Filters
             }
             if (MyReq.Headers.Contains("signature"))
             {
-                MySignArry = HttpUtility.UrlDecode(MyReq.Headers.GetValues("signature").FirstOrDefault());
+                MySignature = HttpUtility.UrlDecode(MyReq.Headers.GetValues("signature").FirstOrDefault());
             }
             #endregion
             if (actionContext.ActionDescriptor.ActionName == "GetToken")
@@ -67,7 +67,7 @@ namespace syvitia.Filters
                 }
             }
             //判断header中的StaffId， Timestamp参数， Nonce参数， Sign参数是否为空
-            else if (String.IsNullOrEmpty(MyStaffID) || !int.TryParse(MyStaffID, out iStaffId) || String.IsNullOrEmpty(MyTimestamp) || String.IsNullOrEmpty(MyNonce) || String.IsNullOrEmpty(MySignArry))
+            else if (String.IsNullOrEmpty(MyStaffID) || !int.TryParse(MyStaffID, out iStaffId) || String.IsNullOrEmpty(MyTimestamp) || String.IsNullOrEmpty(MyNonce) || String.IsNullOrEmpty(MySignature))
             {
                 rstm = new ResultObj<Token>();
                 rstm.statusCode = (int)StatusCodeEnum.BadRequest;
@@ -113,7 +113,7 @@ namespace syvitia.Filters
                        
                         #region GenNonceSign之待生成字符串
                         //POST取请求体，GET取所有QueryString参数作为验证签名的参数
-                        NameValueCollection HeaderBody = HttpContext.Current.Request.QueryString;
+                        NameValueCollection queryString = HttpContext.Current.Request.QueryString;
                         var LinkData = string.Empty;
                         switch (MyMethod)
                         {
@@ -126,12 +126,12 @@ namespace syvitia.Filters
                             case "GET":
                                 #region 以Get方式，将所有的QueryString进行组合排序
                                 IDictionary<string, string> dic = new Dictionary<string, string>();
-                                for (int i = 0; i < HeaderBody.Count; i++)
+                                for (int i = 0; i < queryString.Count; i++)
                                 {
-                                    string k = HeaderBody.Keys[i];
+                                    string k = queryString.Keys[i];
                                     if (k != null)
                                     {
-                                        dic.Add(k, HeaderBody[k]);
+                                        dic.Add(k, queryString[k]);
                                     }
                                 }
                                 IDictionary<string, string> dicSort = new SortedDictionary<string, string>(dic);
@@ -161,7 +161,7 @@ namespace syvitia.Filters
                         }
                         #endregion
                         //调用验证签名方法，验证签名的合法性
-                        bool bTryValue = SignExtension.Validate(MyTimestamp, MyNonce, iStaffId, C_SignToken, LinkData, MySignArry);
+                        bool bTryValue = SignExtension.Validate(MyTimestamp, MyNonce, iStaffId, C_SignToken, LinkData, MySignature);
                         //同一员工的nonce在有效期内只能使用一次
                         if (bTryValue)
                         {

@@ -74,9 +74,9 @@ namespace syvitia.Filters
             double time = 0;
             // The timestamp is in Unix milliseconds (UTC). For example, with UrlExpireTime "300" a
             // request stamped 300001 ms away in either direction is refused.
-            double timestampTemp = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalMilliseconds;
+            double timeNow = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalMilliseconds;
             var isDecimal = double.TryParse(timestamp, out time);
-            var inteval = timestampTemp - time;
+            var inteval = timeNow - time;
             var expireSeconds = int.Parse(WebSettingsConfig.UrlExpireTime);
             // Math.Abs also rejects timestamps too far in the future. A value that fails to parse
             // leaves time at 0, so the interval is huge, and isDecimal rejects it anyway.
@@ -92,7 +92,7 @@ namespace syvitia.Filters
             }
 
             //获取请求的 QueryString所有参数
-            NameValueCollection form = HttpContext.Current.Request.QueryString;
+            NameValueCollection queryString = HttpContext.Current.Request.QueryString;
             string body = string.Empty;
             // The signed content depends on the verb: the raw body for POST, and the sorted query
             // string for GET. Any other verb is refused.
@@ -110,21 +110,21 @@ namespace syvitia.Filters
                     break;
                 //GET
                 case "GET":
-                    IDictionary<string, string> dictForm = new Dictionary<string, string>();
+                    IDictionary<string, string> queryDict = new Dictionary<string, string>();
                     // If a query key is duplicated, NameValueCollection returns its values
                     // comma-joined, so each key appears only once here.
-                    for (int i = 0; i < form.Count; i++)
+                    for (int i = 0; i < queryString.Count; i++)
                     {
-                        var formKey = form.Keys[i];
-                        if (formKey != null)
+                        var queryKey = queryString.Keys[i];
+                        if (queryKey != null)
                         {
-                            dictForm.Add(formKey, form[formKey]);
+                            queryDict.Add(queryKey, queryString[queryKey]);
                         }
                     }
                    
                     // Sorting by key (ordinal) makes the string independent of parameter order.
                     // For example, ?b=2&a=1 becomes "a1b2", with no separators.
-                    IDictionary<string, string> ascDict = new SortedDictionary<string, string>(dictForm);
+                    IDictionary<string, string> ascDict = new SortedDictionary<string, string>(queryDict);
                     IEnumerator<KeyValuePair<string, string>> iter = ascDict.GetEnumerator();
                     StringBuilder query = new StringBuilder();
                     while (iter.MoveNext())
