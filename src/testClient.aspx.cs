@@ -104,7 +104,7 @@ namespace syvitia
             try
             {
                 string ReJson = string.Empty;
-                string QXModel = System.Configuration.ConfigurationManager.AppSettings["WeChatApiBase"] + "/wxa/getwxacodeunlimit?access_token=" + accessToken;
+                string url = System.Configuration.ConfigurationManager.AppSettings["WeChatApiBase"] + "/wxa/getwxacodeunlimit?access_token=" + accessToken;
                 // The body is built by hand, so a scene or page value containing a double quote or
                 // backslash would produce invalid JSON.
                 ReJson = "{";
@@ -118,7 +118,7 @@ namespace syvitia
                 ReJson += string.Format("\"b\":\"{0}\"", "0");
                 ReJson += "}";
                 ReJson += "}";
-                img = PostMoths(QXModel, ReJson);
+                img = PostMoths(url, ReJson);
             }
             catch (Exception ex)
             {

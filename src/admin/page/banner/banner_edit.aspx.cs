@@ -84,7 +84,7 @@ namespace syvitia.admin.page.banner
                 baseBanner.title = txtTitle.Text.Trim();
                 // Looks up a banner with the typed title, used to keep titles unique.
                 var banner = baseDao.GetEntityByQuery(baseBanner);
-                Model.Sys_Banner oldBanner = null;
+                Model.Sys_Banner model = null;
                 if (editId == 0)
                 {
                     #region 菜单-添加
@@ -93,12 +93,12 @@ namespace syvitia.admin.page.banner
                     {
                         if (banner == null)
                         {
-                            oldBanner = new Model.Sys_Banner();
-                            SetValue(oldBanner);
-                            bool blSucc = baseDao.Insert(oldBanner);
+                            model = new Model.Sys_Banner();
+                            SetValue(model);
+                            bool blSucc = baseDao.Insert(model);
                             if (blSucc)
                             {
-                                SetLog.SetOperLog<Model.Sys_Banner>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "轮播图编辑页面", (int)OperNameEnum.confirm, oldBanner);
+                                SetLog.SetOperLog<Model.Sys_Banner>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "轮播图编辑页面", (int)OperNameEnum.confirm, model);
                                 string param = System.Web.HttpContext.Current.Request.Url.Query;
                                 Response.Redirect("banner_list.aspx" + param, false);
                             }
@@ -124,19 +124,19 @@ namespace syvitia.admin.page.banner
                     #region 菜单-修改
                     if (!isCheck || permission.buttonIds.Contains(((int)Configure.ButtonAuthority.修改).ToString()))
                     {
-                        oldBanner = baseDao.GetById(editId);
+                        model = baseDao.GetById(editId);
                         // In edit mode a title already in use is accepted only when it is this
                         // banner's own title, so the banner keeps its name.
-                        if (banner == null || banner != null && oldBanner.title == txtTitle.Text.Trim())
+                        if (banner == null || banner != null && model.title == txtTitle.Text.Trim())
                         {
                             // A copy of the row before it changes, so the log records both the old
                             // and the new values.
-                            Model.Sys_Banner newNotice = Common.Define.BindHelper.CloneV2<Model.Sys_Banner, Model.Sys_Banner>.Trans(oldBanner);
-                            SetValue(oldBanner);
-                            bool blSucc = baseDao.Update(oldBanner);
+                            Model.Sys_Banner oldModel = Common.Define.BindHelper.CloneV2<Model.Sys_Banner, Model.Sys_Banner>.Trans(model);
+                            SetValue(model);
+                            bool blSucc = baseDao.Update(model);
                             if (blSucc)
                             {
-                                SetLog.SetOperLog<Model.Sys_Banner>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "轮播图编辑页面", (int)OperNameEnum.modify, oldBanner, newNotice);
+                                SetLog.SetOperLog<Model.Sys_Banner>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "轮播图编辑页面", (int)OperNameEnum.modify, model, oldModel);
 
                                 string param = System.Web.HttpContext.Current.Request.Url.Query;
                                 Response.Redirect("banner_list.aspx" + param, false);

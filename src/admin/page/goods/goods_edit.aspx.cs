@@ -53,15 +53,15 @@ namespace syvitia.admin.page.goods
                     this.rpPic.DataSource = goodslist;
                     this.rpPic.DataBind();
 
-                    List<GoodsDetailPic> barCodeList = new List<GoodsDetailPic>();
+                    List<GoodsDetailPic> detailPicList = new List<GoodsDetailPic>();
                     string[] strs = goods.goodsDetail.Split('|');
                     foreach (var str in strs)
                     {
-                        GoodsDetailPic barCode = new GoodsDetailPic();
-                        barCode.picName = str;
-                        barCodeList.Add(barCode);
+                        GoodsDetailPic detailPic = new GoodsDetailPic();
+                        detailPic.picName = str;
+                        detailPicList.Add(detailPic);
                     }
-                    this.rpPicThree.DataSource = barCodeList;
+                    this.rpPicThree.DataSource = detailPicList;
                     this.rpPicThree.DataBind();
 
                     hfPicThree.Value = goods.goodsDetail;
@@ -181,8 +181,8 @@ namespace syvitia.admin.page.goods
         /// </summary>
         public class GoodsDetailPic
         {
-            private string dm;
-            public string picName { get { return dm; } set { dm = value; } }
+            private string _picName;
+            public string picName { get { return _picName; } set { _picName = value; } }
         }
     }
 }

@@ -163,7 +163,7 @@ namespace syvitia.admin.page.menu
         #region 获取复选框
         public string getCheckbox()
         {
-            string converage = "";
+            string checkboxes = "";
             
             Sys_Menu menu = baseDao.GetById(editId);
             
@@ -173,14 +173,14 @@ namespace syvitia.admin.page.menu
                 //选中项
                 if (menu != null && menu.buttonIds != null && menu.buttonIds!=""  && menu.buttonIds.Split(',').Contains(item.Value))
                 {
-                    converage += "<input type=\"checkbox\" value=" + item.Value + " name=\"buttonId\" checked=\"true\">&nbsp;" + item.Text + "&nbsp;";
+                    checkboxes += "<input type=\"checkbox\" value=" + item.Value + " name=\"buttonId\" checked=\"true\">&nbsp;" + item.Text + "&nbsp;";
                 }
                 else
                 {
-                    converage += "<input type=\"checkbox\" value=" + item.Value + " name=\"buttonId\">&nbsp;" + item.Text + "&nbsp;";
+                    checkboxes += "<input type=\"checkbox\" value=" + item.Value + " name=\"buttonId\">&nbsp;" + item.Text + "&nbsp;";
                 }
             }
-            return converage;
+            return checkboxes;
         }
         #endregion
     }

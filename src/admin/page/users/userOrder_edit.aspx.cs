@@ -54,8 +54,8 @@ namespace syvitia.admin.page.users
                     txtExpressCompany.Text = order.expressCompany;
                     txtExpressNumber.Text = order.expressNumber;
 
-                    var go = db.Goods_Goods.FirstOrDefault(g => g.id == order.goodsId);
-                    txtTitle.Text = go == null ? "" : go.title;
+                    var goods = db.Goods_Goods.FirstOrDefault(g => g.id == order.goodsId);
+                    txtTitle.Text = goods == null ? "" : goods.title;
 
                     // 获取地址
                     var adres = db.User_DeliveryAddress.FirstOrDefault(a => a.id == order.deliveryAddressId);

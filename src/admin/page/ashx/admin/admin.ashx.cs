@@ -213,7 +213,7 @@ namespace syvitia.admin.page.ashx.admin
                     if (!isCheck || permission.buttonIds.Contains(((int)ButtonEnum.Edit).ToString()))
                     {
                         //检查输入框里的值是否重复
-                        var h = new { adminName = context.Request.Form["adminName"].Trim() };
+                        var input = new { adminName = context.Request.Form["adminName"].Trim() };
                         //获取客户端数据
                         int id = Convert.ToInt32(context.Request.Form["id"].Trim());
 
@@ -222,8 +222,8 @@ namespace syvitia.admin.page.ashx.admin
                         //拷贝实体
                         Sys_Admin backupEntity = BindHelper.CloneV2<Sys_Admin, Sys_Admin>.Trans(entity);
                         //检查是否有重复
-                        Sys_Admin result = db.Sys_Admin.Where(g => g.adminName == h.adminName).FirstOrDefault();
-                        if (result == null || entity.adminName == h.adminName)
+                        Sys_Admin result = db.Sys_Admin.Where(g => g.adminName == input.adminName).FirstOrDefault();
+                        if (result == null || entity.adminName == input.adminName)
                         {
                             //遍历实体属性
                             Type model = typeof(Sys_Admin);

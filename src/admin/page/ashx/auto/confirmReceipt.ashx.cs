@@ -19,8 +19,8 @@ namespace syvitia.admin.page.ashx.auto
             if (act == "autoConfirmReceipt")
             {
                 //将所有超时的待收货订单确认收货
-                int a = syvitia.Database.ExecuteSqlCommand("update Order_Order set signDateTime=CONVERT(varchar(100), GETDATE(), 20),orderState=50 where id in(select id from Order_Order where orderState=30 and DateDiff(MINUTE,deliverDateTime,getdate())>10080)");
-                if (a != 0)
+                int count = syvitia.Database.ExecuteSqlCommand("update Order_Order set signDateTime=CONVERT(varchar(100), GETDATE(), 20),orderState=50 where id in(select id from Order_Order where orderState=30 and DateDiff(MINUTE,deliverDateTime,getdate())>10080)");
+                if (count != 0)
                 {
                     context.Response.Write("success");
                 }
@@ -28,8 +28,8 @@ namespace syvitia.admin.page.ashx.auto
 
             if (act == "autoCancelOrder")
             {
-                int a = syvitia.Database.ExecuteSqlCommand("update Order_Order set orderState=40 where id in(select id from Order_Order where orderState=10 and insDateTime <= dateadd(mi,-30,getdate()))");
-                if (a != 0)
+                int count = syvitia.Database.ExecuteSqlCommand("update Order_Order set orderState=40 where id in(select id from Order_Order where orderState=10 and insDateTime <= dateadd(mi,-30,getdate()))");
+                if (count != 0)
                 {
                     context.Response.Write("success");
                 }

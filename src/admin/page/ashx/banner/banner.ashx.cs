@@ -207,7 +207,7 @@ namespace syvitia.admin.page.ashx.banner
                     if (!isCheck || permission.buttonIds.Contains(((int)ButtonEnum.Edit).ToString()))
                     {
                         //检查输入框里的值是否重复
-                        var h = new { title = context.Request.Form["title"].Trim() };
+                        var input = new { title = context.Request.Form["title"].Trim() };
                         //获取客户端数据
                         int id = Convert.ToInt32(context.Request.Form["id"]);
 
@@ -216,8 +216,8 @@ namespace syvitia.admin.page.ashx.banner
                         //拷贝实体
                         Sys_Banner backupEntity = BindHelper.CloneV2<Sys_Banner, Sys_Banner>.Trans(entity);
                         //检查是否有重复
-                        Sys_Banner result = db.Sys_Banner.Where(b => b.title == h.title).FirstOrDefault();
-                        if (result == null || entity.title == h.title)
+                        Sys_Banner result = db.Sys_Banner.Where(b => b.title == input.title).FirstOrDefault();
+                        if (result == null || entity.title == input.title)
                         {
                             //遍历实体属性
                             Type model = typeof(Sys_Banner);

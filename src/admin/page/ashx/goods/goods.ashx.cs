@@ -135,13 +135,13 @@ namespace syvitia.admin.page.ashx.goods
                 {
                     if ((isCheck && permission != null && permission.buttonIds.Contains(((int)operwebEnum.delete).ToString())) || !isCheck)
                     {
-                        string id = context.Request.Form["data"];        //获取要保存的值
-                        if (id != "")
+                        string ids = context.Request.Form["data"];        //获取要保存的值
+                        if (ids != "")
                         {
-                            id = string.Join(",", id.Split(',').Select(part => int.Parse(part)));
-                            var query = "select * from Goods_Goods where id in (" + id + ")";
+                            ids = string.Join(",", ids.Split(',').Select(part => int.Parse(part)));
+                            var query = "select * from Goods_Goods where id in (" + ids + ")";
                             List<Goods_Goods> oldJson = db.Database.SqlQuery<Goods_Goods>(query).ToList();
-                            modelDao.DeleteRange(id);
+                            modelDao.DeleteRange(ids);
                             SetLog.SetOperLog<Goods_Goods>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "商品列表页面", (int)LogsEnum.deleteRange, null, null, oldJson);//写入日志
                         }
                     }
@@ -178,14 +178,14 @@ namespace syvitia.admin.page.ashx.goods
                         var oldModel = modelDao.GetById(id);
 
                         var oldJson = BindHelper.CloneV2<Goods_Goods, Goods_Goods>.Trans(oldModel);//复制出一个源data
-                        var title = db.Goods_Goods.FirstOrDefault(g => g.title == newTitle);//查询当前数据库里要编辑的title是否存在
+                        var sameTitleGoods = db.Goods_Goods.FirstOrDefault(g => g.title == newTitle);//查询当前数据库里要编辑的title是否存在
 
-                        if ((title == null) || ((oldModel.title == newTitle)))//不存在或相同
+                        if ((sameTitleGoods == null) || ((oldModel.title == newTitle)))//不存在或相同
                         {
 
-                            Type m = typeof(Goods_Goods);
-                            PropertyInfo[] ps = m.GetProperties();
-                            foreach (PropertyInfo item in ps)
+                            Type model = typeof(Goods_Goods);
+                            PropertyInfo[] pros = model.GetProperties();
+                            foreach (PropertyInfo item in pros)
                             {
                                 string name = item.Name;
                                 var value = context.Request.Form[name];        //获取要保存的值

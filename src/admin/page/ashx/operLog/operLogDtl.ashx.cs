@@ -16,7 +16,7 @@ namespace syvitia.admin.page.ashx.operLog
     {
         public override void AjaxProcess(HttpContext context)
         {
-            BaseDao<Sys_OperLogDtl> dao_operLog = new BaseDao<Sys_OperLogDtl>();
+            BaseDao<Sys_OperLogDtl> dao_operLogDtl = new BaseDao<Sys_OperLogDtl>();
             context.Response.ContentType = "text/plain";    //设置内容类型
 
             string act = context.Request.Params["act"];

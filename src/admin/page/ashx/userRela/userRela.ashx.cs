@@ -129,11 +129,11 @@ namespace syvitia.admin.page.ashx.userRela
 
                         // Uses the same where text and parameters as the page query, so total
                         // counts the same set of rows the pages are cut from.
-                        string oidSql = "SELECT COUNT(*) FROM [User_Rela] r " +
+                        string countSql = "SELECT COUNT(*) FROM [User_Rela] r " +
                             " inner join Sys_Users u  on r.openId  = u.openId where 1=1 " + where;
                         // Each query gets its own parameter array, because a SqlParameter cannot
                         // belong to two commands at once.
-                        int total = db.Database.SqlQuery<int>(oidSql, ToSqlParams(paras)).FirstOrDefault();
+                        int total = db.Database.SqlQuery<int>(countSql, ToSqlParams(paras)).FirstOrDefault();
 
                         string json = JsonConvert.SerializeObject(list);
 

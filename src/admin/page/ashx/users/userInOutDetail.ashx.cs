@@ -142,10 +142,10 @@ namespace syvitia.admin.page.ashx.users
 
                         // Same where and parameters as the page query, so total agrees with the
                         // pages.
-                        string oidSql = "SELECT COUNT(*) FROM  Pay_InOutDetail  where   " + where;
+                        string countSql = "SELECT COUNT(*) FROM  Pay_InOutDetail  where   " + where;
                         // Gets a fresh parameter array because SqlParameter objects cannot be
                         // shared between commands.
-                        int total = db.Database.SqlQuery<int>(oidSql, ToSqlParams(paras)).FirstOrDefault();
+                        int total = db.Database.SqlQuery<int>(countSql, ToSqlParams(paras)).FirstOrDefault();
 
                         string json = JsonConvert.SerializeObject(list);
 

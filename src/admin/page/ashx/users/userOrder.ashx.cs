@@ -174,13 +174,13 @@ namespace syvitia.admin.page.ashx.users
 
                         List<orderResult> list = db.Database.SqlQuery<orderResult>(sql, ToSqlParams(paras)).ToList();
 
-                        string oidSql = "SELECT COUNT(*) FROM [Order_Order] o  ";
+                        string countSql = "SELECT COUNT(*) FROM [Order_Order] o  ";
                         // Same join and where as the page query, so total agrees with the rows
                         // returned.
-                        oidSql = oidSql + " inner join Goods_Goods g on o.goodsId  = g.id  where  " + where;
+                        countSql = countSql + " inner join Goods_Goods g on o.goodsId  = g.id  where  " + where;
                         // Fresh parameters are needed because SqlParameter objects cannot be
                         // reused across commands.
-                        int total = db.Database.SqlQuery<int>(oidSql, ToSqlParams(paras)).FirstOrDefault();
+                        int total = db.Database.SqlQuery<int>(countSql, ToSqlParams(paras)).FirstOrDefault();
 
                         string json = JsonConvert.SerializeObject(list);
 

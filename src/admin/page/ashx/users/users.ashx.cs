@@ -106,10 +106,10 @@ namespace syvitia.admin.page.ashx.users
                         List<usersResult> list = db.Database.SqlQuery<usersResult>(sql, ToSqlParams(paras)).ToList();
 
                         // Same where and parameters as the page query, so total matches.
-                        string oidSql = "SELECT COUNT(*) FROM [Sys_Users] where 1=1 " + where;
+                        string countSql = "SELECT COUNT(*) FROM [Sys_Users] where 1=1 " + where;
                         // Gets a fresh parameter array because a SqlParameter cannot be attached
                         // to two commands.
-                        int total = db.Database.SqlQuery<int>(oidSql, ToSqlParams(paras)).FirstOrDefault();
+                        int total = db.Database.SqlQuery<int>(countSql, ToSqlParams(paras)).FirstOrDefault();
 
                         string json = JsonConvert.SerializeObject(list);
 
