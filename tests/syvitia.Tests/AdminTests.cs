@@ -13,7 +13,7 @@ using Xunit;
 namespace syvitia.Tests
 {
     /// <summary>
-    /// Admin back office (jobs C1–C15) and order housekeeping (D1), driven as the browser drives them: WebForms
+    /// Admin back office and order housekeeping (autoConfirm), driven as the browser drives them: WebForms
     /// postbacks and the list pages' handler calls (with the list page as referrer, as the handlers log it).
     /// </summary>
     public class AdminTests
@@ -21,7 +21,7 @@ namespace syvitia.Tests
         private const string P = "/admin/page/";
         private static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAgAAAAECAIAAAA8r+mnAAAAEUlEQVR4nGM4ISeHFTFQTwIAbv4ggUBHKgEAAAAASUVORK5CYII=");
 
-        private static string U() { return "t5" + Guid.NewGuid().ToString("N").Substring(0, 10); }
+        private static string U() { return "t-" + Guid.NewGuid().ToString("N").Substring(0, 10); }
 
         private static NameValueCollection F(params object[] kv)
         {
@@ -69,7 +69,7 @@ namespace syvitia.Tests
 
         private static string Upload(string act, string dic, int maxWidth = 0, string name = "p.png")
         {
-            string boundary = "----t5" + Guid.NewGuid().ToString("N");
+            string boundary = "----t" + Guid.NewGuid().ToString("N");
             var body = new MemoryStream();
             byte[] head = Encoding.UTF8.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"name\"\r\n\r\n" + name + "\r\n--" + boundary +
                 "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"p.png\"\r\nContent-Type: image/png\r\n\r\n");
@@ -103,7 +103,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C1_Login_RememberMe_Index_Welcome_LogOut()
+        public void Login_RememberMe_Index_Welcome_LogOut()
         {
             Assert.Contains("用户名或密码错误", new AdminSession().PostBack(P + "login.aspx", F("txtName", "admin", "txtPassword", "wrong", "btnSubmit", "登录")));
             var s = AdminSession.Login(rememberMe: true);
@@ -122,7 +122,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C2_Admins_AddSearchEditDeleteOneAndSeveral()
+        public void Admins_AddSearchEditDeleteOneAndSeveral()
         {
             var s = AdminSession.Login();
             string u = U();
@@ -147,7 +147,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C2_ModifyPassword_ChangesTheLoggedInAdministratorsOwn()
+        public void ModifyPassword_ChangesTheLoggedInAdministratorsOwn()
         {
             string u = U();
             object superPassword = Cell("select password from Sys_Admin where id=1");
@@ -161,7 +161,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C3_Role_WithFewerButtons_RefusesPagesAndActs()
+        public void Role_WithFewerButtons_RefusesPagesAndActs()
         {
             var s = AdminSession.Login();
             string u = U(), view = "[{\"menuSn\":\"menu-sys\",\"menuList\":[{\"menuSn\":\"menu-admin\",\"buttonIds\":\"10\"}]}]";
@@ -195,7 +195,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C4_Menus_AddEditKeepsTheMenuSnListDelete()
+        public void Menus_AddEditKeepsTheMenuSnListDelete()
         {
             var s = AdminSession.Login();
             string u = U(), edit = P + "menu/menu_edit.aspx";
@@ -220,7 +220,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C5_Banners_AddWithPictureAndGoods_EditKeepsTheGoods_DeleteSeveral()
+        public void Banners_AddWithPictureAndGoods_EditKeepsTheGoods_DeleteSeveral()
         {
             var s = AdminSession.Login();
             string u = U(), edit = P + "banner/banner_edit.aspx";
@@ -249,7 +249,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C6_Goods_AddWithPictures_EditListDelete()
+        public void Goods_AddWithPictures_EditListDelete()
         {
             var s = AdminSession.Login();
             string u = U(), edit = P + "goods/goods_edit.aspx", first = Upload("uploadm", "goods", 4), d1 = Upload("upload", "goods"), d2 = Upload("upload", "goods");
@@ -281,7 +281,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C7_BaseSettings_ShowTheRowAndSaveIt()
+        public void BaseSettings_ShowTheRowAndSaveIt()
         {
             var s = AdminSession.Login();
             var before = Site.Rows("select * from Sys_BaseSet order by id limit 1").Single();
@@ -294,7 +294,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C8_Orders_ListViewShip()
+        public void Orders_ListViewShip()
         {
             var s = AdminSession.Login();
             string u = U();
@@ -336,7 +336,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C9_Users_TheirOrdersLedgerReferrals()
+        public void Users_TheirOrdersLedgerReferrals()
         {
             var s = AdminSession.Login();
             string u = U();
@@ -358,7 +358,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C10_Referrals_AllOrAReferrersByTypeAndLevel()
+        public void Referrals_AllOrAReferrersByTypeAndLevel()
         {
             var s = AdminSession.Login();
             string u = U();
@@ -370,7 +370,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C11_Ledger_OfAllUsersByNickname()
+        public void Ledger_OfAllUsersByNickname()
         {
             string u = U();
             Referrer(u);
@@ -379,7 +379,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C12_DeliveryAddresses_OfAUser()
+        public void DeliveryAddresses_OfAUser()
         {
             var shopper = new Shopper(U());
             JObject addresses = List(AdminSession.Login(), "deliveryAddress/deliveryAddress.ashx", "userId", shopper.Id);
@@ -387,7 +387,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C13_AdminChanges_WriteTheOperationLog_ListedWithDetail()
+        public void AdminChanges_WriteTheOperationLog_ListedWithDetail()
         {
             var s = AdminSession.Login();
             string u = U();
@@ -408,7 +408,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C14_Withdrawals_ListApproveReject()
+        public void Withdrawals_ListApproveReject()
         {
             var s = AdminSession.Login();
             var shopper = new Shopper(U());
@@ -435,7 +435,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void C15_Upload_SavesThePictureAndAThumbnailOfMaxWidth_PicturesOnly()
+        public void Upload_SavesThePictureAndAThumbnailOfMaxWidth_PicturesOnly()
         {
             string id = Upload("upload", "goods");
             Assert.EndsWith(".png", id);
@@ -455,10 +455,10 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void D1_AutoConfirm_FinishesOrdersShippedOver7DaysAndCancelsUnpaidOver30Minutes()
+        public void AutoConfirm_FinishesOrdersShippedOver7DaysAndCancelsUnpaidOver30Minutes()
         {
             Func<int, string, int, long> order = (st, column, minutes) => Site.Exec("insert into Order_Order(goodsOrderNO,orderState," + column +
-                ") values(@n,@s,date_format(now() - interval @m minute,'%Y-%m-%d %H:%i:%s'))", "@n", "t5-d1", "@s", st, "@m", minutes);
+                ") values(@n,@s,date_format(now() - interval @m minute,'%Y-%m-%d %H:%i:%s'))", "@n", "t-auto", "@s", st, "@m", minutes);
             long old = order(30, "deliverDateTime", 7 * 1440 + 2), recent = order(30, "deliverDateTime", 7 * 1440 - 2);
             long stale = order(10, "insDateTime", 31), fresh = order(10, "insDateTime", 29);
             Assert.Contains("confirmReceipt.ashx", Site.Get("/autoConfirm.aspx"));

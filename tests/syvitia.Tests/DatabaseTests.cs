@@ -7,7 +7,7 @@ using Xunit;
 namespace syvitia.Tests
 {
     /// <summary>
-    /// Issue 3: the program's own T-SQL forms run on the SQL Server stand-in (stubs/SqlServerStandIn), each through
+    /// The program's own T-SQL forms run on the SQL Server stand-in (stubs/SqlServerStandIn), each through
     /// the code that sends it.
     /// </summary>
     public class DatabaseTests

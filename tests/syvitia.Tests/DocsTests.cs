@@ -9,7 +9,7 @@ using Xunit;
 
 namespace syvitia.Tests
 {
-    /// <summary>Job D3: API documentation from the XML doc file (SwaggerConfig and App_Start/SwaggerNet.cs).</summary>
+    /// <summary>API documentation from the XML doc file (SwaggerConfig and App_Start/SwaggerNet.cs).</summary>
     public class DocsTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 namespace syvitia.Tests
 {
     /// <summary>
-    /// MyCenter jobs (A13–A18) as the mini-program calls them, and the rules they rest on:
+    /// MyCenter actions as the mini-program calls them, and the rules they rest on:
     /// balance payment with grade upgrades, referral/channel commissions and ledger rows, referral
     /// records, withdrawals and their states, receipt confirmation, payee details, first purchase.
     /// Expectations are computed from Sys_BaseSet as it is at test time.

@@ -17,7 +17,7 @@ using Xunit;
 namespace syvitia.Tests
 {
     /// <summary>
-    /// A21: the request signing filters (offered as attributes, applied nowhere) called as Web API calls them,
+    /// The request signing filters (offered as attributes, applied nowhere) called as Web API calls them,
     /// and TimingActionFilter's [NoLog] rule.
     /// </summary>
     public class SignFilterTests
@@ -57,7 +57,7 @@ namespace syvitia.Tests
                 finally { HttpContext.Current = null; }
             }
 
-            /// <summary>A1 in this domain: the token GetToken caches for the staff id.</summary>
+            /// <summary>The token GetToken caches in this application domain for the staff id.</summary>
             public string Token(int staffId)
             {
                 return (string)JObject.Parse(new GetTokenController().GetToken(staffId.ToString()).Content.ReadAsStringAsync().Result)["body"]["SignToken"];

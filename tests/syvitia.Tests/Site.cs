@@ -9,7 +9,7 @@ namespace syvitia.Tests
 {
     /// <summary>
     /// The running program (started by scripts/start.sh): HTTP calls as the mini-program or a browser
-    /// makes them, and reads of the rows a job left in the database.
+    /// makes them, and reads of the rows a call left in the database.
     /// </summary>
     public static class Site
     {
@@ -38,7 +38,7 @@ namespace syvitia.Tests
             }
         }
 
-        /// <summary>A fresh mini-program user: signs in with a WeChat code never used before (A2); returns its id.</summary>
+        /// <summary>A fresh mini-program user: signs in with a WeChat code never used before; returns its id.</summary>
         public static int NewUser(out string openId)
         {
             JObject answer = Api("GetOpenId/GetOpenId", new { code = "t-" + Guid.NewGuid().ToString("N") });

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace syvitia.Tests
 {
-    /// <summary>Job A20: SMS verification code, pay password set and change (VerificationCodeController).</summary>
+    /// <summary>SMS verification code, pay password set and change (VerificationCodeController).</summary>
     public class SmsTests
     {
         static readonly string Outbox = Path.Combine(Path.GetDirectoryName(typeof(SmsTests).Assembly.Location), "../../../../../src/App_Data/sms-outbox.txt");

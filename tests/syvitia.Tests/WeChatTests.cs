@@ -11,7 +11,7 @@ using Xunit;
 namespace syvitia.Tests
 {
     /// <summary>
-    /// WeChat sign-in (A2), WeChat Pay (B1, B2) and the mini-program code image (D2), through the running program
+    /// WeChat sign-in, WeChat Pay and the mini-program code image, through the running program
     /// and the WeChat stand-in it is pointed at.
     /// </summary>
     public class WeChatTests
@@ -21,7 +21,7 @@ namespace syvitia.Tests
             .First(e => (string)e.Attribute("key") == "WxPayKey").Attribute("value").Value;
 
         [Fact]
-        public void A2_GetOpenId_StoresNewUser_EmptyCodeRefused()
+        public void GetOpenId_StoresNewUser_EmptyCodeRefused()
         {
             string code = "t-" + Guid.NewGuid();
             JObject answer = Site.Api("GetOpenId/GetOpenId", new { code });
@@ -45,7 +45,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void B1_WxPay_And_WxPayAndBalance_ReturnSignedJsParameters()
+        public void WxPay_And_WxPayAndBalance_ReturnSignedJsParameters()
         {
             string openId;
             int userId = Site.NewUser(out openId);
@@ -62,7 +62,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void B2_PaidNotification_MarksOrdersPaid_BalancePartBooked()
+        public void PaidNotification_MarksOrdersPaid_BalancePartBooked()
         {
             string openId;
             int userId = Site.NewUser(out openId);
@@ -84,7 +84,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void B2_NotificationForUnpaidTrade_Refused()
+        public void NotificationForUnpaidTrade_Refused()
         {
             string openId;
             int userId = Site.NewUser(out openId);
@@ -98,7 +98,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void B2_NotificationWithBadSignature_Refused()
+        public void NotificationWithBadSignature_Refused()
         {
             string openId;
             int userId = Site.NewUser(out openId);
@@ -116,7 +116,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void D2_TestClient_SavesMiniProgramCodeImage()
+        public void TestClient_SavesMiniProgramCodeImage()
         {
             DateTime start = DateTime.Now.AddSeconds(-1);
             Site.Get("/testClient.aspx");

@@ -9,9 +9,9 @@ using Xunit;
 namespace syvitia.Tests
 {
     /// <summary>
-    /// A1, A3–A12, A19 and the timing log: the mini-program's Web API called over HTTP as the mini-program calls it.
+    /// The mini-program's Web API called over HTTP as the mini-program calls it, and the timing log.
     /// </summary>
-    public class ApiJobTests
+    public class ApiTests
     {
         #region helpers
 
@@ -35,7 +35,7 @@ namespace syvitia.Tests
         #endregion
 
         [Fact]
-        public void A1_GetToken_IssuesOneCachedTokenPerStaffId()
+        public void GetToken_IssuesOneCachedTokenPerStaffId()
         {
             int staff = new Random().Next(100000, 999999);
             JObject first = JObject.Parse(Site.Get("/api/GetToken/GetToken?staffId=" + staff));
@@ -47,7 +47,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A3_Authorization_StoresProfile_RegisteredOnlyWithPhone()
+        public void Authorization_StoresProfile_RegisteredOnlyWithPhone()
         {
             string openId;
             int id = Site.NewUser(out openId);
@@ -64,7 +64,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A4_GetUserInfo_NamesEveryGradeAndTheState()
+        public void GetUserInfo_NamesEveryGradeAndTheState()
         {
             string openId;
             int id = Site.NewUser(out openId);
@@ -80,7 +80,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A5_GetBaseSetList_ReturnsTheSettingsRow()
+        public void GetBaseSetList_ReturnsTheSettingsRow()
         {
             var row = Site.Rows("select * from Sys_BaseSet order by id limit 1")[0];
             JToken body = Site.Api("BaseSet/GetBaseSetList", new { })["body"];
@@ -89,7 +89,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A6_Constants_BothForms()
+        public void Constants_BothForms()
         {
             JObject list = JObject.Parse((string)Site.Api("Constant/GetConstantList", new { })["body"]);
             Assert.Equal("13000000000", (string)list["telephone"]);
@@ -100,7 +100,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A7_GetIndex_ChannelBannersBySortAndShelvedDistributionGoodsByType()
+        public void GetIndex_ChannelBannersBySortAndShelvedDistributionGoodsByType()
         {
             string tag = Guid.NewGuid().ToString("N");
             long late = Site.Exec("insert into Sys_Banner(title,pic,type,sort,oId) values (@t,'p.png',30,-900,0)", "@t", tag);
@@ -121,7 +121,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A8_GetGoodsById_ReturnsTheGoods()
+        public void GetGoodsById_ReturnsTheGoods()
         {
             int goods = NewGoods(40, 12.5m);
             JToken body = Site.Api("Goods/GetGoodsById", new { id = goods })["body"];
@@ -133,7 +133,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A9_Like_AddCancelReadd_CountsOnTheGoods()
+        public void Like_AddCancelReadd_CountsOnTheGoods()
         {
             int user = Site.NewUser(), goods = NewGoods(40, 1m);
             Func<int> likes = () => Convert.ToInt32(Site.Scalar("select likes from Goods_Goods where id=@g", "@g", goods));
@@ -161,7 +161,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A10_Address_AddListUpdateGetDelete()
+        public void Address_AddListUpdateGetDelete()
         {
             int user = Site.NewUser();
             Site.Api("Address/AddAddress", new { userId = user, name = "A", phone = "1", address = "addr A", isDefault = 0 });
@@ -187,7 +187,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A10_Address_OneDefaultKeptThroughAddUpdateAndDelete()
+        public void Address_OneDefaultKeptThroughAddUpdateAndDelete()
         {
             int user = Site.NewUser();
             Func<int> defaultId = () => (int)Site.Api("Address/GetDefaultAddress", new { userId = user })["body"]["userDeliveryAddressList"].Single()["id"];
@@ -210,7 +210,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A11_ShoppingCart_AddListEditDeleteOneAndSeveral()
+        public void ShoppingCart_AddListEditDeleteOneAndSeveral()
         {
             int user = Site.NewUser(), g1 = NewGoods(40, 1m), g2 = NewGoods(40, 2m), g3 = NewGoods(40, 3m);
             foreach (int g in new[] { g1, g2, g3 })
@@ -234,7 +234,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A12_Order_CreateOnePerLine_ListSearchCancelUpdate()
+        public void Order_CreateOnePerLine_ListSearchCancelUpdate()
         {
             int user = Site.NewUser(), g1 = NewGoods(30, 12.5m), g2 = NewGoods(40, 3.2m);
             Site.Api("Address/AddAddress", new { userId = user, name = "收件人", phone = "138", address = "road 1", isDefault = 1 });
@@ -269,7 +269,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A12_Order_ListByState_AllLeavesOutCancelled_OthersOrdersUntouched()
+        public void Order_ListByState_AllLeavesOutCancelled_OthersOrdersUntouched()
         {
             int user = Site.NewUser(), other = Site.NewUser(), goods = NewGoods(40, 1m);
             var line = new[] { new { goodsId = goods, goodsNum = 1 } };
@@ -290,7 +290,7 @@ namespace syvitia.Tests
         }
 
         [Fact]
-        public void A19_Ledger_ByTranType_NewestFirst_WithdrawalStateOrNone()
+        public void Ledger_ByTranType_NewestFirst_WithdrawalStateOrNone()
         {
             int user = Site.NewUser();
             string sql = "insert into Pay_InOutDetail(userId,amount,tranType,payPath,tranDateTime,description,payOrderNO) values (@u,@a,@t,20,@d,'t',@n)";
