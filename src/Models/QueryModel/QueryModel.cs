@@ -27,10 +27,6 @@ namespace syvitia.Models.QueryModel
     /// </summary>
     public class GetUserIdAddressQuery
     {
-        /// <summary>
-        /// Most query types mix public fields and properties. Json.NET binds both, so either form
-        /// works for request bodies.
-        /// </summary>
         public int userId;
     }
 
@@ -114,16 +110,11 @@ namespace syvitia.Models.QueryModel
     /// </summary>
     public class BalancePayQuery
     {
-        /// <summary>
-        /// payPassword travels in the request body. The shape alone does not show how it is
-        /// checked.
-        /// </summary>
         public string openId;
         public string payPassword;
 
         /// <summary>
-        /// Several orders travel as one string in orderIds. The separator is set by whatever parses
-        /// it.
+        /// Several orders travel as one comma-separated string in orderIds.
         /// </summary>
         public string orderIds;
     }

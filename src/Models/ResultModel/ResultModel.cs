@@ -65,9 +65,6 @@ namespace syvitia.Models.ResultModel
     public class GetOpenIdResult
     {
         public string openId { get; set; }
-        /// <summary>
-        /// session_key is returned to the caller along with openId.
-        /// </summary>
         public string session_key { get; set; }
         public string phone { get; set; }
     }
@@ -205,9 +202,8 @@ namespace syvitia.Models.ResultModel
         public string title { get; set; }
 
         /// <summary>
-        /// This id is declared here on a type derived from Goods_ShoppingCart. If the base also
-        /// declares id, this one hides it, and which one serializes depends on the static type
-        /// used.
+        /// This id hides the id that Goods_ShoppingCart declares, and which one serializes depends
+        /// on the static type used.
         /// </summary>
         public int id { get; set; }
     }

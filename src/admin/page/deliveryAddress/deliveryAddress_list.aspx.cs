@@ -13,7 +13,6 @@ namespace syvitia.admin.page.deliveryAddress
     {
         protected void Page_Load(object sender, EventArgs e)
         {
-            // Opens the page with CheckRole(false), unlike the other pages, which pass true.
             CheckRole(false);
         }
     }

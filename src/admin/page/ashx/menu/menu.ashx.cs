@@ -276,7 +276,7 @@ namespace syvitia.admin.page.ashx.menu
                 get
                 {
                     string buttonNames = "";
-                    // Turns a comma list such as "1,3" into the OperatorType names, each followed
+                    // Turns a comma list such as "10,30" into the OperatorType names, each followed
                     // by a space; a non-numeric id throws.
                     if (buttonIds != null)
                     {

@@ -15,9 +15,6 @@ namespace syvitia.admin.page.ashx.users
     /// </summary>
     public class users : BaseHandle
     {
-        /// <summary>
-        /// This is the only handler here that passes true to CheckRole.
-        /// </summary>
         private bool isCheck = true;
         public class usersResult : Sys_Users
         {
